@@ -1,0 +1,51 @@
+using System.Drawing;
+using System.IO;
+using System.Text;
+using System;
+
+namespace BrineLia.Common.Helper
+{
+    public static class Base64ConvertHelper
+    {
+        public static Image ConvertFromBase64ToImage(string base64String)
+        {
+            if (!String.IsNullOrEmpty(base64String))
+            {
+                base64String = MimeTypeHelper.ExtractBase64DataWithoutMime(base64String);
+            }
+
+            Image image;
+            using (var ms = new MemoryStream(Convert.FromBase64String(base64String)))
+            {
+                image = Image.FromStream(ms);
+            }
+
+            return image;
+        }
+        public static byte[] ConvertFromBase64ToByteArray(string base64String)
+        {
+            if (!String.IsNullOrEmpty(base64String))
+            {
+                base64String = MimeTypeHelper.ExtractBase64DataWithoutMime(base64String);
+            }
+            return Convert.FromBase64String(base64String);
+        }
+
+        public static string ConvertFromBase64ToPlainText(string base64String)
+        {
+            if (!String.IsNullOrEmpty(base64String))
+            {
+                base64String = MimeTypeHelper.ExtractBase64DataWithoutMime(base64String);
+            }
+
+            var text = Encoding.UTF8.GetString(Convert.FromBase64String(base64String));
+            return text;
+        }
+
+        public static string ConvertTextToBase64(string inputText)
+        {
+            var base64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(inputText));
+            return base64;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace BrineLia.Common.Helper
+{
+    public static class UnitsHelper
+    {
+        public const double InchInCm = 2.54f;
+        public const double InchInMm = 25.4f;
+        public static float PdfPointsToPoints(float points, float outputDpi)
+        {
+            if (outputDpi <= 0)
+                outputDpi = 1;
+            return (points * outputDpi) / 72;
+        }
+    }
+}

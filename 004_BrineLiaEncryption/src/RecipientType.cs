@@ -1,0 +1,4 @@
+namespace BrineLia.Encryption
+{
+    public enum RecipientType { Password, Certificate }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace BrineLia.Processors.Attributes
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class EntityAttributeAttribute : Attribute
+    {
+        /// <summary>
+        /// The key must always be passed explicitly, and the property counts as required unless
+        /// told otherwise.
+        /// </summary>
+        public EntityAttributeAttribute(string entitytAttributeKey, bool required = true)
+        {
+            EntityAttributeKey = entitytAttributeKey;
+            Required = required;
+        }
+
+        public string EntityAttributeKey { get; private set; }
+
+        public bool Required { get; private set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrineLia.WinClient.Infrastructure.NamedPipe
+{
+    public interface INamedPipeServer
+    {
+        void Start();
+    }
+}

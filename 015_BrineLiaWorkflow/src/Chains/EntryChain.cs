@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using BrineLia.Workflow.Enums;
+
+namespace BrineLia.Workflow.Chains
+{
+    /// <summary>
+    /// Runtime chain run when entering a state.
+    /// </summary>
+    public class EntryChain : BaseChain
+    {
+        public EntryChain(string workflowId, string stateId, string eventId, IList<IProcessor> procesors)
+            : base(workflowId, stateId, eventId, procesors)
+        {
+            Type = ChainType.Entry;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using BrineLia.Workflow.Enums;
+
+namespace BrineLia.Workflow.Chains
+{
+    /// <summary>
+    /// Runtime chain run for an event from a state.
+    /// </summary>
+    public class TransitionChain : BaseChain
+    {
+        public TransitionChain(string workflowId, string stateId, string eventId,  IList<IProcessor> procesors)
+            : base(workflowId, stateId, eventId, procesors)
+        {
+            Type = ChainType.Transition;
+        }
+    }
+}
