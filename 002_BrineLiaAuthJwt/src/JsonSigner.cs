@@ -56,7 +56,7 @@ namespace BrineLia.Auth.Jwt
                 { "jwk", jwk },
             };
 
-            string json = JWT.Encode(payload, key.Key, JwsAlgorithm.ES256, pshdr);
+            string json = Jose.JWT.Encode(payload, key.Key, JwsAlgorithm.ES256, pshdr);
             IDictionary<string, object> signedJson = JsonSigner.CompactToJson(json);
 
             return signedJson;
@@ -80,7 +80,7 @@ namespace BrineLia.Auth.Jwt
 
             // now use key only to verify signature
             string sigXcptJson = JsonSigner.JsonToCompact(signed);
-            string payload = (string) JWT.Decode(sigXcptJson, embededCrtPublicKey.Key);
+            string payload = (string) Jose.JWT.Decode(sigXcptJson, embededCrtPublicKey.Key);
 
 
             return new Dictionary<string, object>()
@@ -111,7 +111,7 @@ namespace BrineLia.Auth.Jwt
 
             // now use key only to verify signature
             string sigXcptJson = JsonSigner.JsonToCompact(signed);
-            string payload = (string)JWT.Decode(sigXcptJson, embededCrtPublicKey.Key);
+            string payload = (string)Jose.JWT.Decode(sigXcptJson, embededCrtPublicKey.Key);
 
 
             return new Dto.Jwt()

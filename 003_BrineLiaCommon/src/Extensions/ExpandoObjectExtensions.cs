@@ -21,7 +21,7 @@ namespace BrineLia.Common.Extensions
         }
 
 
-        public static string DictionaryToString(IDictionary<string,object> dictionary, int padding = 0, int? maxLineLength = null)
+        public static string DictionaryToString(this IDictionary<string,object> dictionary, int padding = 0, int? maxLineLength = null)
         {
             var sb = new StringBuilder();
             foreach (var key in dictionary.Keys)

@@ -17,7 +17,7 @@ namespace BrineLia.Common.Helper
             byte[] computedHash = null;
 
             //MD5
-            if (hashFunction == HashFunction.MD5)
+            if (hashFunction == HashFunction.Md5)
             {
                 using (var md5 = MD5.Create())
                 {

@@ -13,13 +13,17 @@ namespace BrineLia.Common.Helper
     {
         public static string GenerateToken(IDictionary<string, object> tokenParams, string tokenSecret)
         {
-            var token = JsonWebToken.Encode(tokenParams, tokenSecret, JwtHashAlgorithm.HS256);
+            var serializer = new JWT.Serializers.JsonNetSerializer();
+            var encoder = new JwtEncoder(new JWT.Algorithms.HMACSHA256Algorithm(), serializer, new JwtBase64UrlEncoder());
+            var token = encoder.Encode(tokenParams, tokenSecret);
             return token;
         }
 
         public static IDictionary<string, object> DecodeToken(string tokenString, string tokenSecret, bool verify)
         {
-            var data = JsonWebToken.DecodeToObject<Dictionary<string, object>>(tokenString, tokenSecret, verify);
+            var serializer = new JWT.Serializers.JsonNetSerializer();
+            var decoder = new JwtDecoder(serializer, new JwtValidator(serializer, new UtcDateTimeProvider()), new JwtBase64UrlEncoder());
+            var data = decoder.DecodeToObject<Dictionary<string, object>>(tokenString, tokenSecret, verify);
             return data;
         }
 
