@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using BrineLia.Encryption;
+using BrineLia.Encryption.Services;
+using BrineLia.Storage;
+using Xunit;
+
+namespace DranoTia.Tests.Core
+{
+    [Serializable]
+    public class StoredItem
+    {
+        public string Name { get; set; }
+    }
+
+    public class StorageTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "dranotia-store-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void Encryption_service_round_trips_and_does_not_store_plain_text()
+        {
+            var service = new EncryptionService(new PasswordRecipientFactory());
+            var plain = Encoding.UTF8.GetBytes("signature data");
+
+            var encrypted = service.Encrypt(plain);
+            Assert.False(encrypted.HasViolations);
+            Assert.DoesNotContain("signature data", Encoding.UTF8.GetString(encrypted.Data.EncryptedData));
+
+            Assert.Equal(plain, service.Decrypt(encrypted.Data).Data);
+        }
+
+        [Fact]
+        public void Disk_persistence_saves_loads_lists_and_deletes_encrypted_objects()
+        {
+            var secure = new DiskSecurePersistenceService(new EncryptionService(new PasswordRecipientFactory()), new FileStorageService());
+            var store = new DiskObjectPersistenceService<StoredItem>(secure, Directory.CreateDirectory(_folder).FullName);
+
+            Assert.False(store.SaveObject("a", new StoredItem { Name = "first" }).HasViolations);
+            Assert.False(store.SaveObject("b", new StoredItem { Name = "second" }).HasViolations);
+            Assert.DoesNotContain("first", File.ReadAllText(Path.Combine(_folder, "a")));
+
+            Assert.Equal("first", store.LoadObject("a").Data.Name);
+            Assert.Equal(new[] { "first", "second" }, store.LoadAll().Data.Select(i => i.Name).OrderBy(n => n));
+
+            Assert.False(store.DeleteObject("a").HasViolations);
+            Assert.Equal(new[] { "second" }, store.LoadAll().Data.Select(i => i.Name));
+            Assert.True(store.LoadObject("a").HasViolations);
+        }
+    }
+}
