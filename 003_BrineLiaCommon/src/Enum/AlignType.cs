@@ -17,5 +17,11 @@ namespace BrineLia.Common.Enum
         TopRight,
         CenterRight,
         BottomRight,
+
+        TopMiddle,
+        MiddleLeft,
+        Middle,
+        MiddleRight,
+        BottomMiddle,
     }
 }

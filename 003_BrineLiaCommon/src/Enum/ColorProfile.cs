@@ -7,6 +7,7 @@ namespace BrineLia.Common.Enum
     {
         Rgb,
         Cmyk,
-        None
+        None,
+        McoreRgb
     }
 }

@@ -90,7 +90,7 @@ namespace BrineLia.Processors.Notification
         {
             var result = new Result();
 
-            var notification = new Workflow.NotificationService.Notification(Name)
+            var notification = new global::BrineLia.Workflow.NotificationService.Notification(Name)
                                {
                                    EntityId = context.WfEntity.EntityId,
                                    WorkflowId = context.WorkflowId,

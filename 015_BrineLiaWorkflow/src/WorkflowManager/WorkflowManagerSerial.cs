@@ -61,7 +61,7 @@ namespace BrineLia.Workflow.WorkflowManager
 			_newEventToHandle = new AutoResetEvent(false);
 			// The constructor starts the consumer thread at once, so events queued just after
 			// construction are picked up without any further call.
-			var eventHandlingThread = new Thread(EventHandlingLoop);
+			var eventHandlingThread = new Thread(EventHandlingLoop) { IsBackground = true };
 			eventHandlingThread.SetApartmentState(ApartmentState.STA);
 			eventHandlingThread.Start();
 			_logger.Debug("Workflow manager initiated. WorkflowManagerId=" + workflowManagerId);
@@ -389,7 +389,7 @@ namespace BrineLia.Workflow.WorkflowManager
 				var context = new Context(_transitionFactory.CreateFromDefinition(metadata))
 				{
 					WfEntity = wfEntity,
-					EventParams = eventParams.Parameters,
+					EventParams = eventParams.Parameters ?? new Dictionary<string, object>(),
 					ExternalAttributes = _externalDataProvider.ExternalData,
 				};
 				string workflowId = context.WorkflowId;

@@ -42,7 +42,7 @@ using Minolin.DranoTia.WinClient.Processors.Processors;
 
 namespace Minolin.DranoTia.WinClient.IoC
 {
-    public class IxnezoDranoTiaWinClientAutofacModule : Module
+    public class IxnezoDranoTiaWinClientAutofacModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {
@@ -124,7 +124,7 @@ namespace Minolin.DranoTia.WinClient.IoC
                 .As<INamedPipeServer>()
                 .WithParameters(new List<Parameter>
                 {
-                    new NamedParameter("address", "net.pipe://localhost/DranoTiaPipe")
+                    new NamedParameter("address", DranoTiaConfigurationManager.GetParamValueString("NamedPipeAddress"))
                 });
 
 

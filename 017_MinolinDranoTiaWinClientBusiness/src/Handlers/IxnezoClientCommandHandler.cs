@@ -152,11 +152,11 @@ namespace Minolin.DranoTia.WinClient.Business.Handlers
                 "Start",
                 commandParametersDict);
 
-            _workflowManager.HandleEvent(eventParams);
-
             // The source replaces any earlier one, so the handler completes only the most recent
-            // request.
+            // request. It exists before the workflow starts, so a fast notification finds it.
             _handleEventCommandCompletionSource = new TaskCompletionSource<SignDocumentResult>();
+
+            _workflowManager.HandleEvent(eventParams);
 
             var res = await _handleEventCommandCompletionSource.Task.ConfigureAwait(false);
             return JsonConvertHelper.ConvertToJson(res);
@@ -174,12 +174,12 @@ namespace Minolin.DranoTia.WinClient.Business.Handlers
                 "Start",
                 commandParams);
 
+            // The source replaces any earlier one, so the handler completes only the most recent
+            // request. It exists before the workflow starts, so a fast notification finds it.
+            _getDeviceReadyStateCompletionSource = new TaskCompletionSource<IDictionary<string, object>>();
+
             _workflowManager.HandleEvent(eventParams);
 
-
-            // The source replaces any earlier one, so the handler completes only the most recent
-            // request.
-            _getDeviceReadyStateCompletionSource = new TaskCompletionSource<IDictionary<string, object>>();
             var result = await _getDeviceReadyStateCompletionSource.Task.ConfigureAwait(false);
             // The workflow's NotifyData is already a JSON string and is returned as is.
             return (string)result["NotifyData"];

@@ -130,11 +130,11 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors
                     signatureField = new SignatureField(name: preparedTextBlock.Name, page: preparedTextBlock.Page,
                         position: new Box(preparedTextBlock.Position.LLX, preparedTextBlock.Position.LLY,
                             preparedTextBlock.Position.LLX + preparedTextBlock.Position.URX,
-                            preparedTextBlock.Position.LLY + preparedTextBlock.Position.URY), isVisible: false, value: "test");
+                            preparedTextBlock.Position.LLY + preparedTextBlock.Position.URY), isSigned: false, signer: "test");
                 }
                 else
                 {
-                    signatureField = new SignatureField(name: signatureInfo.SignatureFieldName, page: page, position: new Box(ll_x, ll_y, ur_x, ur_y), isVisible: false, value: signatureInfo.Appearance.Signer);
+                    signatureField = new SignatureField(name: signatureInfo.SignatureFieldName, page: page, position: new Box(ll_x, ll_y, ur_x, ur_y), isSigned: false, signer: signatureInfo.Appearance.Signer);
                 }
 
                 signatureFields.Add(signatureField);
