@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using BrineLia.Common.ExtendedResult;
 using BrineLia.Signing.Wacom.Dto;
-using WacomDriverBridge;
+using static BrineLia.Signing.Wacom.WacomDriverBridge;
 
 namespace BrineLia.Signing.Wacom
 {

@@ -10,7 +10,7 @@ using Button = BrineLia.Signing.Wacom.Dto.Button;
 
 namespace BrineLia.Signing.Wacom
 {
-    public class WacomSignForm : Form, ISignForm
+    public partial class WacomSignForm : Form, ISignForm
     {
         private const int CpNoCloseButton = 0x200;
         private const int CpTopmostWindow = 8;

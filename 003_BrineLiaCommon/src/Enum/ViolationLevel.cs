@@ -1,13 +1,14 @@
 namespace BrineLia.Common.Enum
 {
     /// <summary>
-    /// Ordered by severity from Unspecified (0) up to Error.
+    /// Ordered by severity from Unspecified (0) up to Alarm.
     /// </summary>
     public enum ViolationLevel
     {
         Unspecified,
         Message,
         Warning,
-        Error
+        Error,
+        Alarm
     }
 }

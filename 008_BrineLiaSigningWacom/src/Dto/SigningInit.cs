@@ -73,13 +73,13 @@ namespace BrineLia.Signing.Wacom.Dto
     public class PadSignatureField
     {
         /// <summary>
-        /// X coordinate
+        /// Left coordinate
         /// </summary>
-        public int X { get; set; }
+        public int Left { get; set; }
         /// <summary>
-        /// Y coordinate
+        /// Top coordinate
         /// </summary>
-        public int Y { get; set; }
+        public int Top { get; set; }
         /// <summary>
         /// Width of the signature field
         /// </summary>
@@ -88,22 +88,5 @@ namespace BrineLia.Signing.Wacom.Dto
         /// Height of the signature field
         /// </summary>
         public int Height { get; set; }
-    }
-
-    /// <summary>
-    /// To realize some operations on payment pads one has to press buttons on the pad. 
-    /// Buttons have predefined IDs and it's possible to define their custom names. 
-    /// For example, to realize a cancelation operation, there should be a button with ID equal to "A1", 
-    /// or to validate the operation a button with ID "A2" should be created.
-    /// </summary>
-    [Serializable]
-    public class Button
-    {
-        /// <summary>
-        /// The shown fields give no button ID field, so Name and Value have to carry the predefined
-        /// ID, such as A1 or A2, that the pad handler checks.
-        /// </summary>
-        public string Name { get; set; }
-        public string Value { get; set; }
     }
 }

@@ -14,5 +14,9 @@ namespace BrineLia.Signing.Helper
         NidExternalPen = 0x00000008,
         NidMultiInput = 0x00000040,
         NidReady = 0x00000080,
+        /// <summary>
+        /// Any touch or pen digitizer.
+        /// </summary>
+        TOUCH_ENABLED = NidIntegratedTouch | NidExternalTouch | NidIntegratedPen | NidExternalPen,
     }
 }
