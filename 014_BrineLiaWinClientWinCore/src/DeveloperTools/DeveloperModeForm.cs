@@ -24,7 +24,7 @@ namespace BrineLia.WinClient.WinCore.DeveloperTools
         private readonly BindingList<WorkflowEventParamsViewModel> _events = new BindingList<WorkflowEventParamsViewModel>();
         private readonly Timer _refreshTimer = new Timer { Interval = 500 };
 
-        public DeveloperModeForm(IContainer container)
+        public DeveloperModeForm(Autofac.IContainer container)
         {
             _workflowManager = container.Resolve<IWorkflowManager>();
             Text = "DranoTia WinClient - developer mode";
