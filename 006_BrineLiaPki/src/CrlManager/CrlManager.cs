@@ -56,12 +56,20 @@ namespace BrineLia.Pki.CrlManager
         }
 
         /// <summary>
-        /// The timer runs with AutoReset off and is restarted only after UpdateCrls returns, so
-        /// refreshes never overlap and each period counts from the end of the previous refresh.
+        /// The timer runs with AutoReset off and is restarted only after UpdateCrls ends, so
+        /// refreshes never overlap and each period counts from the end of the previous refresh. A
+        /// refresh that throws is logged and the timer is restarted all the same.
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            UpdateCrls();
+            try
+            {
+                UpdateCrls();
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Updating the CRL cache failed", ex);
+            }
             _crlRefreshTimer.Start();
         }
 
@@ -368,8 +376,8 @@ namespace BrineLia.Pki.CrlManager
                     result.Data = crlData;
                 }
 
-                //filename from url
-                var pair = _mapCrlFiles.FirstOrDefault(pair2 => cdpUrl.EndsWith(pair2.Key));
+                //filename from url: the last segment of the url, so "ca.crl" does not match ".../subca.crl"
+                var pair = _mapCrlFiles.FirstOrDefault(pair2 => cdpUrl.EndsWith("/" + pair2.Key));
 
                 // A filename match runs even after a URL match and replaces its data. If neither
                 // matches, Data stays null and there is no violation, which GetCrl treats as a

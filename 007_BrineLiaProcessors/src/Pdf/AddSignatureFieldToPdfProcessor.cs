@@ -1,8 +1,8 @@
-using BrineLia.Common.Constants;
+using BrineLia.Common.Const;
 using BrineLia.Common.Enum;
 using BrineLia.Common.ExtendedResult;
 using BrineLia.Common.Helper;
-using BrineLia.Common.Helper.Extensions;
+using BrineLia.Common.Extensions;
 using BrineLia.Pdf;
 using BrineLia.Pdf.Helper;
 using BrineLia.Pdf.Structure;

@@ -1,6 +1,6 @@
 using BrineLia.Common.ExtendedResult;
 using BrineLia.Common.Helper;
-using BrineLia.Common.Helper.Extensions;
+using BrineLia.Common.Extensions;
 using BrineLia.Processors.Attributes;
 using BrineLia.Processors.Exceptions;
 using BrineLia.Signing.Wacom;

@@ -81,7 +81,7 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
                     documentPages.Add(createdPage.Data);
                 }
 
-                // Fields is absent from the JSON when the PDF has no form fields.
+                // The bridge always sends Fields; it is empty when the PDF has no form fields.
                 if (documentInfo.Fields != null)
                 {
                     for (int i = 0; i < documentInfo.Fields.Count; i++)

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using BrineLia.Pki;
+using BrineLia.Pki.CrlManager;
+using Xunit;
+
+namespace DranoTia.Tests.Pki
+{
+    /// <summary>
+    /// The signing certificate's CDP is http://127.0.0.1:18099/testca.crl, served here by an
+    /// HttpListener on loopback.
+    /// </summary>
+    public class CrlManagerTests : IDisposable
+    {
+        private const string CdpBase = "http://127.0.0.1:18099/";
+        private const string Mapping = "CrlToCdp.xml";
+        private static readonly byte[] FreshCrl = PkiHelperTests.Read("testca.crl");
+        private static readonly byte[] OtherCrl = PkiHelperTests.Read("revoked.crl");
+
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly ConcurrentDictionary<string, byte[]> _served = new ConcurrentDictionary<string, byte[]>();
+        private readonly ConcurrentDictionary<string, int> _hits = new ConcurrentDictionary<string, int>();
+        private readonly string _store = NewFolder();
+        private readonly string _defaults = NewFolder();
+        private readonly System.Security.Cryptography.X509Certificates.X509Certificate2 _certificate =
+            PkiHelper.InitSignCertificateForCrl(PkiHelperTests.Read("sign.pfx"), "test1234").Data;
+
+        public CrlManagerTests()
+        {
+            _listener.Prefixes.Add(CdpBase);
+            _listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+            WriteMapping(_defaults, "testca.crl");
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
+            Directory.Delete(_store, true);
+            Directory.Delete(_defaults, true);
+        }
+
+        [Fact]
+        public void WithCaching_StartFillsTheCache_AndGetCrlServesItWithoutDownloading()
+        {
+            _served["/testca.crl"] = FreshCrl;
+            var manager = new CrlManager(true, 3600, _store, Mapping, _defaults);
+
+            Assert.False(manager.Start().HasViolations);
+            var result = manager.GetCrl(_certificate);
+
+            Assert.Equal(FreshCrl, result.Data);
+            Assert.Equal(FreshCrl, File.ReadAllBytes(Path.Combine(_store, "testca.crl")));
+            Assert.Equal(1, _hits["/testca.crl"]);
+        }
+
+        [Fact]
+        public void WithCaching_AnErrorPageKeepsTheStaleDefaultCopy()
+        {
+            File.WriteAllBytes(Path.Combine(_defaults, "testca.crl"), OtherCrl);
+            _served["/testca.crl"] = Encoding.ASCII.GetBytes("<html>Service unavailable</html>");
+            var manager = new CrlManager(true, 3600, _store, Mapping, _defaults);
+            manager.Start();
+
+            Assert.Equal(OtherCrl, manager.GetCrl(_certificate).Data);
+        }
+
+        [Fact]
+        public void WithCaching_ACachedCrlWhoseNameEndsTheCdpNameIsNotTakenForIt()
+        {
+            WriteMapping(_defaults, "ca.crl");
+            _served["/ca.crl"] = OtherCrl;
+            _served["/testca.crl"] = FreshCrl;
+            var manager = new CrlManager(true, 3600, _store, Mapping, _defaults);
+            manager.Start();
+
+            Assert.Equal(FreshCrl, manager.GetCrl(_certificate).Data);
+        }
+
+        [Fact]
+        public void WithCaching_RefreshGoesOnAfterARefreshThatFailed()
+        {
+            _served["/testca.crl"] = OtherCrl;
+            var manager = new CrlManager(true, 1, _store, Mapping, _defaults);
+            manager.Start();
+            File.WriteAllText(Path.Combine(_store, Mapping), "<CrlList><Crl fileName=\"testca.crl\"><Cdp/></Crl></CrlList>");
+            Thread.Sleep(1500);
+            WriteMapping(_store, "testca.crl");
+            _served["/testca.crl"] = FreshCrl;
+
+            var deadline = DateTime.Now.AddSeconds(5);
+            while (DateTime.Now < deadline && !FreshCrl.SequenceEqual(manager.GetCrl(_certificate).Data ?? new byte[0]))
+                Thread.Sleep(100);
+            Assert.Equal(FreshCrl, manager.GetCrl(_certificate).Data);
+        }
+
+        [Fact]
+        public void WithoutCaching_DownloadsOnEachCall_AndFailsWhenTheCdpFails()
+        {
+            _served["/testca.crl"] = FreshCrl;
+            var manager = new CrlManager(false, 3600, _store, Mapping, _defaults);
+
+            Assert.Equal(FreshCrl, manager.GetCrl(_certificate).Data);
+            _served.Clear();
+            var failed = manager.GetCrl(_certificate);
+
+            Assert.Contains("Crl not obtained from: " + CdpBase + "testca.crl", failed.GetViolations());
+            Assert.Equal(2, _hits["/testca.crl"]);
+        }
+
+        private static string NewFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "crl-" + Guid.NewGuid())).FullName;
+        }
+
+        private static void WriteMapping(string folder, string fileName)
+        {
+            File.WriteAllText(Path.Combine(folder, Mapping),
+                "<CrlList><Crl fileName=\"" + fileName + "\"><Cdp url=\"" + CdpBase + fileName + "\"/></Crl></CrlList>");
+        }
+
+        private void Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = _listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                var path = context.Request.Url.AbsolutePath;
+                _hits.AddOrUpdate(path, 1, (k, n) => n + 1);
+                byte[] body;
+                context.Response.StatusCode = _served.TryGetValue(path, out body) ? 200 : 404;
+                if (body != null)
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+        }
+    }
+}
