@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using BrineLia.Encryption;
 using BrineLia.Encryption.Services;
 using BrineLia.Storage;
@@ -50,7 +51,9 @@ namespace DranoTia.Tests.Core
             Assert.Equal("first", store.LoadObject("a").Data.Name);
             Assert.Equal(new[] { "first", "second" }, store.LoadAll().Data.Select(i => i.Name).OrderBy(n => n));
 
+            // The deletion runs in the background.
             Assert.False(store.DeleteObject("a").HasViolations);
+            SpinWait.SpinUntil(() => !File.Exists(Path.Combine(_folder, "a")) && !File.Exists(Path.Combine(_folder, "a" + secure.CryptoMetadataFileSuffix)), 5000);
             Assert.Equal(new[] { "second" }, store.LoadAll().Data.Select(i => i.Name));
             Assert.True(store.LoadObject("a").HasViolations);
         }
