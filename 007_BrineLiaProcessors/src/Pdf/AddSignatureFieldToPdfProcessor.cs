@@ -8,7 +8,6 @@ using BrineLia.Pdf.Helper;
 using BrineLia.Pdf.Structure;
 using BrineLia.Pdf.Structure.Apperance;
 using BrineLia.Pdf.Structure.Fields;
-using BrineLia.Pdf.Structure.Request;
 using BrineLia.Pki;
 using BrineLia.Pki.CrlManager;
 using BrineLia.Processors.Attributes;
