@@ -169,11 +169,11 @@ namespace BrineLia.WinClient.Infrastructure.Dorraren
             // profile. The reply is "ok" once the event has been handed over, not once the
             // workflow has finished.
             workflowManager.HandleEvent(new WorkflowEventParams(
-                correlationId: correlationId,
-                event_: "_init",
-                initParameters: true,
-                profileName: profile,
-                initialState: "Start",
+                entityId: correlationId,
+                eventId: "_init",
+                startNewFlow: true,
+                initWorkflowId: profile,
+                initState: "Start",
                 parameters: parameters));
 
             return result;
@@ -214,8 +214,8 @@ namespace BrineLia.WinClient.Infrastructure.Dorraren
             // Advances an existing workflow by the named event; unlike startSigning, no profile or
             // initial state is passed.
             workflowManager.HandleEvent(new WorkflowEventParams(
-                correlationId: correlationId,
-                event_: evnt)
+                entityId: correlationId,
+                eventId: evnt)
             {
                 Parameters = parameters
             });

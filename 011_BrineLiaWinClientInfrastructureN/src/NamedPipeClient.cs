@@ -12,21 +12,7 @@ namespace BrineLia.WinClient.Infrastructure.NamedPipe
         public NamedPipeClient(string address)
         {
 
-            #region NamedPipeBinding
-            var binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
-            {
-                // Set Message size
-                MaxBufferSize = int.MaxValue,
-                MaxReceivedMessageSize = 2147483647,
-
-                // Setting TimeSpans
-                OpenTimeout = new TimeSpan(0, 60, 0),
-                CloseTimeout = new TimeSpan(0, 60, 0),
-                SendTimeout = new TimeSpan(0, 60, 0),
-                ReceiveTimeout = new TimeSpan(0, 60, 0)
-            };
-
-            #endregion
+            var binding = BindingHelper.CreateBinding(address);
 
             var endpointAddress = new EndpointAddress(address);
             

@@ -1,0 +1,7 @@
+namespace BrineLia.WinClient.Infrastructure.ProcessPolling
+{
+    public interface IProcessPollingService
+    {
+        void StartServiceThread();
+    }
+}

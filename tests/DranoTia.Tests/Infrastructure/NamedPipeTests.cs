@@ -1,0 +1,33 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using BrineLia.WinClient.Infrastructure.NamedPipe;
+using Xunit;
+
+namespace DranoTia.Tests.Infrastructure
+{
+    public class NamedPipeTests
+    {
+        private class EchoCommandHandler : IProcessCommandHandler
+        {
+            public Task<string> ProcessCommand(string command) => Task.FromResult("reply:" + command);
+        }
+
+        [Fact]
+        public void CarriesALargeCommandAndReplyOverLoopbackTcp()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var address = $"net.tcp://127.0.0.1:{port}/DranoTiaPipe";
+            new NamedPipeServer(new NamedPipeService(new EchoCommandHandler()), address);
+
+            var command = "{\"CommandName\":\"HandleEvent\",\"DocumentBase\":\"" + new string('A', 400000) + "\"}";
+            // A refused message leaves the client waiting for its 60-min timeout, so the wait is bounded here.
+            var reply = Task.Run(() => new NamedPipeClient(address).ProcessCommand(command));
+            Assert.True(reply.Wait(30000));
+            Assert.Equal("reply:" + command, reply.Result);
+        }
+    }
+}
