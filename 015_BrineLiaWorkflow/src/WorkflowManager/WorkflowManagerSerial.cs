@@ -315,12 +315,13 @@ namespace BrineLia.Workflow.WorkflowManager
 				finally
 				{
 					_workflowEventsQueue.Remove(workflowEvent);
-					// The loop blocks only when the queue is empty. A Set made while an event was
-					// being processed is kept by the AutoResetEvent, so the next WaitOne returns
-					// at once and the newly queued item is not missed.
-					if (!_workflowEventsQueue.Any())
-						_newEventToHandle.WaitOne();
 				}
+				// The loop blocks only when the queue is empty. A Set made while an event was
+				// being processed is kept by the AutoResetEvent, so the next WaitOne returns
+				// at once and the newly queued item is not missed. The wait is outside the
+				// finally block, where a thread cannot be aborted (AppDomain unload hangs).
+				if (!_workflowEventsQueue.Any())
+					_newEventToHandle.WaitOne();
 			}
 		}
 

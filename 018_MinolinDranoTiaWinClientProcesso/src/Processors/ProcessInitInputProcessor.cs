@@ -125,12 +125,9 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors
                 SignatureField signatureField;
                 if (preparedTextBlock != null)
                 {
-                    // The existing corners are added together, so with LLX 100 and URX 250 the new
-                    // upper x is 350.
                     signatureField = new SignatureField(name: preparedTextBlock.Name, page: preparedTextBlock.Page,
                         position: new Box(preparedTextBlock.Position.LLX, preparedTextBlock.Position.LLY,
-                            preparedTextBlock.Position.LLX + preparedTextBlock.Position.URX,
-                            preparedTextBlock.Position.LLY + preparedTextBlock.Position.URY), isSigned: false, signer: "test");
+                            preparedTextBlock.Position.URX, preparedTextBlock.Position.URY), isSigned: false, signer: "test");
                 }
                 else
                 {
