@@ -32,7 +32,7 @@ namespace BrineLia.Auth.Jwt
                 string msgType
                 , string signerRole
                 , IDictionary<string, object> payload
-                , ECDsaCng key)
+                , EcdsaKey key)
         {
             string kid = EccHelper.KeyToId(key);
             IDictionary<string,object> xy = EccHelper.KeyToXy(key);

@@ -17,7 +17,7 @@ namespace BrineLia.Auth.Jwt
                 WorkflowManager.WorkflowEvent unsignedWorkflowEvent
                 , string msgType
                 , string signerRole
-                , ECDsaCng key)
+                , EcdsaKey key)
         {
             Originators = new List<WorkflowManager.WorkflowEventOriginator>();
             _workflowEvent = unsignedWorkflowEvent;
@@ -64,7 +64,7 @@ namespace BrineLia.Auth.Jwt
             var entityId = (string)serializedParams["EntityId"];
             var eventId = (string)serializedParams["EventId"];
             string workflowManagerId = null;
-            if (serializedParams.ContainsKey("WorkflowManagerId"))
+            if (serializedWorkflowEvent.ContainsKey("WorkflowManagerId"))
             {
                 workflowManagerId = serializedWorkflowEvent["WorkflowManagerId"] as string;
             }
@@ -86,7 +86,7 @@ namespace BrineLia.Auth.Jwt
             }
 
             WorkflowEvent onFailureTransition = null;
-            if (serializedParams.ContainsKey("OnFailureTransition"))
+            if (serializedWorkflowEvent.ContainsKey("OnFailureTransition"))
             {
                 var serializedOnFailureTransition = (Dictionary<string, object>)serializedWorkflowEvent["OnFailureTransition"];
                 if (serializedOnFailureTransition != null)

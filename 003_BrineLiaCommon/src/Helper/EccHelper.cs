@@ -6,10 +6,10 @@ using System.Security.Cryptography;
 namespace BrineLia.Common.Helper
 {
     /// <summary>
-    /// export CngKey blobs in either uncompressed standard or MS formats
-    /// and import CngKeys from MS private or public blobs
+    /// export EcdsaKey (the CNG stand-in) blobs in either uncompressed standard or MS formats
+    /// and import EcdsaKeys from MS private or public blobs
     /// 
-    /// note: CngKey.Export(CngKeyBlobFormat.EccPublicBlob) returns a byte[] in MS format with a prefix of
+    /// note: the public blob is CngKey.Export(CngKeyBlobFormat.EccPublicBlob)'s MS format with a prefix of
     ///       Magic = BCRYPT_ECDSA_PUBLIC_P256_MAGIC (0x31534345)
     ///       cbKey = 0x00000020 (always 32)
     ///       and then the contatenation of the curve parameters X and Y
@@ -22,6 +22,7 @@ namespace BrineLia.Common.Helper
     {
         private static readonly byte[] IdVersion           = { 0x00 };
         private static readonly byte[] MsPrefix            = { 0x45, 0x43, 0x53, 0x31, 0x20, 0, 0, 0 };   // BCRYPT_ECDSA_PUBLIC_P256_MAGIC + 0x20
+        private static readonly byte[] MsPrivatePrefix     = { 0x45, 0x43, 0x53, 0x32, 0x20, 0, 0, 0 };   // BCRYPT_ECDSA_PRIVATE_P256_MAGIC + 0x20, then X, Y and D
 
         /// <summary>
         /// Base58Check encoded RIPEMD160(SHA256(pub)) with a version prefix
@@ -36,7 +37,7 @@ namespace BrineLia.Common.Helper
             return Base58ConvertHelper.EncodeWithCheckSum(ArrayHelper.ConcatArrays(IdVersion, ripemd160));
         }
 
-        public static Dictionary<string, object> KeyToXy(ECDsaCng key)
+        public static Dictionary<string, object> KeyToXy(EcdsaKey key)
         {
             var uncompressed = ExportPublicStandardUncompressed(key);
             return new Dictionary<string, object> {
@@ -50,27 +51,35 @@ namespace BrineLia.Common.Helper
             return UncompressedToId(PublicBlob2Uncompressed(pubBlob));
         }
 
-        public static string KeyToId(ECDsaCng key)
+        public static string KeyToId(EcdsaKey key)
         {
             return PublicBlobToId(ExportPublicBlob(key));
         }
 
 
-        public static ECDsaCng ImportEmpemeralPrivateBlob(byte[] privateBlob)
+        public static EcdsaKey ImportEmpemeralPrivateBlob(byte[] privateBlob)
         {
-            return new ECDsaCng(CngKey.Import(privateBlob, CngKeyBlobFormat.EccPrivateBlob));
+            if (privateBlob.Length != 104 || !ArrayHelper.EqualContent(privateBlob.SubArray(0, 8), MsPrivatePrefix))
+            {
+                throw new CryptographicException("unexpected private blob");
+            }
+            return new EcdsaKey(privateBlob.SubArray(8, 32), privateBlob.SubArray(40, 32), privateBlob.SubArray(72, 32));
         }
 
-        public static ECDsaCng ImportEmpemeralPublicBlob(byte[] publicBlob)
+        public static EcdsaKey ImportEmpemeralPublicBlob(byte[] publicBlob)
         {
-            return new ECDsaCng(CngKey.Import(publicBlob, CngKeyBlobFormat.EccPublicBlob));
+            if (publicBlob.Length != 72 || !ArrayHelper.EqualContent(publicBlob.SubArray(0, 8), MsPrefix))
+            {
+                throw new CryptographicException("unexpected public blob");
+            }
+            return new EcdsaKey(publicBlob.SubArray(8, 32), publicBlob.SubArray(40, 32));
         }
 
-        public static ECDsaCng ImportEmpemeralPublicXy(Dictionary<string, object> jwk)
+        public static EcdsaKey ImportEmpemeralPublicXy(Dictionary<string, object> jwk)
         {
             return ImportEmpemeralPublicXy((string)jwk["x"], (string)jwk["y"]);
         }
-        public static ECDsaCng ImportEmpemeralPublicXy(string x, string y)
+        public static EcdsaKey ImportEmpemeralPublicXy(string x, string y)
         {
             var publicUncompressed = ArrayHelper.ConcatArrays(new byte[] { 4 },
                 Convert.FromBase64String(x),
@@ -78,7 +87,7 @@ namespace BrineLia.Common.Helper
             return ImportEmpemeralPublicUncompressed(publicUncompressed);
         }
 
-        public static ECDsaCng ImportEmpemeralPublicUncompressed(byte[] publicUncompressed)
+        public static EcdsaKey ImportEmpemeralPublicUncompressed(byte[] publicUncompressed)
         {
             return ImportEmpemeralPublicBlob(
                 ArrayHelper.ConcatArrays(MsPrefix, 
@@ -87,16 +96,10 @@ namespace BrineLia.Common.Helper
 
         ///<summary>
         ///Generate an ephemeral key pair using P256 elliptic curve cryptography.
-        ///https://docs.microsoft.com/en-us/windows/desktop/SecCNG/cng-key-storage-providers
-        ///MS_KEY_STORAGE_PROVIDER implementes NIST P-curves
-        ///https://github.com/dotnet/corefx/blob/master/src/Common/src/Interop/Windows/NCrypt/Interop.NCryptConstants.cs
-        ///https://referencesource.microsoft.com/#System.Security/System/Security/Cryptography/Cng.cs,09e3224e49d91a02
         ///</summary>
-        public static ECDsaCng GenerateEphemeralKey()
+        public static EcdsaKey GenerateEphemeralKey()
         {
-            var parameters = new CngKeyCreationParameters();
-            parameters.ExportPolicy = CngExportPolicies.AllowPlaintextExport;
-            return new ECDsaCng(CngKey.Create(CngAlgorithm.ECDsaP256, null, parameters));
+            return new EcdsaKey();
         }
 
         public static ECDsaCng GenerateNamedKey(string name, bool exportable)
@@ -142,19 +145,19 @@ namespace BrineLia.Common.Helper
             return ArrayHelper.ConcatArrays(af, publicBlob.SubArray(8));
         }
 
-        public static byte[] ExportPublicStandardUncompressed(ECDsaCng key)
+        public static byte[] ExportPublicStandardUncompressed(EcdsaKey key)
         {
             return PublicBlob2Uncompressed(ExportPublicBlob(key));
         }
 
-        public static byte[] ExportPublicBlob(ECDsaCng key)
+        public static byte[] ExportPublicBlob(EcdsaKey key)
         {
-            return key.Key.Export(CngKeyBlobFormat.EccPublicBlob);
+            return ArrayHelper.ConcatArrays(MsPrefix, key.X, key.Y);
         }
 
-        public static byte[] ExportPrivateBlob(ECDsaCng key)
+        public static byte[] ExportPrivateBlob(EcdsaKey key)
         {
-            return key.Key.Export(CngKeyBlobFormat.EccPrivateBlob);
+            return ArrayHelper.ConcatArrays(MsPrivatePrefix, key.X, key.Y, key.D);
         }
 
     }

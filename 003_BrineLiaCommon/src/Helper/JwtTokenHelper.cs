@@ -51,7 +51,7 @@ namespace BrineLia.Common.Helper
             return obj.ContainsKey("protected") && obj.ContainsKey("payload") && obj.ContainsKey("signature");
         }
 
-        public static IDictionary<string, object> Sign(string msgType, string signerRole, IDictionary<string,object> payload, ECDsaCng key)
+        public static IDictionary<string, object> Sign(string msgType, string signerRole, IDictionary<string,object> payload, EcdsaKey key)
         {
             var kid = EccHelper.KeyToId(key);
             var pubxy = EccHelper.KeyToXy(key);

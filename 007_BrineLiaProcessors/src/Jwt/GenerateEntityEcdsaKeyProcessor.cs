@@ -29,7 +29,7 @@ namespace BrineLia.Processors.Jwt
         {
             var result = new Result();
 
-            ECDsaCng key = EccHelper.GenerateEphemeralKey();
+            EcdsaKey key = EccHelper.GenerateEphemeralKey();
             string jwkThumbprint = EccHelper.KeyToId(key);
             byte[] keyBytes = EccHelper.ExportPrivateBlob(key);
             string keyBase64 = Convert.ToBase64String(keyBytes);
