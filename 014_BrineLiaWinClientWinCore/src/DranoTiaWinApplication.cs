@@ -32,6 +32,7 @@ namespace BrineLia.WinClient.WinCore
         private static IDranoTiaWinForm _dranoTiaWinForm;
 
         private static bool _workflowErrorOccured;
+        private static FileStream _instanceLock;
 
         /// <summary>
         /// On first run writes the config; on a version change empties the entity and timeout dirs,
@@ -205,6 +206,22 @@ namespace BrineLia.WinClient.WinCore
                                             Environment.UserDomainName,
                                             Environment.UserName,
                                             applicationId);
+
+            // Under Mono a named mutex is local to its process: there a lock on a file named after
+            // it stands in, held while the process runs.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                _instanceLock = new FileStream(Path.Combine(Path.GetTempPath(), mutextId.Replace('\\', '_') + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                try
+                {
+                    _instanceLock.Lock(0, 1);
+                    return true;
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+            }
 
             // The Mutex is not stored; ownership lasts only while the object stays alive.
             return new Mutex(true, mutextId).WaitOne(TimeSpan.Zero, true);
