@@ -156,7 +156,13 @@ namespace Minolin.DranoTia.WinClient.Business.Handlers
             // request. It exists before the workflow starts, so a fast notification finds it.
             _handleEventCommandCompletionSource = new TaskCompletionSource<SignDocumentResult>();
 
-            _workflowManager.HandleEvent(eventParams);
+            // A request the workflow manager refuses (no entity id, say) starts no workflow, so
+            // no notification will come: it gets the error reply at once.
+            var handleEventResult = _workflowManager.HandleEvent(eventParams);
+            if (handleEventResult.HasViolations)
+            {
+                _handleEventCommandCompletionSource.SetResult(new SignDocumentResult { SignState = SignState.Error, Message = handleEventResult.GetViolations(), Exception = "", Document = "" });
+            }
 
             var res = await _handleEventCommandCompletionSource.Task.ConfigureAwait(false);
             return JsonConvertHelper.ConvertToJson(res);

@@ -23,7 +23,7 @@ namespace DranoTia.Tests.Client
         private ClientHost _remote;
 
         public string PipeAddress { get; private set; }
-        public string LogFile => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "DranoTia.log");
+        public string LogFile { get; private set; }
 
         public static ClientHost Start(IDictionary<string, string> settings = null)
         {
@@ -39,6 +39,9 @@ namespace DranoTia.Tests.Client
             {
                 add.SetAttributeValue("value", all[(string)add.Attribute("key")]);
             }
+            // Each client logs to a file of its own.
+            host.LogFile = Path.Combine(baseDirectory, "Logs", $"DranoTia-{port}.log");
+            config.Descendants("appender").Elements("file").Single().SetAttributeValue("value", host.LogFile);
             var configFile = Path.Combine(Path.GetTempPath(), "dranotia-client-" + Guid.NewGuid().ToString("N") + ".config");
             config.Save(configFile);
 
