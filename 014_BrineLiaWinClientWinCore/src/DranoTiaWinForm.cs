@@ -41,6 +41,11 @@ namespace BrineLia.WinClient.WinCore
         public void TrayNotify(int timeout, int iconNum, string tipTitle = "", string tipText = "")
         {
             _logger.InfoFormat("Tray: {0} {1}", tipTitle, tipText);
+            // After Exit the window is gone; a late notice has nowhere to go.
+            if (!IsHandleCreated)
+            {
+                return;
+            }
             BeginInvoke((Action)(() =>
             {
                 _notifyIcon.Icon = iconNum == 3 ? SystemIcons.Information : SystemIcons.Application;

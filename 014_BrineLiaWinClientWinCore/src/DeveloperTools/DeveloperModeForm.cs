@@ -22,7 +22,7 @@ namespace BrineLia.WinClient.WinCore.DeveloperTools
         private readonly BindingList<WfEntityViewModel> _entities = new BindingList<WfEntityViewModel>();
         private readonly BindingList<NotificationViewModel> _notifications = new BindingList<NotificationViewModel>();
         private readonly BindingList<WorkflowEventParamsViewModel> _events = new BindingList<WorkflowEventParamsViewModel>();
-        private readonly Timer _refreshTimer = new Timer { Interval = 500 };
+        private System.Threading.Timer _refreshTimer;
 
         public DeveloperModeForm(Autofac.IContainer container)
         {
@@ -46,13 +46,18 @@ namespace BrineLia.WinClient.WinCore.DeveloperTools
                 BeginInvoke((Action)(() => _notifications.Add(viewModel)));
             });
 
-            _refreshTimer.Tick += (sender, args) => Refresh(_workflowManager);
-            _refreshTimer.Start();
+            _refreshTimer = new System.Threading.Timer(state =>
+            {
+                if (IsHandleCreated)
+                {
+                    BeginInvoke((Action)(() => Refresh(_workflowManager)));
+                }
+            }, null, 500, 500);
         }
 
         public IList<WfEntityViewModel> Entities => _entities;
         public IList<NotificationViewModel> Notifications => _notifications;
-        public IList<WorkflowEventParamsViewModel> Events => _events;
+        public IList<WorkflowEventParamsViewModel> WorkflowEvents => _events;
 
         /// <summary>
         /// Adds entities that are new or have changed state; an entity that finished keeps its
@@ -102,8 +107,8 @@ namespace BrineLia.WinClient.WinCore.DeveloperTools
         private static TabPage CreatePage<T>(string title, BindingList<T> items, Func<T, IDictionary<string, object>> details)
         {
             var split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
-            var grid = new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, DataSource = items, SelectionMode = DataGridViewSelectionMode.FullRowSelect };
-            var detailGrid = new DataGridView { Dock = DockStyle.Fill, ReadOnly = true };
+            var grid = new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, DataSource = items, SelectionMode = DataGridViewSelectionMode.FullRowSelect };
+            var detailGrid = new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false };
             grid.SelectionChanged += (sender, args) =>
             {
                 var selected = grid.CurrentRow?.DataBoundItem is T item ? details(item) : null;
@@ -117,10 +122,10 @@ namespace BrineLia.WinClient.WinCore.DeveloperTools
             return page;
         }
 
-        protected override void OnFormClosed(FormClosedEventArgs e)
+        protected override void Dispose(bool disposing)
         {
-            _refreshTimer.Stop();
-            base.OnFormClosed(e);
+            _refreshTimer.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

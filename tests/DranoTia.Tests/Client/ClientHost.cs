@@ -25,7 +25,7 @@ namespace DranoTia.Tests.Client
         public string PipeAddress { get; private set; }
         public string LogFile { get; private set; }
 
-        public static ClientHost Start(IDictionary<string, string> settings = null)
+        public static ClientHost Start(IDictionary<string, string> settings = null, params string[] args)
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             listener.Start();
@@ -47,7 +47,7 @@ namespace DranoTia.Tests.Client
 
             host._domain = AppDomain.CreateDomain("DranoTiaClient" + port, null, new AppDomainSetup { ApplicationBase = baseDirectory, ConfigurationFile = configFile });
             host._remote = (ClientHost)host._domain.CreateInstanceAndUnwrap(typeof(ClientHost).Assembly.FullName, typeof(ClientHost).FullName);
-            host._mainThread = new Thread(() => host._remote.RunMain()) { IsBackground = true };
+            host._mainThread = new Thread(() => host._remote.RunMain(args)) { IsBackground = true };
             host._mainThread.SetApartmentState(ApartmentState.STA);
             host._logStart = File.Exists(host.LogFile) ? new FileInfo(host.LogFile).Length : 0;
             host._mainThread.Start();
@@ -56,7 +56,12 @@ namespace DranoTia.Tests.Client
             return host;
         }
 
-        public void RunMain() => Minolin.DranoTia.WinClient.Program.Main(new string[0]);
+        public void RunMain(string[] args) => Minolin.DranoTia.WinClient.Program.Main(args);
+
+        /// <summary>
+        /// An object of the test assembly made inside the client's domain.
+        /// </summary>
+        public T CreateInClient<T>() where T : MarshalByRefObject => (T)_domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
 
         public string Send(string command) => new NamedPipeClient(PipeAddress).ProcessCommand(command);
 

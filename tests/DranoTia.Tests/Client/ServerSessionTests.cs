@@ -30,6 +30,13 @@ namespace DranoTia.Tests.Client
         private readonly string _marker = "DranoTiaTest-" + Guid.NewGuid().ToString("N");
         private readonly string _penFile = Path.Combine(Path.GetTempPath(), "dranotia-pen-" + Guid.NewGuid().ToString("N") + ".txt");
         private readonly StringWriter _serverLog = new StringWriter();
+        private readonly TextWriter _serverWriter;
+
+        public ServerSessionTests()
+        {
+            // The synchronized writer locks itself, so reads take the same lock.
+            _serverWriter = TextWriter.Synchronized(_serverLog);
+        }
 
         private ClientHost StartClient(string serverUrl)
         {
@@ -57,7 +64,7 @@ namespace DranoTia.Tests.Client
 
         private string ServerLog
         {
-            get { lock (_serverLog) return _serverLog.ToString(); }
+            get { lock (_serverWriter) return _serverLog.ToString(); }
         }
 
         private static string FreePrefix()
@@ -73,7 +80,7 @@ namespace DranoTia.Tests.Client
         public void Session_syncs_sends_the_confirmed_signature_or_the_cancel_and_the_tray_follows_the_server()
         {
             var prefix = FreePrefix();
-            var server = new DranoTiaServer(Session, false, TextWriter.Synchronized(_serverLog));
+            var server = new DranoTiaServer(Session, false, _serverWriter);
             server.Start(prefix);
             var client = StartClient(prefix);
             Process first = null, second = null;
@@ -107,7 +114,7 @@ namespace DranoTia.Tests.Client
         public void An_event_signed_with_a_key_the_rules_do_not_grant_is_refused()
         {
             var prefix = FreePrefix();
-            var server = new DranoTiaServer(Session, true, TextWriter.Synchronized(_serverLog));
+            var server = new DranoTiaServer(Session, true, _serverWriter);
             server.Start(prefix);
             var client = StartClient(prefix);
             Process process = null;

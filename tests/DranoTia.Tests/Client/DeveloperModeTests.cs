@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using BrineLia.WinClient.WinCore.DeveloperTools;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace DranoTia.Tests.Client
+{
+    /// <summary>
+    /// Reads the developer mode window inside the client's domain.
+    /// </summary>
+    public class DeveloperWindowReader : MarshalByRefObject
+    {
+        public string[] Rows(string entityId)
+        {
+            var form = Application.OpenForms.OfType<DeveloperModeForm>().Single();
+            return (string[])form.Invoke((Func<string[]>)(() =>
+                form.Entities.Where(e => e.EntityId == entityId).Select(e => "entity " + e.WorkflowId + " " + e.ActualState)
+                    .Concat(form.Notifications.Where(n => n.EntityId == entityId).Select(n => "notification " + n.Name)).ToArray()));
+        }
+    }
+
+    public class DeveloperModeTests
+    {
+        [Fact]
+        public void Developer_window_shows_the_entity_and_the_notifications_of_a_signing_run()
+        {
+            var penFile = Path.Combine(Path.GetTempPath(), "dranotia-pen-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(penFile, "stroke 300,300 320,310 340,330\nwait 1500\ntap 114,448\n");
+            Environment.SetEnvironmentVariable("DRANOTIA_PEN_FILE", penFile);
+            using (var client = ClientHost.Start(null, "-dev"))
+            {
+                var entityId = Guid.NewGuid().ToString();
+                var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+                var reply = client.Send(new JObject
+                {
+                    ["CommandName"] = "HandleEvent",
+                    ["CommandParams"] = new JObject
+                    {
+                        ["EntityId"] = entityId,
+                        ["SignatureInfos"] = JArray.Parse(File.ReadAllText(Path.Combine(data, "signature-infos.json"))),
+                        ["PrivateKeyPassword"] = "test1234",
+                        ["EncryptionKey"] = "",
+                        ["EncryptionCertificate"] = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(data, "Pki", "enc.cer"))),
+                        ["SignatureCertificate"] = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(data, "Pki", "sign.pfx"))),
+                        ["DocumentBase"] = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(data, "form.pdf")))
+                    }
+                }.ToString());
+                Assert.Equal(1, (int)JObject.Parse(reply)["SignState"]);
+
+                var reader = client.CreateInClient<DeveloperWindowReader>();
+                string[] rows = null;
+                SpinWait.SpinUntil(() => (rows = reader.Rows(entityId)).Contains("entity IxnezoWinClient:LegacySignDocumentWorkflow Signing"), 10000);
+                Assert.Contains("entity IxnezoWinClient:LegacySignDocumentWorkflow Signing", rows);
+                Assert.Contains("notification SigningCanceled", rows);
+            }
+        }
+    }
+}
