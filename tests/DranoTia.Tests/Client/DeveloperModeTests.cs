@@ -35,21 +35,7 @@ namespace DranoTia.Tests.Client
             using (var client = ClientHost.Start(null, "-dev"))
             {
                 var entityId = Guid.NewGuid().ToString();
-                var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
-                var reply = client.Send(new JObject
-                {
-                    ["CommandName"] = "HandleEvent",
-                    ["CommandParams"] = new JObject
-                    {
-                        ["EntityId"] = entityId,
-                        ["SignatureInfos"] = JArray.Parse(File.ReadAllText(Path.Combine(data, "signature-infos.json"))),
-                        ["PrivateKeyPassword"] = "test1234",
-                        ["EncryptionKey"] = "",
-                        ["EncryptionCertificate"] = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(data, "Pki", "enc.cer"))),
-                        ["SignatureCertificate"] = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(data, "Pki", "sign.pfx"))),
-                        ["DocumentBase"] = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(data, "form.pdf")))
-                    }
-                }.ToString());
+                var reply = client.Send(LocalSigningTests.SignCommand(entityId));
                 Assert.Equal(1, (int)JObject.Parse(reply)["SignState"]);
 
                 var reader = client.CreateInClient<DeveloperWindowReader>();

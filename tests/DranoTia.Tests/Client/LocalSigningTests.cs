@@ -75,7 +75,7 @@ namespace DranoTia.Tests.Client
             return JObject.Parse(_fixture.Client.Send(SignCommand(entityId ?? Guid.NewGuid().ToString(), documentFile)));
         }
 
-        private static string SignCommand(string entityId, string documentFile)
+        internal static string SignCommand(string entityId, string documentFile = "form.pdf")
         {
             string Base64(params string[] path) => Convert.ToBase64String(File.ReadAllBytes(Path.Combine(new[] { SigningClient.Data }.Concat(path).ToArray())));
             return new JObject
