@@ -27,10 +27,7 @@ namespace DranoTia.Tests.Client
 
         public static ClientHost Start(IDictionary<string, string> settings = null, params string[] args)
         {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = Loopback.FreePort();
             var host = new ClientHost { PipeAddress = $"net.tcp://127.0.0.1:{port}/DranoTiaPipe" };
             var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
             var config = XDocument.Load(Path.Combine(baseDirectory, "Minolin.DranoTia.WinClient.exe.config"));

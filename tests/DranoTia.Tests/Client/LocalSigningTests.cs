@@ -58,10 +58,10 @@ namespace DranoTia.Tests.Client
     public class LocalSigningTests : IClassFixture<SigningClient>
     {
         // Forty samples in the signature field, then the pad's Confirm, Restart or Cancel button.
-        private const string Signature = "stroke " + "300,300 310,305 320,312 330,320 340,330 350,342 360,355 370,368 380,380 390,390 400,398 410,404 420,408 430,410 440,409 450,405 460,398 470,390 480,380 490,370\n"
+        internal const string Signature = "stroke " + "300,300 310,305 320,312 330,320 340,330 350,342 360,355 370,368 380,380 390,390 400,398 410,404 420,408 430,410 440,409 450,405 460,398 470,390 480,380 490,370\n"
             + "stroke 500,300 510,310 520,322 530,335 540,348 550,360 560,372 570,382 580,390 590,396 600,400 610,402 620,400 630,396 640,390 650,382 660,372 670,360 680,348 690,335\nwait 300\n";
-        private const string Confirm = "tap 114,298\n";
-        private const string Cancel = "tap 114,448\n";
+        internal const string Confirm = "tap 114,298\n";
+        internal const string Cancel = "tap 114,448\n";
         private readonly SigningClient _fixture;
 
         public LocalSigningTests(SigningClient fixture)

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using DranoTia.StandIn;
 using Xunit;
@@ -26,7 +24,6 @@ namespace DranoTia.Tests.Client
               {""After"":""WinClientSynced"",""Send"":""CaptureSignature"",""To"":""wc2"",""Params"":{""ServerWorkflowEntityId"":""d2""}},
               {""After"":""CancelSigningByWinClient"",""Send"":""Finish"",""To"":""wc2""}]}";
 
-        private const string Signature = "stroke 300,300 310,305 320,312 330,320 340,330 350,342 360,355 370,368 380,380 390,390 400,398 410,404 420,408 430,410 440,409 450,405 460,398 470,390 480,380 490,370 500,360 510,350\nwait 300\n";
         private readonly string _marker = "DranoTiaTest-" + Guid.NewGuid().ToString("N");
         private readonly string _penFile = Path.Combine(Path.GetTempPath(), "dranotia-pen-" + Guid.NewGuid().ToString("N") + ".txt");
         private readonly StringWriter _serverLog = new StringWriter();
@@ -67,33 +64,24 @@ namespace DranoTia.Tests.Client
             get { lock (_serverWriter) return _serverLog.ToString(); }
         }
 
-        private static string FreePrefix()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return "http://127.0.0.1:" + port + "/";
-        }
-
         [Fact]
         public void Session_syncs_sends_the_confirmed_signature_or_the_cancel_and_the_tray_follows_the_server()
         {
-            var prefix = FreePrefix();
+            var prefix = "http://127.0.0.1:" + Loopback.FreePort() + "/";
             var server = new DranoTiaServer(Session, false, _serverWriter);
             server.Start(prefix);
             var client = StartClient(prefix);
             Process first = null, second = null;
             try
             {
-                File.WriteAllText(_penFile, Signature + "tap 114,298\n");
+                File.WriteAllText(_penFile, LocalSigningTests.Signature + LocalSigningTests.Confirm);
                 first = StartTokenProcess("T1");
                 Assert.True(ServerLogged("HandleEvent ConfirmSignature to d1, verified kid"), ServerLog);
                 Assert.Contains("HandleEvent WinClientSynced to b1, verified kid", ServerLog);
                 Assert.Contains("\"Signature\":[{\"Index\":0", ServerLog);
                 Assert.True(client.WaitForLog("EntityId:wc1 finished"));
 
-                File.WriteAllText(_penFile, Signature + "tap 114,448\n");
+                File.WriteAllText(_penFile, LocalSigningTests.Signature + LocalSigningTests.Cancel);
                 second = StartTokenProcess("T2");
                 Assert.True(ServerLogged("HandleEvent CancelSigningByWinClient to d2, verified kid"), ServerLog);
 
@@ -113,14 +101,14 @@ namespace DranoTia.Tests.Client
         [Fact]
         public void An_event_signed_with_a_key_the_rules_do_not_grant_is_refused()
         {
-            var prefix = FreePrefix();
+            var prefix = "http://127.0.0.1:" + Loopback.FreePort() + "/";
             var server = new DranoTiaServer(Session, true, _serverWriter);
             server.Start(prefix);
             var client = StartClient(prefix);
             Process process = null;
             try
             {
-                File.WriteAllText(_penFile, Signature + "tap 114,298\n");
+                File.WriteAllText(_penFile, LocalSigningTests.Signature + LocalSigningTests.Confirm);
                 process = StartTokenProcess("T1");
                 Assert.True(ServerLogged("-> HandleEvent CaptureSignature to wc1"), ServerLog);
 

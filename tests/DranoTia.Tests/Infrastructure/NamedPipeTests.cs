@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using BrineLia.WinClient.Infrastructure.NamedPipe;
 using Xunit;
@@ -16,11 +14,7 @@ namespace DranoTia.Tests.Infrastructure
         [Fact]
         public void CarriesALargeCommandAndReplyOverLoopbackTcp()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var address = $"net.tcp://127.0.0.1:{port}/DranoTiaPipe";
+            var address = $"net.tcp://127.0.0.1:{Loopback.FreePort()}/DranoTiaPipe";
             new NamedPipeServer(new NamedPipeService(new EchoCommandHandler()), address);
 
             var command = "{\"CommandName\":\"HandleEvent\",\"DocumentBase\":\"" + new string('A', 400000) + "\"}";

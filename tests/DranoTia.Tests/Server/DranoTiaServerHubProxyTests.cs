@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Web.Script.Serialization;
 using BrineLia.Auth.Jwt;
@@ -28,10 +26,7 @@ namespace DranoTia.Tests.Server
         [Fact]
         public void Proxy_registers_gets_store_data_and_exchanges_signed_events_over_long_polling()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var prefix = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-            listener.Stop();
+            var prefix = "http://127.0.0.1:" + Loopback.FreePort() + "/";
             var log = new StringWriter();
             using (var server = new DranoTiaServer(Session, false, log))
             {
