@@ -50,24 +50,23 @@ namespace BrineLia.WinClient.WinCore.DeveloperTools
             {
                 if (IsHandleCreated)
                 {
-                    BeginInvoke((Action)(() => Refresh(_workflowManager)));
+                    BeginInvoke((Action)RefreshView);
                 }
             }, null, 500, 500);
         }
 
         public IList<WfEntityViewModel> Entities => _entities;
         public IList<NotificationViewModel> Notifications => _notifications;
-        public IList<WorkflowEventParamsViewModel> WorkflowEvents => _events;
 
         /// <summary>
         /// Adds entities that are new or have changed state; an entity that finished keeps its
         /// last row.
         /// </summary>
-        private void Refresh(IWorkflowManager workflowManager)
+        private void RefreshView()
         {
             var entityMapper = new WfEntityViewModelMapper();
             var comparer = new WfEntityViewModelComparer();
-            foreach (var entity in workflowManager.WfEntityRepository.LoadAll().Data ?? new List<BrineLia.Workflow.WfEntity>())
+            foreach (var entity in _workflowManager.WfEntityRepository.LoadAll().Data ?? new List<BrineLia.Workflow.WfEntity>())
             {
                 var viewModel = entityMapper.MapTo(entity);
                 var existing = _entities.FirstOrDefault(e => e.EntityId == viewModel.EntityId);
@@ -75,7 +74,7 @@ namespace BrineLia.WinClient.WinCore.DeveloperTools
                 {
                     continue;
                 }
-                viewModel.Transitions = workflowManager.WorkflowConfiguration.AllWorkflows
+                viewModel.Transitions = _workflowManager.WorkflowConfiguration.AllWorkflows
                     .Where(w => w.WorkflowId == viewModel.WorkflowId)
                     .SelectMany(w => w.AllTransitions)
                     .Where(t => t.StartState == viewModel.ActualState)
@@ -93,7 +92,7 @@ namespace BrineLia.WinClient.WinCore.DeveloperTools
 
             var eventMapper = new WorkflowEventParamsViewModelMapper();
             var eventComparer = new BaseViewModelComparer();
-            var queue = (workflowManager as WorkflowManagerSerial)?.WorkflowEventsQueue.ToArray() ?? new WorkflowEvent[0];
+            var queue = (_workflowManager as WorkflowManagerSerial)?.WorkflowEventsQueue.ToArray() ?? new WorkflowEvent[0];
             foreach (var workflowEvent in queue.Where(e => e?.Params != null))
             {
                 var viewModel = eventMapper.MapTo(workflowEvent.Params);
