@@ -184,7 +184,13 @@ namespace Minolin.DranoTia.WinClient.Business.Handlers
             // request. It exists before the workflow starts, so a fast notification finds it.
             _getDeviceReadyStateCompletionSource = new TaskCompletionSource<IDictionary<string, object>>();
 
-            _workflowManager.HandleEvent(eventParams);
+            // A refused request starts no workflow, so no notification will come: it gets at once
+            // the NotifyData that the workflow's Failure chain publishes, its first violation.
+            var handleEventResult = _workflowManager.HandleEvent(eventParams);
+            if (handleEventResult.HasViolations)
+            {
+                return handleEventResult.Violations[0].ToJson();
+            }
 
             var result = await _getDeviceReadyStateCompletionSource.Task.ConfigureAwait(false);
             // The workflow's NotifyData is already a JSON string and is returned as is.

@@ -100,6 +100,10 @@ namespace DranoTia.Tests.Client
             var reply = _fixture.Client.Send("{\"CommandName\":\"GetDeviceReadyState\",\"CommandParams\":{\"EntityId\":\"" + Guid.NewGuid() + "\"}}");
 
             Assert.True(string.IsNullOrEmpty(reply));
+
+            // A request the workflow manager refuses is answered at once with its violation.
+            var refused = JObject.Parse(_fixture.Client.Send("{\"CommandName\":\"GetDeviceReadyState\",\"CommandParams\":{\"EntityId\":\"\"}}"));
+            Assert.Contains("EntityId cannot be null or whitespace", (string)refused["Message"]);
         }
 
         [Fact]
