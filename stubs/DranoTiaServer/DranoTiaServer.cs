@@ -42,7 +42,10 @@ namespace DranoTia.StandIn
 
         public void Start(string prefix)
         {
-            if (!new Uri(prefix).IsLoopback) throw new ArgumentException("loopback prefixes only: " + prefix);
+            if (!new Uri(prefix).IsLoopback)
+            {
+                throw new ArgumentException("loopback prefixes only: " + prefix);
+            }
             _listener = new HttpListener();
             _listener.Prefixes.Add(prefix);
             _listener.Start();
@@ -54,8 +57,14 @@ namespace DranoTia.StandIn
                 while (_listener.IsListening)
                 {
                     HttpListenerContext context;
-                    try { context = _listener.GetContext(); }
-                    catch (Exception) { break; }
+                    try
+                    {
+                        context = _listener.GetContext();
+                    }
+                    catch (Exception)
+                    {
+                        break;
+                    }
                     new Thread(() => Serve(context)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
@@ -64,7 +73,13 @@ namespace DranoTia.StandIn
         public void Dispose()
         {
             _listener?.Close();
-            lock (_connections) foreach (var c in _connections.Values) c.Abort();
+            lock (_connections)
+            {
+                foreach (var c in _connections.Values)
+                {
+                    c.Abort();
+                }
+            }
         }
 
         #region SignalR 2 transport
@@ -81,7 +96,10 @@ namespace DranoTia.StandIn
                 {
                     case "negotiate":
                         token = Guid.NewGuid().ToString("N");
-                        lock (_connections) _connections[token] = new Connection();
+                        lock (_connections)
+                        {
+                            _connections[token] = new Connection();
+                        }
                         Reply(context, Js().Serialize(new Dictionary<string, object> {
                             { "Url", "/signalr" }, { "ConnectionToken", token }, { "ConnectionId", Guid.NewGuid().ToString() },
                             { "KeepAliveTimeout", 20.0 }, { "DisconnectTimeout", 30.0 }, { "ConnectionTimeout", 110.0 },
@@ -106,12 +124,19 @@ namespace DranoTia.StandIn
                         break;
                     case "send":
                         string body;
-                        using (var reader = new StreamReader(request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
+                        using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                        {
+                            body = reader.ReadToEnd();
+                        }
                         var data = body.Split('&').Select(p => p.Split(new[] { '=' }, 2)).First(p => p[0] == "data")[1];
                         Reply(context, Invoke(Find(token), request.QueryString["clientId"], WebUtility.UrlDecode(data)));
                         break;
                     case "abort":
-                        lock (_connections) { Find(token).Abort(); _connections.Remove(token ?? ""); }
+                        lock (_connections)
+                        {
+                            Find(token).Abort();
+                            _connections.Remove(token ?? "");
+                        }
                         Reply(context, "");
                         break;
                     default:
@@ -123,8 +148,17 @@ namespace DranoTia.StandIn
             catch (Exception ex)
             {
                 // Mostly the client going away; anything else is shown.
-                if (!(ex is HttpListenerException || ex is IOException || ex is ObjectDisposedException)) _log.WriteLine("   error in {0}: {1}", operation, ex.Message);
-                try { context.Response.Abort(); } catch (Exception) { }
+                if (!(ex is HttpListenerException || ex is IOException || ex is ObjectDisposedException))
+                {
+                    _log.WriteLine("   error in {0}: {1}", operation, ex.Message);
+                }
+                try
+                {
+                    context.Response.Abort();
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
@@ -133,7 +167,10 @@ namespace DranoTia.StandIn
             lock (_connections)
             {
                 // A token from before a restart gets a fresh connection instead of a refusal.
-                if (!_connections.TryGetValue(token ?? "", out var connection)) _connections[token ?? ""] = connection = new Connection();
+                if (!_connections.TryGetValue(token ?? "", out var connection))
+                {
+                    _connections[token ?? ""] = connection = new Connection();
+                }
                 return connection;
             }
         }
@@ -152,21 +189,22 @@ namespace DranoTia.StandIn
             context.Response.ContentType = "text/event-stream";
             context.Response.SendChunked = true;
             var stream = context.Response.OutputStream;
-            void Write(string data)
-            {
-                var bytes = Encoding.UTF8.GetBytes("data: " + data + "\n\n");
-                stream.Write(bytes, 0, bytes.Length);
-                stream.Flush();
-            }
             int cursor = int.TryParse(context.Request.QueryString["messageId"], out var c) ? c : connection.Count;
-            Write("initialized");
-            Write("{\"C\":\"" + cursor + "\",\"S\":1,\"M\":[]}");
+            WriteEvent(stream, "initialized");
+            WriteEvent(stream, "{\"C\":\"" + cursor + "\",\"S\":1,\"M\":[]}");
             while (!connection.Aborted)
             {
                 var messages = connection.WaitFrom(ref cursor, 5000);
-                Write(messages.Length == 0 ? "{}" : "{\"C\":\"" + cursor + "\",\"M\":[" + string.Join(",", messages) + "]}");
+                WriteEvent(stream, messages.Length == 0 ? "{}" : "{\"C\":\"" + cursor + "\",\"M\":[" + string.Join(",", messages) + "]}");
             }
             context.Response.Close();
+        }
+
+        private static void WriteEvent(Stream stream, string data)
+        {
+            var bytes = Encoding.UTF8.GetBytes("data: " + data + "\n\n");
+            stream.Write(bytes, 0, bytes.Length);
+            stream.Flush();
         }
 
         /// <summary>The server-to-client messages of one connection; a cursor is an index into them.</summary>
@@ -174,16 +212,33 @@ namespace DranoTia.StandIn
         {
             private readonly List<string> _messages = new List<string>();
             public bool Aborted { get; private set; }
-            public int Count { get { lock (_messages) return _messages.Count; } }
+            public int Count
+            {
+                get
+                {
+                    lock (_messages)
+                    {
+                        return _messages.Count;
+                    }
+                }
+            }
 
             public void Add(string message)
             {
-                lock (_messages) { _messages.Add(message); Monitor.PulseAll(_messages); }
+                lock (_messages)
+                {
+                    _messages.Add(message);
+                    Monitor.PulseAll(_messages);
+                }
             }
 
             public void Abort()
             {
-                lock (_messages) { Aborted = true; Monitor.PulseAll(_messages); }
+                lock (_messages)
+                {
+                    Aborted = true;
+                    Monitor.PulseAll(_messages);
+                }
             }
 
             public string[] WaitFrom(ref int cursor, int timeoutMs)
@@ -193,7 +248,9 @@ namespace DranoTia.StandIn
                 {
                     cursor = Math.Min(cursor, _messages.Count);
                     while (_messages.Count == cursor && !Aborted && DateTime.UtcNow < until)
+                    {
                         Monitor.Wait(_messages, until - DateTime.UtcNow > TimeSpan.Zero ? until - DateTime.UtcNow : TimeSpan.Zero);
+                    }
                     var messages = _messages.Skip(cursor).ToArray();
                     cursor = _messages.Count;
                     return messages;
@@ -223,10 +280,18 @@ namespace DranoTia.StandIn
                         var token = Js().Deserialize<string>(argument);
                         _log.WriteLine("<- OpenStoreGetData {0}", token);
                         if (!(Get((Dictionary<string, object>)Get(_session, "Tokens"), token) is Dictionary<string, object> stored))
+                        {
                             throw new ArgumentException("unknown token " + token);
+                        }
                         var winClient = new Dictionary<string, object>(stored) { ["ServerKid"] = ServerKid };
-                        if (!winClient.ContainsKey("ServerWorkflowManagerId")) winClient["ServerWorkflowManagerId"] = Get(_session, "WorkflowManagerId");
-                        if (!winClient.ContainsKey("SignFormInfoPictureBase64")) winClient["SignFormInfoPictureBase64"] = null;
+                        if (!winClient.ContainsKey("ServerWorkflowManagerId"))
+                        {
+                            winClient["ServerWorkflowManagerId"] = Get(_session, "WorkflowManagerId");
+                        }
+                        if (!winClient.ContainsKey("SignFormInfoPictureBase64"))
+                        {
+                            winClient["SignFormInfoPictureBase64"] = null;
+                        }
                         result = new Dictionary<string, object> { { "Data", new Dictionary<string, object> { { "WinClient", Js().Serialize(winClient) } } } };
                         break;
                     case "HandleEvent":
@@ -247,7 +312,10 @@ namespace DranoTia.StandIn
         private void HandleEvent(Connection connection, string clientId, string eventJson)
         {
             IDictionary<string, object> workflowEvent = Js().Deserialize<Dictionary<string, object>>(eventJson);
-            if (!JsonSigner.IsSigned(workflowEvent)) throw new ArgumentException("unsigned event");
+            if (!JsonSigner.IsSigned(workflowEvent))
+            {
+                throw new ArgumentException("unsigned event");
+            }
             var originators = new List<string>();
             while (JsonSigner.IsSigned(workflowEvent))
             {
@@ -266,7 +334,10 @@ namespace DranoTia.StandIn
             {
                 // Each rule fires once, in file order.
                 rule = _rules.FirstOrDefault(r => (string)Get(r, "After") == eventId && !_usedRules.Contains(r));
-                if (rule == null) return;
+                if (rule == null)
+                {
+                    return;
+                }
                 _usedRules.Add(rule);
             }
             if (Get(rule, "Notify") is Dictionary<string, object> notification)

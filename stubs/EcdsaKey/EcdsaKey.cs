@@ -47,7 +47,10 @@ namespace BrineLia.Common.Helper
 
         public override byte[] SignHash(byte[] hash)
         {
-            if (_private == null) throw new CryptographicException("no private key");
+            if (_private == null)
+            {
+                throw new CryptographicException("no private key");
+            }
             var signer = new ECDsaSigner(new HMacDsaKCalculator(new Sha256Digest()));
             signer.Init(true, _private);
             var rs = signer.GenerateSignature(hash);
@@ -56,7 +59,10 @@ namespace BrineLia.Common.Helper
 
         public override bool VerifyHash(byte[] hash, byte[] signature)
         {
-            if (signature.Length != 64) return false;
+            if (signature.Length != 64)
+            {
+                return false;
+            }
             var signer = new ECDsaSigner();
             signer.Init(false, _public);
             return signer.VerifySignature(hash, new BigInteger(1, signature, 0, 32), new BigInteger(1, signature, 32, 32));
@@ -64,12 +70,18 @@ namespace BrineLia.Common.Helper
 
         protected override byte[] HashData(byte[] data, int offset, int count, HashAlgorithmName hashAlgorithm)
         {
-            using (var hash = HashAlgorithm.Create(hashAlgorithm.Name)) return hash.ComputeHash(data, offset, count);
+            using (var hash = HashAlgorithm.Create(hashAlgorithm.Name))
+            {
+                return hash.ComputeHash(data, offset, count);
+            }
         }
 
         protected override byte[] HashData(Stream data, HashAlgorithmName hashAlgorithm)
         {
-            using (var hash = HashAlgorithm.Create(hashAlgorithm.Name)) return hash.ComputeHash(data);
+            using (var hash = HashAlgorithm.Create(hashAlgorithm.Name))
+            {
+                return hash.ComputeHash(data);
+            }
         }
     }
 }

@@ -9,6 +9,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -32,6 +33,7 @@ namespace BrineLia.Signing.Wacom
         // The pad reports 200 points a second.
         private const int SampleMilliseconds = 5;
 
+        private static readonly ILog Log = LogManager.GetLogger(typeof(WacomDriverBridge));
         private static readonly object Sync = new object();
         private static readonly List<Sample> Points = new List<Sample>();
         private static readonly Stopwatch Clock = new Stopwatch();
@@ -309,7 +311,7 @@ namespace BrineLia.Signing.Wacom
             }
             catch (Exception ex)
             {
-                Trace.TraceError("Signing progress callback failed: " + ex);
+                Log.Error("Signing progress callback failed", ex);
             }
         }
 

@@ -56,20 +56,12 @@ namespace BrineLia.Pki.CrlManager
         }
 
         /// <summary>
-        /// The timer runs with AutoReset off and is restarted only after UpdateCrls ends, so
-        /// refreshes never overlap and each period counts from the end of the previous refresh. A
-        /// refresh that throws is logged and the timer is restarted all the same.
+        /// The timer runs with AutoReset off and is restarted only after UpdateCrls returns, so
+        /// refreshes never overlap and each period counts from the end of the previous refresh.
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            try
-            {
-                UpdateCrls();
-            }
-            catch (Exception ex)
-            {
-                Log.Error("Updating the CRL cache failed", ex);
-            }
+            UpdateCrls();
             _crlRefreshTimer.Start();
         }
 

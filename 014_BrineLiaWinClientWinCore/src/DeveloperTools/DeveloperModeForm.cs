@@ -55,9 +55,6 @@ namespace BrineLia.WinClient.WinCore.DeveloperTools
             }, null, 500, 500);
         }
 
-        public IList<WfEntityViewModel> Entities => _entities;
-        public IList<NotificationViewModel> Notifications => _notifications;
-
         /// <summary>
         /// Adds entities that are new or have changed state; an entity that finished keeps its
         /// last row.

@@ -8,5 +8,5 @@ public class Resources
     private static global::System.Resources.ResourceManager resourceMan;
 
     public static global::System.Resources.ResourceManager ResourceManager =>
-        resourceMan ??= new global::System.Resources.ResourceManager("Minolin.DranoTia.WinClient.Business.Resources.Resources", typeof(Resources).Assembly);
+        resourceMan ?? (resourceMan = new global::System.Resources.ResourceManager("Minolin.DranoTia.WinClient.Business.Resources.Resources", typeof(Resources).Assembly));
 }

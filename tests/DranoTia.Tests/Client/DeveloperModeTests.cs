@@ -18,9 +18,16 @@ namespace DranoTia.Tests.Client
         public string[] Rows(string entityId)
         {
             var form = Application.OpenForms.OfType<DeveloperModeForm>().Single();
+            var tabs = form.Controls.OfType<TabControl>().Single();
             return (string[])form.Invoke((Func<string[]>)(() =>
-                form.Entities.Where(e => e.EntityId == entityId).Select(e => "entity " + e.WorkflowId + " " + e.ActualState)
-                    .Concat(form.Notifications.Where(n => n.EntityId == entityId).Select(n => "notification " + n.Name)).ToArray()));
+                GridRows(tabs.TabPages[0], entityId).Select(row => "entity " + row.Cells["WorkflowId"].Value + " " + row.Cells["ActualState"].Value)
+                    .Concat(GridRows(tabs.TabPages[1], entityId).Select(row => "notification " + row.Cells["Name"].Value)).ToArray()));
+        }
+
+        private static IEnumerable<DataGridViewRow> GridRows(TabPage page, string entityId)
+        {
+            var grid = (DataGridView)((SplitContainer)page.Controls[0]).Panel1.Controls[0];
+            return grid.Rows.Cast<DataGridViewRow>().Where(row => (string)row.Cells["EntityId"].Value == entityId);
         }
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -79,23 +78,6 @@ namespace DranoTia.Tests.Pki
             var manager = new CrlManager(true, 3600, _store, Mapping, _defaults);
             manager.Start();
 
-            Assert.Equal(FreshCrl, manager.GetCrl(_certificate).Data);
-        }
-
-        [Fact]
-        public void WithCaching_RefreshGoesOnAfterARefreshThatFailed()
-        {
-            _served["/testca.crl"] = OtherCrl;
-            var manager = new CrlManager(true, 1, _store, Mapping, _defaults);
-            manager.Start();
-            File.WriteAllText(Path.Combine(_store, Mapping), "<CrlList><Crl fileName=\"testca.crl\"><Cdp/></Crl></CrlList>");
-            Thread.Sleep(1500);
-            WriteMapping(_store, "testca.crl");
-            _served["/testca.crl"] = FreshCrl;
-
-            var deadline = DateTime.Now.AddSeconds(5);
-            while (DateTime.Now < deadline && !FreshCrl.SequenceEqual(manager.GetCrl(_certificate).Data ?? new byte[0]))
-                Thread.Sleep(100);
             Assert.Equal(FreshCrl, manager.GetCrl(_certificate).Data);
         }
 

@@ -17,7 +17,7 @@ namespace DranoTia.Tests.Processors
 {
     /// <summary>
     /// The signing processors of the LegacySignDocument flow, run by the workflow engine with the
-    /// params of that flow (workflows.md §3.2).
+    /// params that Workflows/LegacySignDocumentWorkflow.config gives them.
     /// </summary>
     public class SigningProcessorTests
     {
@@ -93,7 +93,8 @@ namespace DranoTia.Tests.Processors
         }
 
         [Theory]
-        // The pad's signature field (550×220 px of 800×480) at 300 dpi of 2540 (devices-pdf.md §1).
+        // The pad's signature field (550×220 px of its 800×480 screen) drawn at 300 dpi from a
+        // tablet of 2540 dpi.
         [InlineData("TopLeft", true, 779, 324, 87, 38)]
         // Centred: the strokes' middle lands in the image's middle.
         [InlineData("Middle", true, 779, 324, 389, 162)]

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Web.Script.Serialization;
 using BrineLia.Auth.Jwt;
-using BrineLia.Common.ExtendedResult;
 using BrineLia.Common.Helper;
-using BrineLia.Storage;
 using BrineLia.Workflow;
-using BrineLia.Workflow.Metadata;
 using BrineLia.Workflow.WorkflowManager;
 using BrineLia.WinClient.Infrastructure.SignalR;
 using DranoTia.StandIn;
@@ -50,50 +46,13 @@ namespace DranoTia.Tests.Server
                     Params = new WorkflowEventParams("b1", "WinClientSynced", parameters: new Dictionary<string, object> { { "TransactionToken", "T1" } })
                 }, "dranotia-workflow-event", "winclient-entity", clientKey));
 
-                Assert.True(manager.EventReceived.Wait(10000));
-                var received = (JwtAuthorizedWorkflowEvent)manager.Received;
+                var received = (JwtAuthorizedWorkflowEvent)manager.Next();
                 Assert.Equal("CaptureSignature", received.Params.EventId);
                 Assert.Equal("d1", received.Params.Parameters["ServerWorkflowEntityId"]);
                 Assert.Equal(server.ServerKid, received.Originators.Single().Identity);
                 Assert.Equal(RecordingWorkflowManager.Id, received.WorkflowManagerId);
                 Assert.Contains(EccHelper.KeyToId(clientKey), log.ToString());
             }
-        }
-
-        private class RecordingWorkflowManager : IWorkflowManager
-        {
-            public const string Id = "client-wm";
-            public readonly ManualResetEventSlim ProxyRegistered = new ManualResetEventSlim();
-            public readonly ManualResetEventSlim EventReceived = new ManualResetEventSlim();
-            public IWorkflowManagerProxy Proxy;
-            public WorkflowEvent Received;
-
-            public string WorkflowManagerId => Id;
-            public ChainEngineMetadataConfiguration WorkflowConfiguration => throw new NotSupportedException();
-            public IObjectPersistenceService<WfEntity> WfEntityRepository => throw new NotSupportedException();
-            public string DefaultOnFailureEvent => throw new NotSupportedException();
-
-            public IResult HandleEvent(WorkflowEventParams eventParams, string workflowManagerId = null,
-                Action<IDataResult<IDictionary<string, object>>> eventProcessedCallback = null, WorkflowEvent onEventFailureTransition = null)
-                => throw new NotSupportedException();
-
-            public IResult HandleEvent(WorkflowEvent workflowEvent)
-            {
-                Received = workflowEvent;
-                EventReceived.Set();
-                return new Result();
-            }
-
-            public IDataResult<IDictionary<string, object>> HandleEventSync(WorkflowEvent workflowEvent) => throw new NotSupportedException();
-
-            public IResult RegisterWorkflowManagerProxy(IWorkflowManagerProxy proxy)
-            {
-                Proxy = proxy;
-                ProxyRegistered.Set();
-                return new Result();
-            }
-
-            public IDataResult<bool> WorkflowManagerProxyExists(IWorkflowManagerProxy proxy) => throw new NotSupportedException();
         }
     }
 }

@@ -57,7 +57,7 @@ namespace DranoTia.Tests.Wacom
         {
             Sign("stroke 300,300 320,310 340,330", "tap 100,300");
 
-            var confirmEvent = _workflow.Next();
+            var confirmEvent = _workflow.Next().Params;
             Assert.Equal(new[] { EntityId, "ConfirmSignature" }, new[] { confirmEvent.EntityId, confirmEvent.EventId });
             Assert.Equal(new[] { (3600, 3750), (3840, 3875), (4080, 4125) }, InkedPoints(Confirm()));
         }
@@ -67,9 +67,9 @@ namespace DranoTia.Tests.Wacom
         {
             Sign("stroke 300,300 320,310", "tap 100,370", "wait 2000", "stroke 400,400 420,420", "tap 100,300");
 
-            Assert.Equal("RestartSigning", _workflow.Next().EventId);
+            Assert.Equal("RestartSigning", _workflow.Next().Params.EventId);
             Assert.False(_signer.RestartSigning().HasViolations);
-            Assert.Equal("ConfirmSignature", _workflow.Next().EventId);
+            Assert.Equal("ConfirmSignature", _workflow.Next().Params.EventId);
             Assert.Equal(new[] { (4800, 5000), (5040, 5250) }, InkedPoints(Confirm()));
         }
 
@@ -78,7 +78,7 @@ namespace DranoTia.Tests.Wacom
         {
             Sign("stroke 300,300 320,310", "tap 100,440");
 
-            Assert.Equal("CancelSigning", _workflow.Next().EventId);
+            Assert.Equal("CancelSigning", _workflow.Next().Params.EventId);
             Assert.False(_signer.CancelSigning().HasViolations);
         }
 
@@ -96,7 +96,7 @@ namespace DranoTia.Tests.Wacom
                 return cancelButton.Bounds;
             }));
             Assert.Equal(new Rectangle(14, 423, 200, 50), cancelBounds);
-            Assert.Equal("CancelSigning", _workflow.Next().EventId);
+            Assert.Equal("CancelSigning", _workflow.Next().Params.EventId);
             Assert.False(_signer.CancelSigning().HasViolations);
         }
 
@@ -104,7 +104,7 @@ namespace DranoTia.Tests.Wacom
         public void SignatureRendererDrawsTheConfirmedPoints()
         {
             Sign("stroke 300,300 400,300 500,300", "tap 100,300");
-            Assert.Equal("ConfirmSignature", _workflow.Next().EventId);
+            Assert.Equal("ConfirmSignature", _workflow.Next().Params.EventId);
             var signature = Confirm().Signature;
 
             var padInfo = _signer.GetPadInfo().Data;

@@ -1,43 +1,57 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 using BrineLia.Common.ExtendedResult;
 using BrineLia.Storage;
 using BrineLia.Workflow;
 using BrineLia.Workflow.Metadata;
 using BrineLia.Workflow.WorkflowManager;
 
-namespace DranoTia.Tests.Wacom
+namespace DranoTia.Tests
 {
     /// <summary>
-    /// Takes the events that WacomSigner raises, as the workflow manager queues them, and hands
-    /// them to the test in order.
+    /// Takes the events that reach the workflow manager (raised by WacomSigner, or handed on by a
+    /// server proxy) and the proxy that registers, and hands them to the test in order.
     /// </summary>
     public class RecordingWorkflowManager : IWorkflowManager
     {
-        private readonly BlockingCollection<WorkflowEventParams> _events = new BlockingCollection<WorkflowEventParams>();
+        public const string Id = "client-wm";
+        public readonly ManualResetEventSlim ProxyRegistered = new ManualResetEventSlim();
+        public IWorkflowManagerProxy Proxy;
+        private readonly BlockingCollection<WorkflowEvent> _events = new BlockingCollection<WorkflowEvent>();
 
-        public WorkflowEventParams Next()
+        public WorkflowEvent Next()
         {
-            WorkflowEventParams eventParams;
-            return _events.TryTake(out eventParams, TimeSpan.FromSeconds(10)) ? eventParams : null;
+            WorkflowEvent workflowEvent;
+            return _events.TryTake(out workflowEvent, TimeSpan.FromSeconds(10)) ? workflowEvent : null;
         }
 
         public IResult HandleEvent(WorkflowEventParams eventParams, string workflowManagerId = null,
             Action<IDataResult<IDictionary<string, object>>> eventProcessedCallback = null,
             WorkflowEvent onEventFailureTransition = null)
         {
-            _events.Add(eventParams);
+            return HandleEvent(new WorkflowEvent { Params = eventParams });
+        }
+
+        public IResult HandleEvent(WorkflowEvent workflowEvent)
+        {
+            _events.Add(workflowEvent);
             return new Result();
         }
 
-        public string WorkflowManagerId => throw new NotImplementedException();
+        public IResult RegisterWorkflowManagerProxy(IWorkflowManagerProxy proxy)
+        {
+            Proxy = proxy;
+            ProxyRegistered.Set();
+            return new Result();
+        }
+
+        public string WorkflowManagerId => Id;
         public ChainEngineMetadataConfiguration WorkflowConfiguration => throw new NotImplementedException();
         public IObjectPersistenceService<WfEntity> WfEntityRepository => throw new NotImplementedException();
         public string DefaultOnFailureEvent => throw new NotImplementedException();
-        public IResult HandleEvent(WorkflowEvent workflowEvent) => throw new NotImplementedException();
         public IDataResult<IDictionary<string, object>> HandleEventSync(WorkflowEvent workflowEvent) => throw new NotImplementedException();
-        public IResult RegisterWorkflowManagerProxy(IWorkflowManagerProxy proxy) => throw new NotImplementedException();
         public IDataResult<bool> WorkflowManagerProxyExists(IWorkflowManagerProxy proxy) => throw new NotImplementedException();
     }
 }
