@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -18,31 +17,14 @@ namespace DranoTia.Tests.Client
     {
         public static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
         public readonly string PenFile = Path.Combine(Path.GetTempPath(), "dranotia-pen-" + Guid.NewGuid().ToString("N") + ".txt");
-        private readonly HttpListener _crlServer = new HttpListener();
+        private readonly LoopbackFileServer _crlServer = new LoopbackFileServer("http://127.0.0.1:18099/");
         public readonly ClientHost Client;
 
         public SigningClient()
         {
             var caFolder = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Certificates", "CA")).FullName;
             File.Copy(Path.Combine(Data, "Pki", "ca", "ca.crt"), Path.Combine(caFolder, "ca.crt"), true);
-            var crl = File.ReadAllBytes(Path.Combine(Data, "Pki", "testca.crl"));
-            _crlServer.Prefixes.Add("http://127.0.0.1:18099/");
-            _crlServer.Start();
-            new Thread(() =>
-            {
-                while (_crlServer.IsListening)
-                {
-                    try
-                    {
-                        var context = _crlServer.GetContext();
-                        context.Response.OutputStream.Write(crl, 0, crl.Length);
-                        context.Response.Close();
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }
-            }) { IsBackground = true }.Start();
+            _crlServer.Served["/testca.crl"] = File.ReadAllBytes(Path.Combine(Data, "Pki", "testca.crl"));
 
             Environment.SetEnvironmentVariable("DRANOTIA_PEN_FILE", PenFile);
             Client = ClientHost.Start(new Dictionary<string, string> { ["SigningTimeoutSec"] = "3" });
@@ -51,7 +33,7 @@ namespace DranoTia.Tests.Client
         public void Dispose()
         {
             Client.Dispose();
-            _crlServer.Close();
+            _crlServer.Dispose();
         }
     }
 

@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
-using System.Net;
 using System.Text;
-using System.Threading;
 using BrineLia.Pki;
 using BrineLia.Pki.CrlManager;
 using Xunit;
@@ -21,9 +18,7 @@ namespace DranoTia.Tests.Pki
         private static readonly byte[] FreshCrl = PkiHelperTests.Read("testca.crl");
         private static readonly byte[] OtherCrl = PkiHelperTests.Read("revoked.crl");
 
-        private readonly HttpListener _listener = new HttpListener();
-        private readonly ConcurrentDictionary<string, byte[]> _served = new ConcurrentDictionary<string, byte[]>();
-        private readonly ConcurrentDictionary<string, int> _hits = new ConcurrentDictionary<string, int>();
+        private readonly LoopbackFileServer _cdp = new LoopbackFileServer(CdpBase);
         private readonly string _store = NewFolder();
         private readonly string _defaults = NewFolder();
         private readonly System.Security.Cryptography.X509Certificates.X509Certificate2 _certificate =
@@ -31,15 +26,12 @@ namespace DranoTia.Tests.Pki
 
         public CrlManagerTests()
         {
-            _listener.Prefixes.Add(CdpBase);
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
             WriteMapping(_defaults, "testca.crl");
         }
 
         public void Dispose()
         {
-            _listener.Close();
+            _cdp.Dispose();
             Directory.Delete(_store, true);
             Directory.Delete(_defaults, true);
         }
@@ -47,7 +39,7 @@ namespace DranoTia.Tests.Pki
         [Fact]
         public void WithCaching_StartFillsTheCache_AndGetCrlServesItWithoutDownloading()
         {
-            _served["/testca.crl"] = FreshCrl;
+            _cdp.Served["/testca.crl"] = FreshCrl;
             var manager = new CrlManager(true, 3600, _store, Mapping, _defaults);
 
             Assert.False(manager.Start().HasViolations);
@@ -55,14 +47,14 @@ namespace DranoTia.Tests.Pki
 
             Assert.Equal(FreshCrl, result.Data);
             Assert.Equal(FreshCrl, File.ReadAllBytes(Path.Combine(_store, "testca.crl")));
-            Assert.Equal(1, _hits["/testca.crl"]);
+            Assert.Equal(1, _cdp.Hits["/testca.crl"]);
         }
 
         [Fact]
         public void WithCaching_AnErrorPageKeepsTheStaleDefaultCopy()
         {
             File.WriteAllBytes(Path.Combine(_defaults, "testca.crl"), OtherCrl);
-            _served["/testca.crl"] = Encoding.ASCII.GetBytes("<html>Service unavailable</html>");
+            _cdp.Served["/testca.crl"] = Encoding.ASCII.GetBytes("<html>Service unavailable</html>");
             var manager = new CrlManager(true, 3600, _store, Mapping, _defaults);
             manager.Start();
 
@@ -73,8 +65,8 @@ namespace DranoTia.Tests.Pki
         public void WithCaching_ACachedCrlWhoseNameEndsTheCdpNameIsNotTakenForIt()
         {
             WriteMapping(_defaults, "ca.crl");
-            _served["/ca.crl"] = OtherCrl;
-            _served["/testca.crl"] = FreshCrl;
+            _cdp.Served["/ca.crl"] = OtherCrl;
+            _cdp.Served["/testca.crl"] = FreshCrl;
             var manager = new CrlManager(true, 3600, _store, Mapping, _defaults);
             manager.Start();
 
@@ -84,15 +76,15 @@ namespace DranoTia.Tests.Pki
         [Fact]
         public void WithoutCaching_DownloadsOnEachCall_AndFailsWhenTheCdpFails()
         {
-            _served["/testca.crl"] = FreshCrl;
+            _cdp.Served["/testca.crl"] = FreshCrl;
             var manager = new CrlManager(false, 3600, _store, Mapping, _defaults);
 
             Assert.Equal(FreshCrl, manager.GetCrl(_certificate).Data);
-            _served.Clear();
+            _cdp.Served.Clear();
             var failed = manager.GetCrl(_certificate);
 
             Assert.Contains("Crl not obtained from: " + CdpBase + "testca.crl", failed.GetViolations());
-            Assert.Equal(2, _hits["/testca.crl"]);
+            Assert.Equal(2, _cdp.Hits["/testca.crl"]);
         }
 
         private static string NewFolder()
@@ -104,29 +96,6 @@ namespace DranoTia.Tests.Pki
         {
             File.WriteAllText(Path.Combine(folder, Mapping),
                 "<CrlList><Crl fileName=\"" + fileName + "\"><Cdp url=\"" + CdpBase + fileName + "\"/></Crl></CrlList>");
-        }
-
-        private void Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                var path = context.Request.Url.AbsolutePath;
-                _hits.AddOrUpdate(path, 1, (k, n) => n + 1);
-                byte[] body;
-                context.Response.StatusCode = _served.TryGetValue(path, out body) ? 200 : 404;
-                if (body != null)
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
-            }
         }
     }
 }
