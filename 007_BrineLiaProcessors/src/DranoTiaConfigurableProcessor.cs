@@ -20,9 +20,8 @@ namespace BrineLia.Processors
     public class DranoTiaConfigurableProcessor: IProcessor
     {
         /// <summary>
-        /// The four maps below are filled once per instance and never cleared. A second Process
-        /// call on the same instance re-adds the same keys, and Dictionary.Add throws on the
-        /// duplicates.
+        /// The four maps below are cleared and filled again on each Process call, so the same
+        /// instance can process any number of events.
         /// </summary>
         private readonly IDictionary<string, string> _dataSource = new Dictionary<string, string>();
         /// <summary>
@@ -82,10 +81,11 @@ namespace BrineLia.Processors
             // A missing ContinueOnViolation key means false. A value that bool.Parse rejects, such
             // as "yes", throws before the try block.
             var continueOnViolation = Config.ContainsKey(ContinueOnViolation) && bool.Parse(Config[ContinueOnViolation]);
+            var nextStepRunning = false;
             try
             {
-                // With continueOnViolation set, the violations from every stage are thrown away
-                // rather than merged, and the chain runs on regardless.
+                // With continueOnViolation set, the violations from this step's own stages are
+                // thrown away rather than merged, and the chain runs on regardless.
                 var prepareConfigProcessorPropertiesResult = PrepareConfigProcessorProperties();
                 if (prepareConfigProcessorPropertiesResult.HasViolations && !continueOnViolation)
                 {
@@ -134,20 +134,30 @@ namespace BrineLia.Processors
 
 
                 // The next step runs inside this try block. An exception thrown further down the
-                // chain is therefore caught here, and it is dropped when continueOnViolation is
-                // set.
+                // chain is therefore caught here, and it is reported like the violations of the
+                // later steps, whatever continueOnViolation says.
+                nextStepRunning = true;
                 var nextChain = context.NextInChain();
-                if (nextChain.HasViolations && !continueOnViolation)
+                nextStepRunning = false;
+                if (nextChain.HasViolations)
                 {
                     finalResult.MergeViolations(nextChain);
+                    return finalResult;
+                }
+
+                // The up pass runs once the rest of the chain has returned without violations.
+                var processUpResult = ProcessUp(context);
+                if (processUpResult.HasViolations && !continueOnViolation)
+                {
+                    finalResult.MergeViolations(processUpResult);
                     return finalResult;
                 }
             }
             catch(Exception ex)
             {
-                // With continueOnViolation set, the exception is swallowed and an empty result is
-                // returned.
-                if (!continueOnViolation)
+                // With continueOnViolation set, an exception of this step's own is swallowed and
+                // an empty result is returned.
+                if (!continueOnViolation || nextStepRunning)
                 {
                     finalResult.AddViolation(ex, true);
                 }
@@ -176,6 +186,10 @@ namespace BrineLia.Processors
             var result = new Result();
             try
             {
+                _dataSource.Clear();
+                _dataTargets.Clear();
+                _dataValue.Clear();
+                _dataValueKey.Clear();
                 var propertyInfos = GetType().GetProperties()
                     .Where(prop => prop.GetCustomAttributes(typeof(ConfigAttributeAttribute), true).Any()).ToList();
                 foreach (var propertyInfo in propertyInfos)
@@ -285,7 +299,7 @@ namespace BrineLia.Processors
 
                         // An OutputValues source matches no case below, so val stays null.
                         // Convert.ChangeType(null, T) then throws for value types and gives null
-                        // for reference types.
+                        // for reference types; a Nullable<T> property takes the null as it is.
                         if (_dataSource.ContainsKey(configAttributeKey))
                         {
                             object val = null;
@@ -302,7 +316,7 @@ namespace BrineLia.Processors
                                 default:
                                     break;
                             }
-                            var resultValue = prpType != typeof(object) ? Convert.ChangeType(val, prpType) : val;
+                            var resultValue = prpType != typeof(object) && !(val == null && IsNullableType(propertyInfo.PropertyType)) ? Convert.ChangeType(val, prpType) : val;
                             propertyInfo.SetValue(this, resultValue);
                         }
                         // A whole-collection binding is assigned as-is, so the property type must
@@ -328,7 +342,11 @@ namespace BrineLia.Processors
                     }
                     catch (Exception ex)
                     {
-                        Logger.Error("Exception: " + ex.Message + " Key " + _dataValueKey[configAttributeKey] + ", in " + _dataSource[configAttributeKey] + " collection.");
+                        // A literal-only key has no entry key or source, so both are read with
+                        // TryGetValue and logged empty.
+                        _dataValueKey.TryGetValue(configAttributeKey, out var valueKey);
+                        _dataSource.TryGetValue(configAttributeKey, out var dataSource);
+                        Logger.Error("Exception: " + ex.Message + " Key " + valueKey + ", in " + dataSource + " collection.");
                         result.AddViolation(ex, true);
                         return result;
                     }
@@ -508,9 +526,8 @@ namespace BrineLia.Processors
                         if (valueContext.Length == 2 && valueContext[1] == ExternalAttributesConst)
                         {
                             Logger.Debug("Processor data source " + valueContext[1] + " must not be a source of output");
-                            // Both exceptions carry a part of the config value; this one passes
-                            // the key part, unlike the one below.
-                            throw new GivenProcessorDataSourceIsNotValidException(valueContext[0]);
+                            // Both exceptions carry the data source part of the config value.
+                            throw new GivenProcessorDataSourceIsNotValidException(valueContext[1]);
                         }
                         if (valueContext.Length == 2 && (valueContext[1] == ContextAttributesConst || valueContext[1] == EntityAttributesConst || valueContext[1] == EventParamsConst
                             || valueContext[1] == OutputValuesConst))
@@ -525,8 +542,11 @@ namespace BrineLia.Processors
                         }
                         else
                         {
-                            Logger.Debug("Processor data source " + valueContext[1] + " doesn't exists");
-                            throw new GivenProcessorDataSourceIsNotValidException(valueContext[1]);
+                            // A value without "->" names no data source, so the whole value is
+                            // reported.
+                            var dataSource = valueContext.Length > 1 ? valueContext[1] : valueContext[0];
+                            Logger.Debug("Processor data source " + dataSource + " doesn't exists");
+                            throw new GivenProcessorDataSourceIsNotValidException(dataSource);
                         }
                     }
                 }
@@ -571,7 +591,7 @@ namespace BrineLia.Processors
                     default:
                         break;
                 }
-                var resultValue = prpType != typeof(object) ? Convert.ChangeType(val, prpType) : val;
+                var resultValue = prpType != typeof(object) && !(val == null && IsNullableType(property.PropertyType)) ? Convert.ChangeType(val, prpType) : val;
                 property.SetValue(this, resultValue);
             }
             catch (KeyNotFoundException ex)

@@ -62,7 +62,7 @@ namespace BrineLia.Processors
         public IResult Process(Context context)
         {
             // Base step that fills properties marked with context, entity and config attributes,
-            // runs ProcessDown, and then hands over to the next step. Unlike
+            // runs ProcessDown, hands over to the next step and then runs ProcessUp. Unlike
             // DranoTiaConfigurableProcessor, exceptions here are not caught and propagate to the
             // caller.
             var finalResult = new Result();
@@ -92,6 +92,13 @@ namespace BrineLia.Processors
             if (nextChain.HasViolations)
             {
                 finalResult.MergeViolations(nextChain);
+                return finalResult;
+            }
+            // The up pass runs once the rest of the chain has returned without violations.
+            var processUpResult = ProcessUp(context);
+            if (processUpResult.HasViolations)
+            {
+                finalResult.MergeViolations(processUpResult);
                 return finalResult;
             }
             return finalResult;
@@ -165,9 +172,9 @@ namespace BrineLia.Processors
                     var prpType = IsNullableType(propertyInfo.PropertyType) ? Nullable.GetUnderlyingType(propertyInfo.PropertyType) : propertyInfo.PropertyType;
 
                     // Convert.ChangeType needs the stored value to be convertible to the property
-                    // type. For example, the string "7" becomes 7 for an int? property, and a null
-                    // value for a value-type property throws.
-                    var resultValue = Convert.ChangeType(val, prpType);
+                    // type. For example, the string "7" becomes 7 for an int? property, a null value
+                    // for an int? property stays null, and a null value for an int property throws.
+                    var resultValue = val == null && IsNullableType(propertyInfo.PropertyType) ? null : Convert.ChangeType(val, prpType);
                     propertyInfo.SetValue(this, resultValue);
                 }
             }
@@ -199,7 +206,7 @@ namespace BrineLia.Processors
                     var val = context.ContextAttributes[key];
                     var prpType = IsNullableType(propertyInfo.PropertyType) ? Nullable.GetUnderlyingType(propertyInfo.PropertyType) : propertyInfo.PropertyType;
 
-                    var resultValue = Convert.ChangeType(val, prpType);
+                    var resultValue = val == null && IsNullableType(propertyInfo.PropertyType) ? null : Convert.ChangeType(val, prpType);
                     propertyInfo.SetValue(this, resultValue);
                 }
             }
@@ -233,7 +240,7 @@ namespace BrineLia.Processors
                         : propertyInfo.PropertyType;
 
                     // Converts the prepared value, not the raw config string.
-                    var resultValue = Convert.ChangeType(val, prpType);
+                    var resultValue = val == null && IsNullableType(propertyInfo.PropertyType) ? null : Convert.ChangeType(val, prpType);
                     propertyInfo.SetValue(this, resultValue);
                 }
             }

@@ -78,14 +78,13 @@ namespace BrineLia.Processors.Pdf
             }
             Document = documentResult.Data;
 
-            // Each signature field is added to documentResult.Data, the converted document, not to
-            // the document a previous loop pass returned. Only the output of the last pass is
-            // kept.
+            // The first signature field is added to the converted document and each further one
+            // to the document the previous loop pass returned, so the last pass holds them all.
             var signatureFields = Document.Fields.Where(f => f.Value.Type == "Signature");
             Document newDocument = null;
             foreach (var signatureField in signatureFields)
             {
-                var addSignaturefieldResult = _pdfHandler.AddSignatureField(documentResult.Data, signatureField.Value as SignatureField);
+                var addSignaturefieldResult = _pdfHandler.AddSignatureField(newDocument ?? documentResult.Data, signatureField.Value as SignatureField);
                 if (addSignaturefieldResult.HasViolations)
                 {
                     result.MergeViolations(addSignaturefieldResult);

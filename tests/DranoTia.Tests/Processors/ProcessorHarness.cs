@@ -8,7 +8,10 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using Autofac;
 using Autofac.Core;
+using BrineLia.Pdf;
+using BrineLia.Pdf.PoDoFoPdfHandler;
 using BrineLia.Processors.Notification;
+using BrineLia.Processors.Pdf;
 using BrineLia.Processors.Signing.Wacom;
 using BrineLia.Storage;
 using BrineLia.Workflow;
@@ -62,8 +65,9 @@ namespace DranoTia.Tests.Processors
             builder.RegisterType<TimeoutManager>().As<ITimeoutManager>().SingleInstance()
                 .PropertiesAutowired(PropertyWiringOptions.AllowCircularDependencies);
             builder.RegisterType<AutoFacTransitionFactory>().As<ITransitionFactory>().SingleInstance();
+            builder.RegisterType<PoDoFoPdfHandler>().As<IPdfHandler>().UsingConstructor();
             foreach (var type in new[] { typeof(NotificationProcessor), typeof(GenerateSignaturePictureProcessor), typeof(SignatureEvaluationProcessor),
-                         typeof(SignFieldSigningControlProcessor), typeof(ProcessInitInputProcessor) })
+                         typeof(SignFieldSigningControlProcessor), typeof(ProcessInitInputProcessor), typeof(ConvertToPdfaProcessor) })
                 builder.RegisterType(type).AsSelf();
             _container = builder.Build();
             _container.Resolve<INotificationService>().Subscribe((notification, context) => _notifications.Add(notification));

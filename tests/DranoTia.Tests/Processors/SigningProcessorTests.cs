@@ -177,5 +177,64 @@ namespace DranoTia.Tests.Processors
             Assert.Equal("en", entity["ApplicationCulture"]);
             Assert.Equal("test1234", entity["PrivateKeyPassword"]);
         }
+
+        [Fact]
+        public void ConvertToPdfa_TakesAnUnsetConversionSettingAsEnabled()
+        {
+            using var harness = new ProcessorHarness(Processor("BrineLia.Processors.Pdf.ConvertToPdfaProcessor, BrineLia.Processors",
+                ("ConversionEnabled", "EntityAttributes->PdfAConversionEnabled"), ("Document", "EntityAttributes->Document->EntityAttributes"),
+                ("PdfWorkingDirectoryPath", Path.GetTempPath())));
+            var formPdf = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "form.pdf"));
+
+            harness.Go(new Dictionary<string, object>
+            {
+                ["Document"] = new BrineLia.Pdf.PoDoFoPdfHandler.PoDoFoPdfHandler().ConstructDocument(formPdf).Data,
+                ["PdfAConversionEnabled"] = null
+            });
+
+            harness.Expect("Processed");
+            Assert.Contains("pdfaid:part='2'", System.Text.Encoding.ASCII.GetString(((Document)harness.Entity.EntityAttributes["Document"]).DocumentData));
+        }
+
+        private const string NotificationClass = "BrineLia.Processors.Notification.NotificationProcessor, BrineLia.Processors";
+
+        [Fact]
+        public void Notification_UpPublishesAfterTheRestOfTheChain()
+        {
+            using var harness = new ProcessorHarness(Processor(NotificationClass, ("Name", "Up"), ("Direction", "up")));
+            harness.Go(new Dictionary<string, object>());
+
+            harness.Expect("Processed");
+            harness.Expect("Up");
+        }
+
+        [Fact]
+        public void ContinueOnViolation_KeepsTheViolationOfALaterStep()
+        {
+            // The second step lacks its required Name.
+            using var harness = new ProcessorHarness(Processor(NotificationClass, ("Name", "Before"), ("ContinueOnViolation", "true")), Processor(NotificationClass));
+            harness.Go(new Dictionary<string, object>());
+
+            harness.Expect("Before");
+            harness.Expect("Failure");
+        }
+
+        [Fact]
+        public void ConfigurableProcessor_ProcessesASecondEventOnTheSameInstance()
+        {
+            var processor = new BrineLia.Processors.Jwt.GenerateEntityEcdsaKeyProcessor
+            {
+                Config = new Dictionary<string, string> { ["EntityEcdsaKey"] = "EntityEcdsaKey->EntityAttributes", ["EntityKid"] = "EntityKid->EntityAttributes" }
+            };
+            foreach (var entityId in new[] { "first", "second" })
+            {
+                var entity = new BrineLia.Workflow.WfEntity { EntityId = entityId };
+                var chain = new BrineLia.Workflow.Chains.TransitionChain("Test", "Start", "Go", new List<BrineLia.Workflow.IProcessor> { processor });
+                var result = new BrineLia.Workflow.Context(new BrineLia.Workflow.Transition { TransitionChain = chain }) { WfEntity = entity }.Process();
+
+                Assert.False(result.HasViolations, result.GetViolations());
+                Assert.True(entity.EntityAttributes.ContainsKey("EntityKid"));
+            }
+        }
     }
 }
