@@ -65,12 +65,11 @@ namespace BrineLia.Signing.Wacom
             #endregion
 
             var pdsResult = new DataResult<WacomResult>();
-            // The JSON is built outside the try, so an exception while serializing (for example
-            // Buttons being null, which Select rejects) escapes this method instead of becoming a
-            // violation on the result.
-            var signingInitJson = ConvertSigningInitDataToJson(signingInitData);
             try
             {
+                // The JSON is built inside the try, so an exception while serializing (for example
+                // Buttons being null, which Select rejects) becomes a violation on the result.
+                var signingInitJson = ConvertSigningInitDataToJson(signingInitData);
                 var result = WacomDriverBridge.StartSigning(signingInitJson, signingProgressCallback);
                 // If the driver returns an empty string or "null", DeserializeObject yields null
                 // and the next line throws; the catch below turns that into a violation.
@@ -120,25 +119,26 @@ namespace BrineLia.Signing.Wacom
             stringBuilder.AppendLine("START ShowSlide");
             stringBuilder.AppendLine("PARAMETERS");
             stringBuilder.AppendLine(string.Format("Entity ID: {0}", signingInitData.EntityId));
-            // Unlike StartSigning, Buttons is not null-checked here, so a null Buttons list throws
-            // before the driver is called and the exception reaches the caller.
-            foreach (var btn in signingInitData.Buttons)
+            if (signingInitData.Buttons != null)
             {
-                stringBuilder.AppendLine(string.Format("Button: Top={0}; Left={1}; Width={2}; Height={3}; Event={4}",
-                    btn.Top,
-                    btn.Left,
-                    btn.Width,
-                    btn.Height,
-                    btn.Event));
+                foreach (var btn in signingInitData.Buttons)
+                {
+                    stringBuilder.AppendLine(string.Format("Button: Top={0}; Left={1}; Width={2}; Height={3}; Event={4}",
+                        btn.Top,
+                        btn.Left,
+                        btn.Width,
+                        btn.Height,
+                        btn.Event));
+                }
             }
             _logger.Debug(stringBuilder.ToString());
 
             #endregion
 
             var pdsResult = new DataResult<WacomResult>();
-            var signingInitJson = ConvertSigningInitDataToJson(signingInitData);
             try
             {
+                var signingInitJson = ConvertSigningInitDataToJson(signingInitData);
                 var result = WacomDriverBridge.ShowSlide(signingInitJson, signingProgressCallback);
                 var wacomResult = JsonConvert.DeserializeObject<WacomResult>(result);
                 wacomResult.OriginalJson = result;

@@ -47,13 +47,13 @@ namespace BrineLia.Signing.Wacom
 
         public void RestartSigning()
         {
-            if (_actualSignature != null)
-            {
-                _actualSignature.Clear();
-            }
-
+            // The list is cleared on the UI thread, so a paint never enumerates it meanwhile.
             Invoke(new Action(() =>
             {
+                if (_actualSignature != null)
+                {
+                    _actualSignature.Clear();
+                }
                 signatureCanvas.Refresh();
                 outsideNotificationLabel.Text = string.Empty;
                 EnableVirtualButtons();

@@ -111,8 +111,9 @@ namespace BrineLia.Signing.Wacom
 				{
 					// "err_not_configured" is the only error that triggers a retry: the pad is
 					// configured with the last stored configuration and the call is repeated once.
-					// Any other error, or a second failure, is returned as is.
-					if (startSigning.Data.ErrCode == "err_not_configured")
+					// Any other error, or a second failure, is returned as is; an exception in the
+					// handler gives no Data.
+					if (startSigning.Data?.ErrCode == "err_not_configured")
 					{
 						// This passes the stored configuration back in, so Configure rewrites
 						// _bioPadRemoteConfiguration with its own value. If no configuration was
@@ -192,7 +193,7 @@ namespace BrineLia.Signing.Wacom
 			var slideResult = _wacomPadHandler.ShowSlide(signingInitData, _signingProgressDelegate);
 			if (slideResult.HasViolations)
 			{
-				if (slideResult.Data.ErrCode == "err_not_configured")
+				if (slideResult.Data?.ErrCode == "err_not_configured")
 				{
 					var configureResult = Configure(_bioPadRemoteConfiguration);
 					if (configureResult.HasViolations)
@@ -422,7 +423,7 @@ namespace BrineLia.Signing.Wacom
 				var pressResult = _wacomPadHandler.StartSigning(SigningInitData, _signingProgressDelegate);
 				if (pressResult.HasViolations)
 				{
-					if (pressResult.Data.ErrCode == "err_not_configured")
+					if (pressResult.Data?.ErrCode == "err_not_configured")
 					{
 						var configureResult = Configure(_bioPadRemoteConfiguration);
 						if (configureResult.HasViolations)
@@ -615,9 +616,8 @@ namespace BrineLia.Signing.Wacom
 
 			Violation pd;
 
-			// An error still falls through to the switch below. An error reply whose Type is not
-			// visual data therefore raises the error workflow event and also a button event named
-			// after that Type.
+			// An error still falls through to the switch below, so the points of an error reply
+			// are kept; an error reply of any other Type raises only the error workflow event.
 			if (sigResult.Result == "Error")
 			{
 				pd = new Violation(sigResult.Text, sigResult.ErrCode);
@@ -654,6 +654,10 @@ namespace BrineLia.Signing.Wacom
 					break;
 				default:
 					{
+						if (sigResult.Result == "Error")
+						{
+							break;
+						}
 						// BrineLia "Press button" workflow event handling
 						var eventName = SigningInitData.FakeMode
 							? _fakeButtonEvent

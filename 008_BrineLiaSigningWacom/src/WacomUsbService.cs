@@ -36,9 +36,9 @@ namespace BrineLia.Signing.Wacom
 
         public void StartServiceThread()
         {
-            // Any state other than Running, including Stopped, reaches Start, which throws for a
-            // thread that has already run.
-            if (_serviceThread.ThreadState == ThreadState.Running)
+            // Only a thread that has never been started is started; once it has run (its state
+            // then also carries Background), a further call leaves the running timer as it is.
+            if ((_serviceThread.ThreadState & ThreadState.Unstarted) == 0)
             {
                 return;
             }

@@ -115,15 +115,16 @@ namespace BrineLia.Signing.Wacom.Helpers
                 // gives about 0.94, which rounds to 1. A null Pressure throws here.
                 var penThickness = (int)System.Math.Round((decimal)(maxPenThickness/millimeterInPixel/maxPressureLevel*signaturePoints[pointIndex].Pressure.Value), System.MidpointRounding.AwayFromZero);
 
-                var pen = new Pen(penColor, penThickness)
+                using (var pen = new Pen(penColor, penThickness)
                 {
                     StartCap = LineCap.Round,
                     EndCap = LineCap.Round,                    
-                };
+                })
+                {
+                    pen.Alignment = PenAlignment.Right;
 
-                pen.Alignment = PenAlignment.Right;
-
-                DrawLine(graphics, pen, CreateLine(signaturePoints[pointIndex], signaturePoints[pointIndex + 1]));
+                    DrawLine(graphics, pen, CreateLine(signaturePoints[pointIndex], signaturePoints[pointIndex + 1]));
+                }
             }            
         }
 

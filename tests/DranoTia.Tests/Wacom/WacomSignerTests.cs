@@ -116,6 +116,27 @@ namespace DranoTia.Tests.Wacom
             }
         }
 
+        [Fact]
+        public void SigningOrSlideWithoutButtonsGivesAViolation()
+        {
+            var signingInit = new SigningInit { EntityId = EntityId, Picture = new Bitmap(800, 480) };
+
+            Assert.True(_signer.StartSigning(signingInit).HasViolations);
+            Assert.True(_signer.ShowSlide(signingInit).HasViolations);
+        }
+
+        [Fact]
+        public void UsbServiceStartsAgainWithoutThrowing()
+        {
+            var handler = new Minolin.DranoTia.WinClient.Business.Handlers.WacomUsbServiceHandler();
+            var service = new WacomUsbService(handler);
+            service.StartServiceThread();
+            // The pad is found on the first poll, after the service thread has ended.
+            Assert.True(SpinWait.SpinUntil(() => handler.IsConnected, 5000));
+
+            service.StartServiceThread();
+        }
+
         /// <summary>
         /// Writes the pen file, starts the signing as the program's STU-530 set-up does and waits
         /// for the sign form to open.
