@@ -45,9 +45,13 @@ namespace BrineLia.Storage
             // The object id becomes the file name under the store path, so it must be a valid file
             // name and must not end with the metadata suffix.
             var filePath = Path.Combine(_objectStorePath, objectId);
-            // Only serialization failures are returned; the result of the secure save is not
-            // merged into the returned result.
+            // A failed encryption or write comes back as the violations of the secure save.
             var persistanceResult = _securePersistanceService.Save(serializedObject, filePath);
+            if (persistanceResult.HasViolations)
+            {
+                result.MergeViolations(persistanceResult);
+                return result;
+            }
 
             _logger.Debug($"Object saved {objectId}");
             
@@ -90,9 +94,13 @@ namespace BrineLia.Storage
             _logger.Debug($"Deleting object {objectId}");
 
             var filePath = Path.Combine(_objectStorePath, objectId);
-            // The returned task is neither awaited nor inspected, so this method returns success
-            // before the deletion finishes.
-            _securePersistanceService.DeleteAsync(filePath);
+            // The deletion runs to its end before this method returns, and its failure is returned.
+            var deleteResult = _securePersistanceService.Delete(filePath);
+            if (deleteResult.HasViolations)
+            {
+                result.MergeViolations(deleteResult);
+                return result;
+            }
 
             _logger.Debug($"Object deleted {objectId}");
 
@@ -111,9 +119,8 @@ namespace BrineLia.Storage
                 return result;
             }
 
-            // Metadata companions are skipped by a substring match, so any data file whose name
-            // contains the suffix is skipped too.
-            var files = Directory.GetFiles(_objectStorePath).Where(f => !f.Contains(_securePersistanceService.CryptoMetadataFileSuffix)).ToArray();
+            // Metadata companions are skipped by the suffix their names end with.
+            var files = Directory.GetFiles(_objectStorePath).Where(f => !f.EndsWith(_securePersistanceService.CryptoMetadataFileSuffix)).ToArray();
             var arrLength = files.Length;
             var loadObjectsTaskArray = new Task[arrLength];
             var loadedObjects = new ConcurrentBag<TObject>();
@@ -130,14 +137,16 @@ namespace BrineLia.Storage
                     if (loadDataResult.HasViolations)
                     {
                         result.MergeViolations(loadDataResult);
+                        return;
                     }
 
-                    // Deserialization still runs after a load violation, so a failed file may
-                    // contribute a default object to the list.
+                    // A file that fails to load or to deserialize adds its violations and no
+                    // object to the list.
                     var deserializationResult = SerializationHelper.Deserialize(loadDataResult.Data);
                     if (deserializationResult.HasViolations)
                     {
                         result.MergeViolations(deserializationResult.Violations);
+                        return;
                     }
 
                     var loadedObject = (TObject)deserializationResult.Data;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using BrineLia.Encryption;
 using BrineLia.Encryption.Services;
 using BrineLia.Storage;
@@ -51,11 +50,31 @@ namespace DranoTia.Tests.Core
             Assert.Equal("first", store.LoadObject("a").Data.Name);
             Assert.Equal(new[] { "first", "second" }, store.LoadAll().Data.Select(i => i.Name).OrderBy(n => n));
 
-            // The deletion runs in the background.
+            // The deletion has ended when DeleteObject returns.
             Assert.False(store.DeleteObject("a").HasViolations);
-            SpinWait.SpinUntil(() => !File.Exists(Path.Combine(_folder, "a")) && !File.Exists(Path.Combine(_folder, "a" + secure.CryptoMetadataFileSuffix)), 5000);
+            Assert.False(File.Exists(Path.Combine(_folder, "a")) || File.Exists(Path.Combine(_folder, "a" + secure.CryptoMetadataFileSuffix)));
             Assert.Equal(new[] { "second" }, store.LoadAll().Data.Select(i => i.Name));
             Assert.True(store.LoadObject("a").HasViolations);
+        }
+
+        [Fact]
+        public void Disk_persistence_reports_what_it_fails_to_save_load_or_delete()
+        {
+            var secure = new DiskSecurePersistenceService(new EncryptionService(new PasswordRecipientFactory()), new FileStorageService());
+            var store = new DiskObjectPersistenceService<StoredItem>(secure, Directory.CreateDirectory(_folder).FullName);
+            Assert.False(store.SaveObject("a", new StoredItem { Name = "first" }).HasViolations);
+            Assert.False(store.SaveObject("b", new StoredItem { Name = "second" }).HasViolations);
+
+            // An object whose metadata file is lost is left out, with its violation.
+            File.Delete(Path.Combine(_folder, "b" + secure.CryptoMetadataFileSuffix));
+            var all = store.LoadAll();
+            Assert.True(all.HasViolations);
+            Assert.Equal(new[] { "first" }, all.Data.Select(i => i.Name));
+
+            // A folder where a file is expected can be neither written nor deleted.
+            Directory.CreateDirectory(Path.Combine(_folder, "c"));
+            Assert.True(store.SaveObject("c", new StoredItem { Name = "third" }).HasViolations);
+            Assert.True(store.DeleteObject("c").HasViolations);
         }
     }
 }
