@@ -263,7 +263,11 @@ namespace BrineLia.WinClient.Infrastructure.Dorraren
 
         private void QueueEvent(dynamic eventData)
         {
-            eventQueue.Add(eventData);
+            // Notifications arrive on other threads than the service thread that collects them.
+            lock (eventQueue)
+            {
+                eventQueue.Add(eventData);
+            }
         }
 
         /// <summary>
@@ -274,12 +278,15 @@ namespace BrineLia.WinClient.Infrastructure.Dorraren
         private object[] CollectEvents()
         {
             logger.Debug(string.Format("Collecting events"));
-            var result = eventQueue.ToArray();
-            logger.Debug(string.Format($"{eventQueue.Count} events collected."));
+            lock (eventQueue)
+            {
+                var result = eventQueue.ToArray();
+                logger.Debug(string.Format($"{eventQueue.Count} events collected."));
 
-            eventQueue.Clear();
+                eventQueue.Clear();
 
-            return result;
+                return result;
+            }
         }
 
         public void StartServiceThread()

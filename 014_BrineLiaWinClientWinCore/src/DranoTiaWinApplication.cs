@@ -33,6 +33,7 @@ namespace BrineLia.WinClient.WinCore
 
         private static bool _workflowErrorOccured;
         private static FileStream _instanceLock;
+        private static Mutex _instanceMutex;
 
         /// <summary>
         /// On first run writes the config; on a version change empties the entity and timeout dirs,
@@ -223,8 +224,10 @@ namespace BrineLia.WinClient.WinCore
                 }
             }
 
-            // The Mutex is not stored; ownership lasts only while the object stays alive.
-            return new Mutex(true, mutextId).WaitOne(TimeSpan.Zero, true);
+            // The Mutex is kept for the application's life, so the garbage collector never
+            // releases its ownership.
+            _instanceMutex = new Mutex(true, mutextId);
+            return _instanceMutex.WaitOne(TimeSpan.Zero, true);
         }
 
         private static void StartWorkflow(WorkflowEvent workflowEvent)

@@ -68,16 +68,16 @@ namespace BrineLia.WinClient.Infrastructure.Dorraren.Ipc
         }
 
         /// <summary>
-        /// Writing past the mapped size throws.
+        /// Writing past the mapped size throws; the view is closed all the same.
         /// </summary>
         public void WriteToOutputFile(byte[] outputData)
         {
-            Stream viewStream = _outputFile.CreateViewStream();
-            var writer = new BinaryWriter(viewStream);
-            writer.Write((int) outputData.Length);
-            writer.Write(outputData);
-            writer.Close();
-            viewStream.Close();
+            using (Stream viewStream = _outputFile.CreateViewStream())
+            using (var writer = new BinaryWriter(viewStream))
+            {
+                writer.Write((int) outputData.Length);
+                writer.Write(outputData);
+            }
         }
     }
 }
