@@ -95,9 +95,8 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors
 
             foreach (var signatureInfo in SignatureInfos)
             {
-                // Pages are numbered from 1. Page 0 passes this check but then indexes -1 and
-                // throws.
-                if (signatureInfo.Appearance.Page > Document.Pages.Count)
+                // Pages are numbered from 1, so page 0 or below is out of the document as well.
+                if (signatureInfo.Appearance.Page < 1 || signatureInfo.Appearance.Page > Document.Pages.Count)
                 {
                     var msg = $"ProcessInitInputProcessor: Signature is out of document: signatureInfo.Appearance.Page={signatureInfo.Appearance.Page}, Document.Pages.Count={Document.Pages.Count}";
                     result.AddViolation(msg, true);

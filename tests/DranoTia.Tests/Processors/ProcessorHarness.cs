@@ -8,6 +8,8 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using Autofac;
 using Autofac.Core;
+using BrineLia.Pdf;
+using BrineLia.Pdf.PoDoFoPdfHandler;
 using BrineLia.Processors.Notification;
 using BrineLia.Processors.Signing.Wacom;
 using BrineLia.Storage;
@@ -19,6 +21,7 @@ using BrineLia.Workflow.TransitionFactory;
 using BrineLia.Workflow.WfManagerExternalDataProvider;
 using BrineLia.Workflow.WorkflowManager;
 using Minolin.DranoTia.WinClient.Processors.Processors;
+using Minolin.DranoTia.WinClient.Processors.Processors.Validation;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -62,8 +65,9 @@ namespace DranoTia.Tests.Processors
             builder.RegisterType<TimeoutManager>().As<ITimeoutManager>().SingleInstance()
                 .PropertiesAutowired(PropertyWiringOptions.AllowCircularDependencies);
             builder.RegisterType<AutoFacTransitionFactory>().As<ITransitionFactory>().SingleInstance();
+            builder.RegisterType<PoDoFoPdfHandler>().As<IPdfHandler>().SingleInstance();
             foreach (var type in new[] { typeof(NotificationProcessor), typeof(GenerateSignaturePictureProcessor), typeof(SignatureEvaluationProcessor),
-                         typeof(SignFieldSigningControlProcessor), typeof(ProcessInitInputProcessor) })
+                         typeof(SignFieldSigningControlProcessor), typeof(ProcessInitInputProcessor), typeof(IxnezoInputValidationProcessor) })
                 builder.RegisterType(type).AsSelf();
             _container = builder.Build();
             _container.Resolve<INotificationService>().Subscribe((notification, context) => _notifications.Add(notification));

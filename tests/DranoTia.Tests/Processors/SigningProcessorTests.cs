@@ -129,6 +129,23 @@ namespace DranoTia.Tests.Processors
         }
 
         [Fact]
+        public void InputValidation_RefusesAPageBeyondTheDocument()
+        {
+            using var harness = new ProcessorHarness(Processor(string.Format(Dranotia, "Validation.IxnezoInputValidationProcessor"),
+                ("SignatureInfos", "EventParams->SignatureInfos"), ("DocumentBase", "EventParams->DocumentBase")));
+
+            // form.pdf has two pages.
+            harness.Go(new Dictionary<string, object>(), new Dictionary<string, object>
+            {
+                ["SignatureInfos"] = new List<SignatureDto> { new SignatureDto("Sign here", "Customer", new SignatureAppearanceDto { Page = 3, Left = 100, Top = 100, Width = 200, Height = 50 }) },
+                ["DocumentBase"] = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "form.pdf"))
+            });
+
+            harness.Expect("Failure");
+            Assert.False(harness.Entity.EntityAttributes.ContainsKey("Document"));
+        }
+
+        [Fact]
         public void ProcessInitInput_BuildsFieldsAndAppearanceFromTheSignatureInfos()
         {
             using var harness = new ProcessorHarness(Processor(string.Format(Dranotia, "ProcessInitInputProcessor"),

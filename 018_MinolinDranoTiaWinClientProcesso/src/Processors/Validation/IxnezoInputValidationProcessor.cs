@@ -57,10 +57,12 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors.Validation {
             foreach (var signatureInfo in SignatureInfos) {
                 var signatureAppearance = signatureInfo.Appearance;
 
-                // Appearances whose page exceeds the page count are only logged; they do not add a
-                // violation or stop processing.
+                // An appearance whose page exceeds the page count is a violation, and nothing is
+                // stored under "Document".
                 if (signatureAppearance.Page > numOfDocumentPages) {
                     Logger.Debug($"Pages: {numOfDocumentPages}, signatureAppearance page: {signatureAppearance.Page}");
+                    result.AddViolation($"IxnezoInputValidationProcessor: Signature is out of document: signatureAppearance.Page={signatureAppearance.Page}, Pages={numOfDocumentPages}", true);
+                    return result;
                 }
             }
 
