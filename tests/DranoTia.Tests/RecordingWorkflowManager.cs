@@ -20,6 +20,8 @@ namespace DranoTia.Tests
         public readonly ManualResetEventSlim ProxyRegistered = new ManualResetEventSlim();
         public IWorkflowManagerProxy Proxy;
         private readonly BlockingCollection<WorkflowEvent> _events = new BlockingCollection<WorkflowEvent>();
+        /// <summary>Runs on each event before HandleEvent returns, as a fast workflow would.</summary>
+        public Action<WorkflowEvent> Raised;
 
         public WorkflowEvent Next()
         {
@@ -37,6 +39,7 @@ namespace DranoTia.Tests
         public IResult HandleEvent(WorkflowEvent workflowEvent)
         {
             _events.Add(workflowEvent);
+            Raised?.Invoke(workflowEvent);
             return new Result();
         }
 

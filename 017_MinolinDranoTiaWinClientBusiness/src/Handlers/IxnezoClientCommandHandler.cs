@@ -201,7 +201,8 @@ namespace Minolin.DranoTia.WinClient.Business.Handlers
             Notification notification,
             IDictionary<string, object> context = null)
         {
-            // A signing notification with no HandleEvent command pending is dropped.
+            // A signing notification with no HandleEvent command pending, or one that comes after
+            // the outcome of the command was delivered, is dropped.
             if (_handleEventCommandCompletionSource != null)
             {
                 var signDocumentResult = new SignDocumentResult();
@@ -277,9 +278,9 @@ namespace Minolin.DranoTia.WinClient.Business.Handlers
                         break;
                 }
 
-                // SetResult throws if the source is already completed, so only one signing outcome
-                // can be delivered per HandleEvent command.
-                _handleEventCommandCompletionSource.SetResult(signDocumentResult);
+                // TrySetResult leaves a completed source as it is, so only the first signing outcome
+                // is delivered per HandleEvent command.
+                _handleEventCommandCompletionSource.TrySetResult(signDocumentResult);
             }
         }
 
@@ -287,7 +288,9 @@ namespace Minolin.DranoTia.WinClient.Business.Handlers
             Notification notification,
             IDictionary<string, object> context = null)
         {
-            _getDeviceReadyStateCompletionSource.SetResult(notification.Data);
+            // A notification with no request pending, or a second one for the same request, is
+            // dropped.
+            _getDeviceReadyStateCompletionSource?.TrySetResult(notification.Data);
         }
     }
 }

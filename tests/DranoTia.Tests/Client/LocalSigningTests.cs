@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using BrineLia.Workflow.NotificationService;
+using Minolin.DranoTia.WinClient.Business.Handlers;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -86,6 +88,25 @@ namespace DranoTia.Tests.Client
             // A request the workflow manager refuses is answered at once with its violation.
             var refused = JObject.Parse(_fixture.Client.Send("{\"CommandName\":\"GetDeviceReadyState\",\"CommandParams\":{\"EntityId\":\"\"}}"));
             Assert.Contains("EntityId cannot be null or whitespace", (string)refused["Message"]);
+        }
+
+        [Fact]
+        public void A_notification_published_while_the_event_is_raised_answers_the_command()
+        {
+            var notifications = new NotificationService(null, null);
+            var workflow = new RecordingWorkflowManager();
+            var handler = new IxnezoClientCommandHandler(workflow, notifications);
+            var name = "SigningCanceled";
+            workflow.Raised = workflowEvent => notifications.Publish(new Notification(name) { Data = new Dictionary<string, object> { ["NotifyData"] = "" } });
+
+            var signing = handler.ProcessCommand(SignCommand(Guid.NewGuid().ToString()));
+            Assert.True(signing.Wait(TimeSpan.FromSeconds(10)), "no sign reply");
+            Assert.Equal(1, (int)JObject.Parse(signing.Result)["SignState"]);
+
+            name = "DeviceReadyState";
+            var state = handler.ProcessCommand("{\"CommandName\":\"GetDeviceReadyState\",\"CommandParams\":{\"EntityId\":\"" + Guid.NewGuid() + "\"}}");
+            Assert.True(state.Wait(TimeSpan.FromSeconds(10)), "no state reply");
+            Assert.Equal("", state.Result);
         }
 
         [Fact]
