@@ -49,14 +49,14 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors
         {
             var result = new Result();
 
+            // The dictionary is filled locally and assigned only at the end, so a failure
+            // leaves SetImages as it was rather than half filled.
+            var setImages = new Dictionary<string, SetImage>();
+
             // A missing or unreadable file makes the Bitmap constructor throw, and the exception
-            // is turned into a violation.
+            // is turned into a violation; the bitmaps already loaded are released.
             try
             {
-                // The dictionary is filled locally and assigned only at the end, so a failure
-                // leaves SetImages as it was rather than half filled.
-                var setImages = new Dictionary<string, SetImage>();
-
                     setImages.Add(Tablet, new SetImage
                     {
                         Picture = new Bitmap(LogoFilePathTablet)
@@ -84,6 +84,10 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors
             }
             catch (Exception ex)
             {
+                foreach (var setImage in setImages.Values)
+                {
+                    setImage.Picture.Dispose();
+                }
                 result.AddViolation(ex, true);
                 return result;
             }
