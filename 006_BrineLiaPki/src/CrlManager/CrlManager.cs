@@ -56,13 +56,20 @@ namespace BrineLia.Pki.CrlManager
         }
 
         /// <summary>
-        /// The timer runs with AutoReset off and is restarted only after UpdateCrls returns, so
-        /// refreshes never overlap and each period counts from the end of the previous refresh.
+        /// The timer runs with AutoReset off and is restarted only after UpdateCrls ends, so
+        /// refreshes never overlap and each period counts from the end of the previous refresh. A
+        /// refresh that throws still restarts the timer.
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            UpdateCrls();
-            _crlRefreshTimer.Start();
+            try
+            {
+                UpdateCrls();
+            }
+            finally
+            {
+                _crlRefreshTimer.Start();
+            }
         }
 
         /// <summary>
@@ -221,6 +228,8 @@ namespace BrineLia.Pki.CrlManager
                                     xEl.Attributes.Append(xAttr);
                                     node.AppendChild(xEl);
                                 }
+                                // A later Crl element must not clear the flag again.
+                                break;
                             }
                         }
                         if (!isFileInList)
@@ -371,10 +380,9 @@ namespace BrineLia.Pki.CrlManager
                 //filename from url: the last segment of the url, so "ca.crl" does not match ".../subca.crl"
                 var pair = _mapCrlFiles.FirstOrDefault(pair2 => cdpUrl.EndsWith("/" + pair2.Key));
 
-                // A filename match runs even after a URL match and replaces its data. If neither
-                // matches, Data stays null and there is no violation, which GetCrl treats as a
-                // cache miss.
-                if (!pair.Equals(default(KeyValuePair<string, string>))) //found something
+                // A filename match is used only when the URL gave no file. If neither matches,
+                // Data stays null and there is no violation, which GetCrl treats as a cache miss.
+                if (result.Data == null && !pair.Equals(default(KeyValuePair<string, string>))) //found something
                 {
                     Log.Debug("Crl cdpUrl=" + cdpUrl + " found by filename");
                     var crlData = File.ReadAllBytes(_mapCrlFiles[pair.Key]);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading;
 using BrineLia.Pki;
 using BrineLia.Pki.CrlManager;
 using Xunit;
@@ -71,6 +72,37 @@ namespace DranoTia.Tests.Pki
             manager.Start();
 
             Assert.Equal(FreshCrl, manager.GetCrl(_certificate).Data);
+        }
+
+        [Fact]
+        public void WithCaching_TheUrlsOwnFileWinsOverAnotherEntryOfTheSameFileName()
+        {
+            File.WriteAllText(Path.Combine(_defaults, Mapping), "<CrlList><Crl fileName=\"issuer.crl\"><Cdp url=\"" + CdpBase
+                + "testca.crl\"/></Crl><Crl fileName=\"testca.crl\"><Cdp url=\"" + CdpBase + "other/testca.crl\"/></Crl></CrlList>");
+            _cdp.Served["/testca.crl"] = FreshCrl;
+            _cdp.Served["/other/testca.crl"] = OtherCrl;
+            var manager = new CrlManager(true, 3600, _store, Mapping, _defaults);
+            manager.Start();
+
+            Assert.Equal(FreshCrl, manager.GetCrl(_certificate).Data);
+        }
+
+        [Fact]
+        public void WithCaching_RefreshingGoesOnAfterAFailingTick()
+        {
+            _cdp.Served["/testca.crl"] = FreshCrl;
+            var manager = new CrlManager(true, 1, _store, Mapping, _defaults);
+            manager.Start();
+            var cached = Path.Combine(_store, "testca.crl");
+            File.Delete(cached);
+            // The next refresh downloads but can't write its file.
+            Directory.CreateDirectory(cached);
+            Assert.True(SpinWait.SpinUntil(() => _cdp.Hits["/testca.crl"] >= 2, 5000));
+            Thread.Sleep(500);
+            Directory.Delete(cached);
+
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(cached), 5000));
+            Assert.Equal(FreshCrl, File.ReadAllBytes(cached));
         }
 
         [Fact]
