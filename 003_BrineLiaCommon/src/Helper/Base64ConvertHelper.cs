@@ -15,10 +15,9 @@ namespace BrineLia.Common.Helper
             }
 
             Image image;
-            using (var ms = new MemoryStream(Convert.FromBase64String(base64String)))
-            {
-                image = Image.FromStream(ms);
-            }
+            // The stream stays open: the image reads from it for its whole life.
+            var ms = new MemoryStream(Convert.FromBase64String(base64String));
+            image = Image.FromStream(ms);
 
             return image;
         }

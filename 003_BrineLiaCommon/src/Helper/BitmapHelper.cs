@@ -26,16 +26,14 @@ namespace BrineLia.Common.Helper
     }
 
     /// <summary>
-    /// The stream is disposed once the constructor returns, so the returned bitmap must not need
-    /// the stream afterwards.
+    /// The stream is left open: the returned bitmap reads from it for its whole life, and a
+    /// MemoryStream holds nothing that needs disposing.
     /// </summary>
     public static Bitmap ConvertToBitmap(byte[] imageBytes)
     {
       Bitmap bitmap;
-      using (MemoryStream memoryStream = new MemoryStream(imageBytes))
-      {
-        bitmap = new Bitmap(memoryStream);
-      }
+      MemoryStream memoryStream = new MemoryStream(imageBytes);
+      bitmap = new Bitmap(memoryStream);
 
       return bitmap;
     }
@@ -82,9 +80,9 @@ namespace BrineLia.Common.Helper
       double ratio = (width / height);
       int newWidth;
       int newHeight;
-      // At ratio 1 or more the height is kept. Below 1 the width is kept and the height is
-      // derived.
-      if (ratio >= 1)
+      // When the target is relatively wider than the image the height is kept. Otherwise the
+      // width is kept and the height is derived.
+      if (ratio >= (double)originWidth / originHeight)
       {
         newWidth = (int)Math.Round((originHeight * ratio));
         newHeight = originHeight;
@@ -98,7 +96,7 @@ namespace BrineLia.Common.Helper
       Bitmap background = new Bitmap(newWidth, newHeight);
       using (var g = Graphics.FromImage(background))
       {
-        g.FillRectangle(new SolidBrush(System.Drawing.Color.White), 0, 0, newWidth, newHeight);
+        g.FillRectangle(Brushes.White, 0, 0, newWidth, newHeight);
         // Integer division can shift the image half a pixel to the left or up when the sizes
         // differ by an odd number.
         g.DrawImageUnscaled(image, newWidth / 2 - image.Width / 2, newHeight / 2 - image.Height / 2);
@@ -168,9 +166,9 @@ namespace BrineLia.Common.Helper
         foreach (FileInfo file in files)
         {
           Image loopImg = Image.FromFile(file.FullName);
-          // The canvas width is taken from the last file in the array, and the height is the sum
-          // of all file heights.
-          width = loopImg.Width;
+          // The canvas is as wide as the widest file, and the height is the sum of all file
+          // heights.
+          width = Math.Max(width, loopImg.Width);
           height += loopImg.Height;
           loopImg.Dispose();
         }

@@ -1,8 +1,10 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
 using BrineLia.Common.Enum;
+using BrineLia.Common.Helper;
 using BrineLia.Pdf.Helper;
 using BrineLia.Pdf.Structure;
 using BrineLia.Pdf.Structure.Fields;
@@ -54,6 +56,16 @@ namespace DranoTia.Tests.Pdf
             var reread = handler.ConstructDocument(result.Data.DocumentData).Data;
             Assert.Equal(5, reread.Fields.Count);
             Assert.Equal("T:Signature\tN:Sig2\tP:2\t[300 300 500 360]\tBlank\t", reread.Fields["Sig2"].ToString());
+        }
+
+        [Fact]
+        public void ResizeImage_PadsAnImageWiderThanTheFieldWithoutCroppingIt()
+        {
+            using (var wide = new Bitmap(200, 50))
+            using (var padded = BitmapHelper.ResizeImage(wide, 4, 3))
+            {
+                Assert.Equal(new Size(200, 150), padded.Size);
+            }
         }
 
         [Fact]
