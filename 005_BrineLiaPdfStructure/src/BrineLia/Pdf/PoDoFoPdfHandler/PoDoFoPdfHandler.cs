@@ -87,6 +87,11 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
                     for (int i = 0; i < documentInfo.Fields.Count; i++)
                     {
                         var createdField = CreateNewField(documentInfo.Fields[i], documentPages);
+                        // A field of type None or of a type the client doesn't know is left out.
+                        if (createdField == null)
+                        {
+                            continue;
+                        }
                         if (createdField.HasViolations)
                         {
                             result.AddViolation(createdField);
@@ -298,11 +303,11 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
 		            return result;
 	            }
 
-                if (PoDoFoBridge.SignPdf(jsonResult.Data, finalSignatureImage, finalSignatureImage.Length, signPkcs7Data, getPdfData))
+                // _outputPdf is filled by GetPdfDataCallback during SignPdf; it is null when the
+                // callback failed.
+                if (PoDoFoBridge.SignPdf(jsonResult.Data, finalSignatureImage, finalSignatureImage.Length, signPkcs7Data, getPdfData) && _outputPdf != null)
                 {
                     signatureField.IsSigned = true;
-                    // _outputPdf is filled by GetPdfDataCallback during SignPdf. If the callback
-                    // failed silently, this holds the previous value or null.
                     result.Data.DocumentData = _outputPdf;
                 }
                 else
@@ -321,9 +326,8 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
 
         /// <summary>
         /// Native callback: it signs the byte range handed over by the PDF library and writes a
-        /// detached PKCS#7 blob into the caller's buffer. It returns false on any failure. The
-        /// signature is copied without checking its length against the incoming signatureLenght, so
-        /// the native buffer must already be large enough.
+        /// detached PKCS#7 blob into the caller's buffer. It returns false on any failure, and when
+        /// the signature is longer than the incoming signatureLenght, the size of the native buffer.
         /// </summary>
         private bool SignPkcs7Data(IntPtr data, int dataLength, IntPtr signature, ref int signatureLenght)
         {
@@ -333,7 +337,7 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
                 Marshal.Copy(data, dataBytes, 0, dataLength);
 
                 var result = PkiHelper.PrepareDetachedPKCS7(new MemoryStream(dataBytes), _pkSignature, _signingCertificateChain);
-                if (result.HasViolations)
+                if (result.HasViolations || result.Data.Length > signatureLenght)
                 {
                     return false;
                 }
@@ -348,8 +352,9 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
         }
 
         /// <summary>
-        /// Native callback that receives the written PDF. Exceptions are swallowed because they
-        /// must not cross the native boundary. In that case _outputPdf keeps its old value.
+        /// Native callback that receives the written PDF, which starts at data_offset in outputData.
+        /// Exceptions must not cross the native boundary, so a failure is logged and leaves
+        /// _outputPdf null, which the callers report as an error.
         /// </summary>
         private void GetPdfDataCallback(string json, IntPtr outputData, int outputDataLength)
         {
@@ -360,13 +365,12 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
                 var pdfOffset = (int)retPdfJsonInfo.PDF.data_offset;
 
                 _outputPdf = new byte[pdfLength];
-                // data_offset is applied to the destination array, which was allocated with
-                // exactly pdfLength bytes, so any nonzero offset makes this copy throw and the
-                // result is discarded.
-                Marshal.Copy(outputData, _outputPdf, pdfOffset, pdfLength);
+                Marshal.Copy(IntPtr.Add(outputData, pdfOffset), _outputPdf, 0, pdfLength);
             }
-            catch
+            catch (Exception exception)
             {
+                _logger.Error("Reading the PDF written by PoDoFo failed", exception);
+                _outputPdf = null;
             }
         }
 
@@ -393,7 +397,7 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
                 }
             };
             var getPdfData = new PoDoFoBridge.GetPdfData(GetPdfDataCallback);
-            if (PoDoFoBridge.AddEmptySignatureField(JsonConvert.SerializeObject(param), document.DocumentData, document.DocumentData.Length, getPdfData))
+            if (PoDoFoBridge.AddEmptySignatureField(JsonConvert.SerializeObject(param), document.DocumentData, document.DocumentData.Length, getPdfData) && _outputPdf != null)
                 result.Data.DocumentData = _outputPdf;
             else
             {
@@ -436,10 +440,10 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
             DataResult<string> result = new DataResult<string>();
             try
             {
-                // Builds a PDF date string such as D:20240305091502+01'00' for 5 March, 09:15:02.
-                // The offset is fixed at +01'00' whatever the local zone. DateTime.Now is read
+                // Builds a PDF date string such as D:20240305091502+01'00' for 5 March, 09:15:02 in
+                // a zone one hour ahead of UTC; the offset is the local zone's. DateTime.Now is read
                 // separately for each part, so a value can straddle a second or day boundary.
-                result.Data = string.Format("D:{0}{1}{2}{3}{4}{5}+01'00'",
+                result.Data = string.Format("D:{0}{1}{2}{3}{4}{5}{6}'",
                     DateTime.Now.Year,
                     DateTime.Now.Month.ToString().Length == 1
                         ? string.Format("0{0}", DateTime.Now.Month)
@@ -447,7 +451,8 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
                     DateTime.Now.Day.ToString().Length == 1 ? string.Format("0{0}", DateTime.Now.Day) : DateTime.Now.Day.ToString(),
                     DateTime.Now.Hour.ToString().Length == 1 ? string.Format("0{0}", DateTime.Now.Hour) : DateTime.Now.Hour.ToString(),
                     DateTime.Now.Minute.ToString().Length == 1 ? string.Format("0{0}", DateTime.Now.Minute) : DateTime.Now.Minute.ToString(),
-                    DateTime.Now.Second.ToString().Length == 1 ? string.Format("0{0}", DateTime.Now.Second) : DateTime.Now.Second.ToString()
+                    DateTime.Now.Second.ToString().Length == 1 ? string.Format("0{0}", DateTime.Now.Second) : DateTime.Now.Second.ToString(),
+                    DateTime.Now.ToString("zzz").Replace(':', '\'')
                 );
             }
             catch (Exception exception)
