@@ -31,11 +31,11 @@ namespace BrineLia.Common.Configuration
                 var doc = new ConfigXmlDocument();
                 doc.Load(filePath);
 
-                var updateKeys = doc.SelectNodes("//appSettings/add/@key");
+                var updateKeys = doc.SelectNodes("//appSettings/add[@value]/@key");
                 if (updateKeys == null) return;
-                // Keys and values are paired by position, so an add element with a key but no
-                // value attribute shifts every later pairing.
-                var updateValues = doc.SelectNodes("//appSettings/add/@value");
+                // Keys and values are paired by position, so both lists take only the add elements
+                // that have a key and a value; an element lacking either is skipped.
+                var updateValues = doc.SelectNodes("//appSettings/add[@key]/@value");
 
                 for (var i = 0; i < updateKeys.Count; i++)
                 {

@@ -21,8 +21,10 @@ namespace BrineLia.Common.Helper
             {
                 if (!String.IsNullOrEmpty(text))
                 {
-                    result.Add(text.Split(config.EventParameterKeyValueDelimiter)[0],
-                        text.Split(config.EventParameterKeyValueDelimiter)[1]);
+                    // Split at the first delimiter only, so a value may hold it (e.g. padded Base64);
+                    // a parameter without it has a null value.
+                    var keyAndValue = text.Split(new[] { config.EventParameterKeyValueDelimiter }, 2);
+                    result.Add(keyAndValue[0], keyAndValue.Length > 1 ? keyAndValue[1] : null);
                 }
             });
 

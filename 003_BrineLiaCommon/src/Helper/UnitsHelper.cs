@@ -2,8 +2,8 @@ namespace BrineLia.Common.Helper
 {
     public static class UnitsHelper
     {
-        public const double InchInCm = 2.54f;
-        public const double InchInMm = 25.4f;
+        public const double InchInCm = 2.54;
+        public const double InchInMm = 25.4;
         public static float PdfPointsToPoints(float points, float outputDpi)
         {
             if (outputDpi <= 0)

@@ -41,6 +41,10 @@ namespace BrineLia.Common.Helper
                 {
                     result.Data = id.ToString();
                 }
+                else
+                {
+                    result.AddViolation("The workflow manager id in " + fullPath + " is not a GUID", true);
+                }
             }
             else
             {
