@@ -22,6 +22,7 @@ using BrineLia.Workflow.TransitionFactory;
 using BrineLia.Workflow.WfManagerExternalDataProvider;
 using BrineLia.Workflow.WorkflowManager;
 using Minolin.DranoTia.WinClient.Processors.Processors;
+using Minolin.DranoTia.WinClient.Processors.Processors.Validation;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -65,9 +66,10 @@ namespace DranoTia.Tests.Processors
             builder.RegisterType<TimeoutManager>().As<ITimeoutManager>().SingleInstance()
                 .PropertiesAutowired(PropertyWiringOptions.AllowCircularDependencies);
             builder.RegisterType<AutoFacTransitionFactory>().As<ITransitionFactory>().SingleInstance();
-            builder.RegisterType<PoDoFoPdfHandler>().As<IPdfHandler>().UsingConstructor();
+            builder.RegisterType<PoDoFoPdfHandler>().As<IPdfHandler>().SingleInstance();
             foreach (var type in new[] { typeof(NotificationProcessor), typeof(GenerateSignaturePictureProcessor), typeof(SignatureEvaluationProcessor),
-                         typeof(SignFieldSigningControlProcessor), typeof(ProcessInitInputProcessor), typeof(ConvertToPdfaProcessor) })
+                         typeof(SignFieldSigningControlProcessor), typeof(ProcessInitInputProcessor), typeof(IxnezoInputValidationProcessor),
+                         typeof(ConvertToPdfaProcessor) })
                 builder.RegisterType(type).AsSelf();
             _container = builder.Build();
             _container.Resolve<INotificationService>().Subscribe((notification, context) => _notifications.Add(notification));
