@@ -153,24 +153,27 @@ namespace BrineLia.Workflow.WorkflowManager
             {
                 _logger.Debug(string.Format("Workflow event inserted to local event queue: {0}", workflowEvent));
 
-                // Entity processing task was created earlier -> attach next processing task to this one.
-                if (_entityProcessingTask.ContainsKey(workflowEvent.Params.EntityId))
+                // Check and replace run under one lock, so events for one entity queued from
+                // several threads at once still form a single chain.
+                lock (_entityProcessingTask)
                 {
-                    // Chains this event after the entity's last queued task, so events for one
-                    // entity run one at a time in arrival order. The continuation ignores how the
-                    // preceding task ended, so a failed event does not block later ones. Check and
-                    // replace are separate dictionary operations, so ordering holds only while
-                    // events for one entity are not queued from several threads at once.
-                    var processingTask = _entityProcessingTask[workflowEvent.Params.EntityId].ContinueWith(
-                        precedingTask => HandleEventTaskWorkload(workflowEvent));
-                    _entityProcessingTask[workflowEvent.Params.EntityId] = processingTask;
-                }
-                else // no processing task for entity found -> create new one
-                {
-                    // First event for the entity starts on the thread pool. The dictionary entry
-                    // is never removed, so it keeps the latest task for every entity seen,
-                    // including finished ones.
-                    _entityProcessingTask[workflowEvent.Params.EntityId] = Task.Run(() => HandleEventTaskWorkload(workflowEvent));
+                    // Entity processing task was created earlier -> attach next processing task to this one.
+                    if (_entityProcessingTask.ContainsKey(workflowEvent.Params.EntityId))
+                    {
+                        // Chains this event after the entity's last queued task, so events for one
+                        // entity run one at a time in arrival order. The continuation ignores how the
+                        // preceding task ended, so a failed event does not block later ones.
+                        var processingTask = _entityProcessingTask[workflowEvent.Params.EntityId].ContinueWith(
+                            precedingTask => HandleEventTaskWorkload(workflowEvent));
+                        _entityProcessingTask[workflowEvent.Params.EntityId] = processingTask;
+                    }
+                    else // no processing task for entity found -> create new one
+                    {
+                        // First event for the entity starts on the thread pool. The dictionary entry
+                        // is never removed, so it keeps the latest task for every entity seen,
+                        // including finished ones.
+                        _entityProcessingTask[workflowEvent.Params.EntityId] = Task.Run(() => HandleEventTaskWorkload(workflowEvent));
+                    }
                 }
             }
             // proxy event queue
@@ -244,28 +247,30 @@ namespace BrineLia.Workflow.WorkflowManager
                 _logger.Warn(string.Format("Callback of the following workflow event will be ignored: {0}", workflowEvent));
             }
 
-            // Entity processing task was created earlier -> attach next processing task to this one.
-            if (_entityProcessingTask.ContainsKey(workflowEvent.Params.EntityId))
+            // Check and replace run under the lock that HandleEvent takes; the wait is outside it.
+            Task<IDataResult<IDictionary<string, object>>> t2;
+            lock (_entityProcessingTask)
             {
-                // Joins the same per-entity chain as asynchronous events, so a synchronous event
-                // waits behind events already queued for that entity and any event queued later
-                // waits for it.
-                var t2 = _entityProcessingTask[workflowEvent.Params.EntityId].ContinueWith(
-                    precedingTask => ProcessWorkflowEvent(workflowEvent));
+                // Entity processing task was created earlier -> attach next processing task to this one.
+                if (_entityProcessingTask.ContainsKey(workflowEvent.Params.EntityId))
+                {
+                    // Joins the same per-entity chain as asynchronous events, so a synchronous event
+                    // waits behind events already queued for that entity and any event queued later
+                    // waits for it.
+                    t2 = _entityProcessingTask[workflowEvent.Params.EntityId].ContinueWith(
+                        precedingTask => ProcessWorkflowEvent(workflowEvent));
+                }
+                else // no processing task for entity found -> create new one
+                {
+                    t2 = Task.Run(() => ProcessWorkflowEvent(workflowEvent));
+                }
                 _entityProcessingTask[workflowEvent.Params.EntityId] = t2;
-                // Blocks the caller until the event is processed. Calling this from inside a
-                // transition for the same entity would wait on a task that cannot start until the
-                // current one ends.
-                t2.Wait();
-                return t2.Result;
             }
-            else // no processing task for entity found -> create new one
-            {
-                var t = Task.Run(() => ProcessWorkflowEvent(workflowEvent));
-                _entityProcessingTask[workflowEvent.Params.EntityId] = t;
-                t.Wait();
-                return t.Result;
-            }
+            // Blocks the caller until the event is processed. Calling this from inside a
+            // transition for the same entity would wait on a task that cannot start until the
+            // current one ends.
+            t2.Wait();
+            return t2.Result;
         }
 
         /// <summary>
@@ -340,15 +345,14 @@ namespace BrineLia.Workflow.WorkflowManager
                     {
                         _logger.Debug(string.Format("On-failure transition detected. Queueing on-failure transition: {0}", workflowEvent.OnFailureTransition));
 
-                        // The on-failure event reuses the caller's parameter dictionary. Add
-                        // throws if FailedTransitionResult is already present, for example when
-                        // the same on-failure event object is reused, and that exception is caught
-                        // below as a violation.
+                        // The on-failure event reuses the caller's parameter dictionary. A
+                        // FailedTransitionResult already present, for example when the same
+                        // on-failure event object is reused, is replaced by this result.
                         if (workflowEvent.OnFailureTransition.Params.Parameters == null)
                         {
                             workflowEvent.OnFailureTransition.Params.Parameters = new Dictionary<string, object>();
                         }
-                        workflowEvent.OnFailureTransition.Params.Parameters.Add(FailedTransitionResult, handleEventResult);
+                        workflowEvent.OnFailureTransition.Params.Parameters[FailedTransitionResult] = handleEventResult;
 
                         // Queued through HandleEvent rather than run inline, so it lands after
                         // this task in the entity's chain. Its result is not checked here.
@@ -386,6 +390,16 @@ namespace BrineLia.Workflow.WorkflowManager
                 //load and set current state by workflow entity
                 if (eventParams.StartNewFlow)
                 {
+                    // An authorized event may replace a stored entity, and its access rules, only
+                    // when those rules grant it the event.
+                    var replacedEntity = workflowEvent is AuthorizedWorkflowEvent ? _wfEntityRepository.LoadObject(eventParams.EntityId).Data : null;
+                    if (replacedEntity != null && !new AuthorizationProvider(replacedEntity.AuthorizationRules).IsAccessGranted(
+                            ((AuthorizedWorkflowEvent)workflowEvent).Originators.Select(o => o.Identity).ToList(), eventParams.EventId, eventParams.EntityId))
+                    {
+                        dataResult.AddViolation("Unauthorized access.");
+                        return dataResult;
+                    }
+
                     // create wfEntity
                     wfEntity = new WfEntity
                     {
@@ -446,7 +460,7 @@ namespace BrineLia.Workflow.WorkflowManager
                 var context = new Context(_transitionFactory.CreateFromDefinition(transitionDef))
                 {
                     WfEntity = wfEntity,
-                    EventParams = eventParams.Parameters,
+                    EventParams = eventParams.Parameters ?? new Dictionary<string, object>(),
                     ExternalAttributes = _externalDataProvider.ExternalData
                 };
 
@@ -480,7 +494,10 @@ namespace BrineLia.Workflow.WorkflowManager
 
                     // Queue on-failure event (if present).
                     var onFailureEvent = !string.IsNullOrEmpty(wfEntity.OnFailureEvent) ? wfEntity.OnFailureEvent : _defaultOnFailureEvent;
-                    if (!string.IsNullOrEmpty(onFailureEvent))
+                    // An on-failure event that already carries a failed result is not queued again
+                    // when it fails itself; one raised without it (as by the pad) gets it once.
+                    var failedWithResult = eventParams.EventId == onFailureEvent && eventParams.Parameters != null && eventParams.Parameters.ContainsKey(FailedTransitionResult);
+                    if (!string.IsNullOrEmpty(onFailureEvent) && !failedWithResult)
                     {
                         var violationsToForward = dataResult.Violations.Select(v => v.ToJsonObject()).ToList();
 
@@ -492,9 +509,7 @@ namespace BrineLia.Workflow.WorkflowManager
                         }, null);
 
                         // Queued, not awaited. Because this code already runs inside the entity's
-                        // task, the new event is chained after it. If the failure event itself
-                        // fails, it raises the same failure event again, and this repeats until a
-                        // transition succeeds.
+                        // task, the new event is chained after it.
                         HandleEvent(new WorkflowEvent
                         {
                             Params = failureHandlerEventParams

@@ -127,7 +127,10 @@ namespace BrineLia.Workflow.WorkflowManager
 				workflowEvent.WorkflowManagerId == _workflowManagerId)
 			{
 				_logger.Debug(string.Format("Workflow event inserted to local event queue: {0}", workflowEvent));
-				_workflowEventsQueue.Add(workflowEvent);
+				lock (_workflowEventsQueue)
+				{
+					_workflowEventsQueue.Add(workflowEvent);
+				}
 				// Wakes the handling loop if it is blocked in WaitOne. The AutoResetEvent lets
 				// exactly one wait through for each Set.
 				_newEventToHandle.Set();
@@ -213,6 +216,8 @@ namespace BrineLia.Workflow.WorkflowManager
 				_logger.Fatal(message);
 				throw new Exception(message);
 			}
+			// Wakes the handling loop in case it waits for this entity.
+			_newEventToHandle.Set();
 
 			return processingResult;
 		}
@@ -257,20 +262,25 @@ namespace BrineLia.Workflow.WorkflowManager
 			while (true)
 			{
 				// Do not loop AutoReset event because it is going to be signaled (Set()) during handling this event.
-				WorkflowEvent workflowEvent = _workflowEventsQueue.FirstOrDefault();
+				WorkflowEvent workflowEvent;
+				// Every access to the queue takes its lock, since callers on other threads add to it.
+				lock (_workflowEventsQueue)
+				{
+					workflowEvent = _workflowEventsQueue.FirstOrDefault();
+				}
 				try
 				{
 					if (workflowEvent != null)
 					{
 						var thisThreadId = Thread.CurrentThread.ManagedThreadId;
-						// If another thread, such as a HandleEventSync caller, owns the entity,
-						// continue skips processing. The finally block still removes the event, so
-						// the event is lost rather than requeued.
-						int otherThreadId = _entitiesBeingProcessed.GetOrAdd(workflowEvent.Params.EntityId, thisThreadId);
-						if (otherThreadId != thisThreadId)
+						// If another thread, such as a HandleEventSync caller, owns the entity, the
+						// loop waits until that caller releases it (and signals), then processes
+						// the event, which stays at the head of the queue meanwhile.
+						int otherThreadId;
+						while ((otherThreadId = _entitiesBeingProcessed.GetOrAdd(workflowEvent.Params.EntityId, thisThreadId)) != thisThreadId)
 						{
 							_logger.Warn(string.Format("Workflow event cannot be processed by an actual thread (ID={0}) because it is locked by another thread (ID={1}): {2}", thisThreadId, otherThreadId, workflowEvent));
-							continue;
+							_newEventToHandle.WaitOne();
 						}
 
 						IDataResult<IDictionary<string, object>> result = ProcessWorkflowEvent(workflowEvent);
@@ -290,10 +300,9 @@ namespace BrineLia.Workflow.WorkflowManager
 								{
 									workflowEvent.OnFailureTransition.Params.Parameters = new Dictionary<string, object>();
 								}
-								// Add throws if the parameters already contain
-								// FailedTransitionResult. The catch below then logs the error, and
-								// the entity claim stays in place.
-								workflowEvent.OnFailureTransition.Params.Parameters.Add(FailedTransitionResult, result);
+								// A FailedTransitionResult already in the parameters is replaced
+								// by this result.
+								workflowEvent.OnFailureTransition.Params.Parameters[FailedTransitionResult] = result;
 								// This re-enters HandleEvent, so the failure transition may be
 								// forwarded to a remote manager or appended to this same queue.
 								HandleEvent(workflowEvent.OnFailureTransition);
@@ -314,13 +323,21 @@ namespace BrineLia.Workflow.WorkflowManager
 				}
 				finally
 				{
-					_workflowEventsQueue.Remove(workflowEvent);
+					lock (_workflowEventsQueue)
+					{
+						_workflowEventsQueue.Remove(workflowEvent);
+					}
 				}
 				// The loop blocks only when the queue is empty. A Set made while an event was
 				// being processed is kept by the AutoResetEvent, so the next WaitOne returns
 				// at once and the newly queued item is not missed. The wait is outside the
 				// finally block, where a thread cannot be aborted (AppDomain unload hangs).
-				if (!_workflowEventsQueue.Any())
+				bool queueEmpty;
+				lock (_workflowEventsQueue)
+				{
+					queueEmpty = !_workflowEventsQueue.Any();
+				}
+				if (queueEmpty)
 					_newEventToHandle.WaitOne();
 			}
 		}
@@ -343,6 +360,16 @@ namespace BrineLia.Workflow.WorkflowManager
 				// chains run, so a failing first transition still leaves the entity in InitState.
 				if (eventParams.StartNewFlow)
 				{
+					// An authorized event may replace a stored entity, and its access rules, only
+					// when those rules grant it the event.
+					WfEntity replacedEntity = workflowEvent is AuthorizedWorkflowEvent ? _wfEntityRepository.LoadObject(eventParams.EntityId).Data : null;
+					if (replacedEntity != null && !new AuthorizationProvider(replacedEntity.AuthorizationRules).IsAccessGranted(
+							((AuthorizedWorkflowEvent)workflowEvent).Originators.Select(o => o.Identity).ToList(), eventParams.EventId, eventParams.EntityId))
+					{
+						result.AddViolation("Unauthorized access.");
+						return result;
+					}
+
 					wfEntity = new WfEntity
 					{
 						EntityId = eventParams.EntityId,
@@ -370,7 +397,8 @@ namespace BrineLia.Workflow.WorkflowManager
 					wfEntity = loadWfEntityResult.Data;
 
 					// Only AuthorizedWorkflowEvent is checked against the entity's rules. Plain
-					// events and new flows skip authorization.
+					// events skip authorization, and a new flow is checked only when it replaces a
+					// stored entity (above).
 					var authorizedEvent = workflowEvent as AuthorizedWorkflowEvent;
 					if (authorizedEvent != null)
 					{
@@ -421,7 +449,11 @@ namespace BrineLia.Workflow.WorkflowManager
 						? wfEntity.OnFailureEvent
 						: _defaultOnFailureEvent;
 
-					if (!String.IsNullOrEmpty(onFailureEvent))
+					// An on-failure event that already carries a failed result is not queued again
+					// when it fails itself; one raised without it (as by the pad) gets it once.
+					bool failedWithResult = eventParams.EventId == onFailureEvent && eventParams.Parameters != null &&
+						eventParams.Parameters.ContainsKey(FailedTransitionResult);
+					if (!String.IsNullOrEmpty(onFailureEvent) && !failedWithResult)
 					{
 						var jsonObject = result.Violations.Select(v => v.ToJsonObject()).ToList<object>();
 						var newEventParams = new WorkflowEventParams(eventParams.EntityId, onFailureEvent, parameters:
