@@ -176,6 +176,9 @@ namespace BrineLia.Workflow.Builders
                     {
                         //Number of transitionChains has to match number of states in defined in worflow 
                         var selectedWorkflow = workflows.FirstOrDefault(wf => wf.WorkflowId == workflowId);
+                        // The workflow must be in the same document as its wildcard chain.
+                        if (selectedWorkflow == null)
+                            throw new Exception(string.Format("Workflow '{0}' of the wildcard transition chain for event '{1}' is not defined in the same document", workflowId, eventId));
                         // The workflows have already been through wildcard post-processing, so the
                         // "*" state is gone from WorkflowStates. The chain is copied once per
                         // concrete state. A workflow with states A and B gives two chains, (A,

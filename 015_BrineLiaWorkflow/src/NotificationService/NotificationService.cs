@@ -170,14 +170,15 @@ namespace BrineLia.Workflow.NotificationService
                             .Where(s =>
                                 {
                                     // Null or empty filter tags match any notification; otherwise
-                                    // at least one tag must be shared.
+                                    // at least one tag must be shared, so an untagged notification
+                                    // does not match.
                                     if (s.Filter.Tags == null)
                                     {
                                         return true;
                                     }
 
                                     return !s.Filter.Tags.Any() ||
-                                           s.Filter.Tags.Intersect(notification.Tags).Any();
+                                           (notification.Tags != null && s.Filter.Tags.Intersect(notification.Tags).Any());
                                 });                            
 
             // Union drops duplicates by reference, and ToList fixes the set before any handler

@@ -35,11 +35,10 @@ namespace BrineLia.Workflow.NotificationService
                 sb.AppendLine(string.Format("WorkflowManagerId: {0}", filter.WorkflowManagerId ?? "n/a"));
                 sb.AppendLine(string.Format("RecipientUserId: {0}", filter.RecipientUserId ?? "n/a"));
                 sb.AppendLine(string.Format("EntityId: {0}", filter.EntityId ?? "n/a"));
-                // Aggregate throws on an empty Tags array; a non-null Tags must hold at least one
-                // entry here.
+                // An empty Tags array prints as an empty value.
                 sb.AppendLine(string.Format("Tags: {0}",
                     filter.Tags != null
-                        ? filter.Tags.Aggregate((current, next) => current + "; " + next)
+                        ? string.Join("; ", filter.Tags)
                         : "n/a"));
             }
 

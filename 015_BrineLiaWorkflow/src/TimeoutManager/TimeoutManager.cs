@@ -84,16 +84,23 @@ namespace BrineLia.Workflow.TimeoutManager
 
 		private void TimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
-			DateTime now = DateTime.Now;
-			// Only deadlines strictly earlier than now fire, compared in local time. The snapshot
-			// taken with ToList allows removal during iteration.
-			timeoutQueue.Where(t => DateTime.Compare(t.Value.EndTime, now) < 0).Select(t => t.Value).ToList()
-				.ForEach(t =>
-				{
-					ProcessTimeout(t.EntityId, t.EventId, t.TimeoutId, t.EventParams);
-				});
-			// An exception in ProcessTimeout skips this restart, and polling stops.
-			_timer.Start();
+			try
+			{
+				DateTime now = DateTime.Now;
+				// Only deadlines strictly earlier than now fire, compared in local time. The snapshot
+				// taken with ToList allows removal during iteration.
+				timeoutQueue.Where(t => DateTime.Compare(t.Value.EndTime, now) < 0).Select(t => t.Value).ToList()
+					.ForEach(t =>
+					{
+						ProcessTimeout(t.EntityId, t.EventId, t.TimeoutId, t.EventParams);
+					});
+			}
+			finally
+			{
+				// Restarted even when ProcessTimeout throws, so polling goes on; the timeouts left
+				// after the failing one fire at the next tick.
+				_timer.Start();
+			}
 		}
 
 		private void ProcessTimeout(string entityId, string eventId, string timeoutId, IDictionary<string,object> eventParams )
