@@ -447,13 +447,17 @@ namespace BrineLia.Encryption
                             rijndael.Mode = CipherMode.CBC;
                             rijndael.Padding = PaddingMode.PKCS7;
                             var memoryStream = new MemoryStream();
-                            var cryptoStream = new CryptoStream(memoryStream, rijndael.CreateEncryptor(), CryptoStreamMode.Write);
-                            //write
-                            cryptoStream.Write(plainData, 0, plainData.Length);
-                            // Writes the final PKCS7 padding block; without it the ciphertext
-                            // would be truncated.
-                            cryptoStream.FlushFinalBlock();
-                            var encryptedData = memoryStream.ToArray();
+                            byte[] encryptedData;
+                            using (var encryptor = rijndael.CreateEncryptor())
+                            using (var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
+                            {
+                                //write
+                                cryptoStream.Write(plainData, 0, plainData.Length);
+                                // Writes the final PKCS7 padding block; without it the ciphertext
+                                // would be truncated.
+                                cryptoStream.FlushFinalBlock();
+                                encryptedData = memoryStream.ToArray();
+                            }
 
                             //prepare sizes
                             int hmacSize = 32;
@@ -563,24 +567,27 @@ namespace BrineLia.Encryption
                     rijndael.IV = GetIVBytes();
                     rijndael.Mode = CipherMode.CBC;
                     rijndael.Padding = PaddingMode.PKCS7;
-                    var cryptoStream = new CryptoStream(new MemoryStream(GetDataBytes(), false),
-                        rijndael.CreateDecryptor(), CryptoStreamMode.Read);
-                    var decryptedStream = new MemoryStream();
-                    //write
-                    var cbBuffer = new byte[1024];
-                    // Reads until the stream ends, so output of any length is collected; PKCS7
-                    // padding is removed by the decryptor.
-                    while (true)
+                    using (var decryptor = rijndael.CreateDecryptor())
+                    using (var cryptoStream = new CryptoStream(new MemoryStream(GetDataBytes(), false),
+                        decryptor, CryptoStreamMode.Read))
                     {
-                        var readSize = cryptoStream.Read(cbBuffer, 0, cbBuffer.Length);
-                        if (readSize == 0)
+                        var decryptedStream = new MemoryStream();
+                        //write
+                        var cbBuffer = new byte[1024];
+                        // Reads until the stream ends, so output of any length is collected; PKCS7
+                        // padding is removed by the decryptor.
+                        while (true)
                         {
-                            break;
+                            var readSize = cryptoStream.Read(cbBuffer, 0, cbBuffer.Length);
+                            if (readSize == 0)
+                            {
+                                break;
+                            }
+                            decryptedStream.Write(cbBuffer, 0, readSize);
                         }
-                        decryptedStream.Write(cbBuffer, 0, readSize);
+                        //return as bytes
+                        return decryptedStream.ToArray();
                     }
-                    //return as bytes
-                    return decryptedStream.ToArray();
                 }
             }
             catch (Exception ex)

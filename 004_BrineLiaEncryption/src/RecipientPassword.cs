@@ -123,7 +123,9 @@ namespace BrineLia.Encryption
                 // create random bytes from RNGCryptoServiceProvider
                 rng.GetBytes(_salt);
 
-                _iterations = 4096; //hardcoded iterations, we could ask caller for iterations count
+                // Stored with the salt, so keys wrapped with an earlier count (4096) still
+                // unwrap; the key derivation stays HMAC-SHA1, which the stored data does not name.
+                _iterations = 100000; //hardcoded iterations, we could ask caller for iterations count
                 using (
                     var rfc2898DeriveBytes = new Rfc2898DeriveBytes(Encoding.GetEncoding("UTF-8").GetBytes(passwordSecret.Password),
                     _salt, _iterations))

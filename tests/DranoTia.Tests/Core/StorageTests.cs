@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using BrineLia.Encryption;
@@ -36,6 +37,25 @@ namespace DranoTia.Tests.Core
             Assert.DoesNotContain("signature data", Encoding.UTF8.GetString(encrypted.Data.EncryptedData));
 
             Assert.Equal(plain, service.Decrypt(encrypted.Data).Data);
+        }
+
+        [Fact]
+        public void Password_recipient_wraps_with_a_costly_derivation_and_still_opens_keys_wrapped_with_the_former_count()
+        {
+            var password = new RecipientSecretPassword("secret".ToCharArray());
+            var masterKey = Enumerable.Range(0, 32).Select(i => (byte)i).ToArray();
+            var recipient = new RecipientPassword("user", "type", "hint");
+
+            recipient.EncryptKey(password, masterKey);
+
+            Assert.True(recipient.Iterations >= 100000);
+            Assert.Equal(masterKey, recipient.DecryptKey(password));
+            var salt = new byte[8];
+            using (var derive = new Rfc2898DeriveBytes(Encoding.UTF8.GetBytes("secret"), salt, 4096))
+            {
+                var stored = new RecipientPassword("id", salt, 4096, "user", "type", "hint", new EncryptedDataBsgne(masterKey, derive.GetBytes(32)).EncryptedData);
+                Assert.Equal(masterKey, stored.DecryptKey(password));
+            }
         }
 
         [Fact]
