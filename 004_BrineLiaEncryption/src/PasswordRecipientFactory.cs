@@ -1,3 +1,5 @@
+using BrineLia.Common.Configuration;
+
 namespace BrineLia.Encryption
 {
     public class PasswordRecipientFactory : IRecipientFactory
@@ -13,9 +15,9 @@ namespace BrineLia.Encryption
 
         public RecipientSecret CreateRecipientSecret()
         {
-            // Returns the same password on every call, so Decrypt can rebuild the secret that
-            // Encrypt used.
-            return new RecipientSecretPassword("PASSWORD_PLACEHOLDER".ToCharArray()); //hardcoded password
+            // Returns the password of the EncryptionPassword setting on every call, so Decrypt can
+            // rebuild the secret that Encrypt used.
+            return new RecipientSecretPassword(DranoTiaConfigurationManager.GetParamValueString("EncryptionPassword").ToCharArray());
         }
     }
 }

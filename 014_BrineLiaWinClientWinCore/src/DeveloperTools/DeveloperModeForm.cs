@@ -89,7 +89,13 @@ namespace BrineLia.WinClient.WinCore.DeveloperTools
 
             var eventMapper = new WorkflowEventParamsViewModelMapper();
             var eventComparer = new BaseViewModelComparer();
-            var queue = (_workflowManager as WorkflowManagerSerial)?.WorkflowEventsQueue.ToArray() ?? new WorkflowEvent[0];
+            // The manager adds to and removes from its queue under the queue's lock, on other threads.
+            var serialQueue = (_workflowManager as WorkflowManagerSerial)?.WorkflowEventsQueue ?? new List<WorkflowEvent>();
+            WorkflowEvent[] queue;
+            lock (serialQueue)
+            {
+                queue = serialQueue.ToArray();
+            }
             foreach (var workflowEvent in queue.Where(e => e?.Params != null))
             {
                 var viewModel = eventMapper.MapTo(workflowEvent.Params);
