@@ -73,7 +73,7 @@ namespace BrineLia.Auth.Jwt
             if (!"p-256".Equals(jwk["crv"].ToString().ToLower())) throw new ArgumentException("bad or missing crv"); // fixed for now
             string kid = (string)protectedSection["kid"];
             
-            var embededCrtPublicKey = EccHelper.ImportEmpemeralPublicXy(jwk);
+            var embededCrtPublicKey = EccHelper.ImportEphemeralPublicXy(jwk);
             string derivedKid = EccHelper.KeyToId(embededCrtPublicKey);
 
             if (!kid.Equals(derivedKid)) throw new ArgumentException("kid and jwk inconsistent");
@@ -104,7 +104,7 @@ namespace BrineLia.Auth.Jwt
             if (!"p-256".Equals(jwk["crv"].ToString().ToLower())) throw new ArgumentException("bad or missing crv"); // fixed for now
             string kid = (string)protectedSection["kid"];
 
-            var embededCrtPublicKey = EccHelper.ImportEmpemeralPublicXy(jwk);
+            var embededCrtPublicKey = EccHelper.ImportEphemeralPublicXy(jwk);
             string derivedKid = EccHelper.KeyToId(embededCrtPublicKey);
 
             if (!kid.Equals(derivedKid)) throw new ArgumentException("kid and jwk inconsistent");

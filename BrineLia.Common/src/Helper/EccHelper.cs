@@ -57,7 +57,7 @@ namespace BrineLia.Common.Helper
         }
 
 
-        public static EcdsaKey ImportEmpemeralPrivateBlob(byte[] privateBlob)
+        public static EcdsaKey ImportEphemeralPrivateBlob(byte[] privateBlob)
         {
             if (privateBlob.Length != 104 || !ArrayHelper.EqualContent(privateBlob.SubArray(0, 8), MsPrivatePrefix))
             {
@@ -66,7 +66,7 @@ namespace BrineLia.Common.Helper
             return new EcdsaKey(privateBlob.SubArray(8, 32), privateBlob.SubArray(40, 32), privateBlob.SubArray(72, 32));
         }
 
-        public static EcdsaKey ImportEmpemeralPublicBlob(byte[] publicBlob)
+        public static EcdsaKey ImportEphemeralPublicBlob(byte[] publicBlob)
         {
             if (publicBlob.Length != 72 || !ArrayHelper.EqualContent(publicBlob.SubArray(0, 8), MsPrefix))
             {
@@ -75,21 +75,21 @@ namespace BrineLia.Common.Helper
             return new EcdsaKey(publicBlob.SubArray(8, 32), publicBlob.SubArray(40, 32));
         }
 
-        public static EcdsaKey ImportEmpemeralPublicXy(Dictionary<string, object> jwk)
+        public static EcdsaKey ImportEphemeralPublicXy(Dictionary<string, object> jwk)
         {
-            return ImportEmpemeralPublicXy((string)jwk["x"], (string)jwk["y"]);
+            return ImportEphemeralPublicXy((string)jwk["x"], (string)jwk["y"]);
         }
-        public static EcdsaKey ImportEmpemeralPublicXy(string x, string y)
+        public static EcdsaKey ImportEphemeralPublicXy(string x, string y)
         {
             var publicUncompressed = ArrayHelper.ConcatArrays(new byte[] { 4 },
                 Convert.FromBase64String(x),
                 Convert.FromBase64String(y));
-            return ImportEmpemeralPublicUncompressed(publicUncompressed);
+            return ImportEphemeralPublicUncompressed(publicUncompressed);
         }
 
-        public static EcdsaKey ImportEmpemeralPublicUncompressed(byte[] publicUncompressed)
+        public static EcdsaKey ImportEphemeralPublicUncompressed(byte[] publicUncompressed)
         {
-            return ImportEmpemeralPublicBlob(
+            return ImportEphemeralPublicBlob(
                 ArrayHelper.ConcatArrays(MsPrefix, 
                     ArrayHelper.SubArray(publicUncompressed, 1)));
         }

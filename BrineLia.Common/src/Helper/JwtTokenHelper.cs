@@ -99,7 +99,7 @@ namespace BrineLia.Common.Helper
             }
 
             var kid = (string)protectedHeader["kid"];
-            var pub = EccHelper.ImportEmpemeralPublicXy(jwk);
+            var pub = EccHelper.ImportEphemeralPublicXy(jwk);
             var checkKid = EccHelper.KeyToId(pub);
             if (!kid.Equals(checkKid))
             {

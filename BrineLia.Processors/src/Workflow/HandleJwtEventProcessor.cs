@@ -62,7 +62,7 @@ namespace BrineLia.Processors.Workflow
 
             // The key is decoded before any fallback, so a null or non-Base64 key throws before
             // any property is changed.
-            EcdsaKey ecdsaKey = EccHelper.ImportEmpemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
+            EcdsaKey ecdsaKey = EccHelper.ImportEphemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
 
             // Only an empty string falls back; null passes through. The resolved id stays in the
             // property for later runs on this instance.

@@ -55,7 +55,7 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors {
 
             // EntityEcdsaKey is Base64 text; a malformed value makes Convert.FromBase64String
             // throw before any event is built.
-            EcdsaKey entityEccPrivateKey = EccHelper.ImportEmpemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
+            EcdsaKey entityEccPrivateKey = EccHelper.ImportEphemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
 
             // These parameters let the server link this client's workflow manager and key id to
             // the transaction token.

@@ -58,7 +58,7 @@ namespace DranoTia.Tests.Server
             var key = EccHelper.GenerateEphemeralKey();
             var blob = EccHelper.ExportPrivateBlob(key);
 
-            var imported = EccHelper.ImportEmpemeralPrivateBlob(blob);
+            var imported = EccHelper.ImportEphemeralPrivateBlob(blob);
 
             Assert.Equal(104, blob.Length);
             Assert.Equal("ECS2", Encoding.ASCII.GetString(blob, 0, 4));

@@ -47,7 +47,7 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors.CaptureSignaturesForS
             string serverWorkflowEntityId = ServerWorkflowEntityId;
 
             // An invalid Base64 key throws here, and nothing catches it in this method.
-            EcdsaKey entityEccPrivateKey = EccHelper.ImportEmpemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
+            EcdsaKey entityEccPrivateKey = EccHelper.ImportEphemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
 
             // Unlike the other server notifications, this event carries no extra parameters beyond
             // the event name.

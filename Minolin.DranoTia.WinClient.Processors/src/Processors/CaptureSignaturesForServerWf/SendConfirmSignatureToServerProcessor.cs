@@ -58,7 +58,7 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors.CaptureSignaturesForS
 
             // The key is imported before the event is built; a malformed value throws and no event
             // is sent.
-            EcdsaKey entityEccPrivateKey = EccHelper.ImportEmpemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
+            EcdsaKey entityEccPrivateKey = EccHelper.ImportEphemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
 
 
             var eccEvent = new WorkflowEvent {

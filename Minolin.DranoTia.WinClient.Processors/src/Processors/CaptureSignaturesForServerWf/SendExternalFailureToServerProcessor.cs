@@ -49,7 +49,7 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors.CaptureSignaturesForS
                 string serverWorkflowManagerId = EntityAttributes["ServerWorkflowManagerId"] as string;
                 string processBatchWfEntityId = EntityAttributes["ProcessBatchWfEntityId"] as string;
 
-                EcdsaKey entityEccPrivateKey = EccHelper.ImportEmpemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
+                EcdsaKey entityEccPrivateKey = EccHelper.ImportEphemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
 
                 var eventParams = new Dictionary<string, object> {
                     {"FailedTransitionEntityId", context.WfEntity.EntityId }
