@@ -15,9 +15,9 @@ namespace BrineLia.Common.ExtendedResult
         static IViolationVisualizationManager _violationVisualizationManager;
         static ILocalizationManager _localizationManager;
 
-        public static void SetDefaultViolationVisualizationManager(IViolationVisualizationManager violationVisualizationRules)
+        public static void SetDefaultViolationVisualizationManager(IViolationVisualizationManager violationVisualizationManager)
         {
-            _violationVisualizationManager = violationVisualizationRules;
+            _violationVisualizationManager = violationVisualizationManager;
         }
 
         public static void SetDefaultLocalizationManager(ILocalizationManager localizationManager)
@@ -30,13 +30,13 @@ namespace BrineLia.Common.ExtendedResult
             ILocalizationManager localizationManager = null)
         {
             var sb = new StringBuilder();
-            var arManager = violationVisualizationManager ?? _violationVisualizationManager;
+            var visualizationManager = violationVisualizationManager ?? _violationVisualizationManager;
             
             // Without a visualization manager nothing is shown at all, not even unfiltered
             // messages.
-            if (arManager == null) return;
+            if (visualizationManager == null) return;
 
-            foreach (var violation in violations.Where(arManager.IsPresentable))
+            foreach (var violation in violations.Where(visualizationManager.IsPresentable))
             {
                 var message = violation.Message;
                 // A per-call localization manager takes precedence; the localized text replaces
