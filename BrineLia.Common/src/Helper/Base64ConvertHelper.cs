@@ -14,12 +14,9 @@ namespace BrineLia.Common.Helper
                 base64String = MimeTypeHelper.ExtractBase64DataWithoutMime(base64String);
             }
 
-            Image image;
             // The stream stays open: the image reads from it for its whole life.
             var ms = new MemoryStream(Convert.FromBase64String(base64String));
-            image = Image.FromStream(ms);
-
-            return image;
+            return Image.FromStream(ms);
         }
         public static byte[] ConvertFromBase64ToByteArray(string base64String)
         {
@@ -37,14 +34,12 @@ namespace BrineLia.Common.Helper
                 base64String = MimeTypeHelper.ExtractBase64DataWithoutMime(base64String);
             }
 
-            var text = Encoding.UTF8.GetString(Convert.FromBase64String(base64String));
-            return text;
+            return Encoding.UTF8.GetString(Convert.FromBase64String(base64String));
         }
 
         public static string ConvertTextToBase64(string inputText)
         {
-            var base64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(inputText));
-            return base64;
+            return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(inputText));
         }
     }
 }

@@ -31,11 +31,8 @@ namespace BrineLia.Common.Helper
     /// </summary>
     public static Bitmap ConvertToBitmap(byte[] imageBytes)
     {
-      Bitmap bitmap;
       MemoryStream memoryStream = new MemoryStream(imageBytes);
-      bitmap = new Bitmap(memoryStream);
-
-      return bitmap;
+      return new Bitmap(memoryStream);
     }
 
     public static string ConvertToBase64(Bitmap bitmap, ImageFormat imageFormat)

@@ -15,16 +15,14 @@ namespace BrineLia.Common.Helper
         {
             var serializer = new JWT.Serializers.JsonNetSerializer();
             var encoder = new JwtEncoder(new JWT.Algorithms.HMACSHA256Algorithm(), serializer, new JwtBase64UrlEncoder());
-            var token = encoder.Encode(tokenParams, tokenSecret);
-            return token;
+            return encoder.Encode(tokenParams, tokenSecret);
         }
 
         public static IDictionary<string, object> DecodeToken(string tokenString, string tokenSecret, bool verify)
         {
             var serializer = new JWT.Serializers.JsonNetSerializer();
             var decoder = new JwtDecoder(serializer, new JwtValidator(serializer, new UtcDateTimeProvider()), new JwtBase64UrlEncoder());
-            var data = decoder.DecodeToObject<Dictionary<string, object>>(tokenString, tokenSecret, verify);
-            return data;
+            return decoder.DecodeToObject<Dictionary<string, object>>(tokenString, tokenSecret, verify);
         }
 
         public static string JsonToCompact(IDictionary<string, object> signedJson)

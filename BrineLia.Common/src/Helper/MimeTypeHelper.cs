@@ -50,9 +50,7 @@ namespace BrineLia.Common.Helper
 
             var match = r.Match(input);
 
-            var mimeType = match.Groups[2].Value;
-
-            return mimeType;
+            return match.Groups[2].Value;
         }
 
         /// <summary>
@@ -68,9 +66,7 @@ namespace BrineLia.Common.Helper
 
             var match = r.Match(input);
 
-            var mimeType = match.Groups[2].Value;
-
-            return mimeType;
+            return match.Groups[2].Value;
         }
 
         /// <summary>

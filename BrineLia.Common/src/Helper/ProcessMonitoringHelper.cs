@@ -38,11 +38,9 @@ namespace BrineLia.Common.Helper
             public string ToStringDebugConcise()
             {
     
-                string resultString = $"WS={this.WorkingSet64}|PrM={this.PrivateMemorySize64}|NSM={this.NonpagedSystemMemorySize64}|" +
+                return $"WS={this.WorkingSet64}|PrM={this.PrivateMemorySize64}|NSM={this.NonpagedSystemMemorySize64}|" +
                     $"PSM={this.PagedSystemMemorySize64}|PM={this.PagedMemorySize64}|PPM={this.PeakPagedMemorySize64}|" +
                     $"VM={this.VirtualMemorySize64}|PVM={this.PeakVirtualMemorySize64}";
-
-                return resultString;
             }
         }
         public static ProcessMemoryStats GetCurrentProcessMemoryStats()
