@@ -413,11 +413,11 @@ namespace BrineLia.Workflow
 				}
 				else
 				{
-					var tmp = _entryChainByStateDelegate(NextStateId);
+					var entryChain = _entryChainByStateDelegate(NextStateId);
 
 					// ToList copies the processors, so the chain that was returned is not changed
 					// through this list.
-					EntryChain = tmp == null ? new List<IProcessor>() : tmp.Processors.ToList();
+					EntryChain = entryChain == null ? new List<IProcessor>() : entryChain.Processors.ToList();
 
 				}
 

@@ -342,13 +342,13 @@ namespace BrineLia.Workflow.Builders
                         ? new ProcessorsXmlParser(defaultProcessorsXml).ParseProcessorEntries()
                         : new List<ProcessorMetadata>();
 
-                    var translations = workflowXml.XPathSelectElements("name/lang").Select(MapLanguageToTransalation).ToArray();
+                    var translations = workflowXml.XPathSelectElements("name/lang").Select(MapLanguageToTranslation).ToArray();
 
                     var states = workflowXml.XPathSelectElements("states/state").Select(stateXml =>
                     {
                         var stateName = stateXml.Attribute("id").Value;
 
-                        var stateNames = stateXml.XPathSelectElements("name/lang").Select(MapLanguageToTransalation).ToArray();
+                        var stateNames = stateXml.XPathSelectElements("name/lang").Select(MapLanguageToTranslation).ToArray();
 
                         bool? isFinal = null;
                         bool thisIsFinal;
@@ -372,7 +372,7 @@ namespace BrineLia.Workflow.Builders
                 return PostprocessWildcards(workflows);
             }
 
-            private Translation MapLanguageToTransalation(XElement nameLanguageXml)
+            private Translation MapLanguageToTranslation(XElement nameLanguageXml)
             {
                 var lang = nameLanguageXml.Attribute("type").Value;
                 var translation = nameLanguageXml.Value;

@@ -8,9 +8,9 @@ namespace BrineLia.Workflow.Chains
     /// </summary>
     public abstract class BaseChain : IChain
     {
-        protected BaseChain(string workflowId, string stateId, string eventId, IList<IProcessor> procesors)
+        protected BaseChain(string workflowId, string stateId, string eventId, IList<IProcessor> processors)
         {
-            Processors = procesors;
+            Processors = processors;
             WorkflowId = workflowId;
             StateId = stateId;
             EventId = eventId;

@@ -8,8 +8,8 @@ namespace BrineLia.Workflow.Chains
     /// </summary>
     public class ExitChain : BaseChain
     {
-        public ExitChain(string workflowId, string stateId, IList<IProcessor> procesors)
-            : base(workflowId, stateId, "", procesors)
+        public ExitChain(string workflowId, string stateId, IList<IProcessor> processors)
+            : base(workflowId, stateId, "", processors)
         {
             Type = ChainType.Exit;
         }

@@ -8,8 +8,8 @@ namespace BrineLia.Workflow.Chains
     /// </summary>
     public class TransitionChain : BaseChain
     {
-        public TransitionChain(string workflowId, string stateId, string eventId,  IList<IProcessor> procesors)
-            : base(workflowId, stateId, eventId, procesors)
+        public TransitionChain(string workflowId, string stateId, string eventId,  IList<IProcessor> processors)
+            : base(workflowId, stateId, eventId, processors)
         {
             Type = ChainType.Transition;
         }

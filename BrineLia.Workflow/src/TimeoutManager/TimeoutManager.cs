@@ -21,8 +21,8 @@ namespace BrineLia.Workflow.TimeoutManager
 		public TimeoutManager(IObjectPersistenceService<TimeoutMetadata> objectPersistenceService)
 		{
 			logger = LogManager.GetLogger(GetType());
-			_objectPersistanceService = objectPersistenceService;
-			IList<TimeoutMetadata> loadedTimeouts = _objectPersistanceService.LoadAll().Data;
+			_objectPersistenceService = objectPersistenceService;
+			IList<TimeoutMetadata> loadedTimeouts = _objectPersistenceService.LoadAll().Data;
 			// Timeouts saved before a restart are reloaded here, so deadlines survive the process.
 			// ToDictionary throws if two stored items share an Id.
 			timeoutQueue = loadedTimeouts != null
@@ -55,7 +55,7 @@ namespace BrineLia.Workflow.TimeoutManager
 			// Registering the same entity and timeout id again replaces the earlier deadline in
 			// memory and in storage.
 			timeoutQueue.AddOrUpdate(newTimeoutItem.Id, newTimeoutItem, (key, oldValue) => newTimeoutItem);
-			_objectPersistanceService.SaveObject(newTimeoutItem.Id, newTimeoutItem);
+			_objectPersistenceService.SaveObject(newTimeoutItem.Id, newTimeoutItem);
 		}
 
 		public void KillTimeout(string entityId, string timeoutId)
@@ -122,14 +122,14 @@ namespace BrineLia.Workflow.TimeoutManager
 				logger.Error(string.Format("Problem removing timeout with Id={0}", id));
 				return;
 			}
-			_objectPersistanceService.DeleteObject(timeoutMetadataToRemove.Id);
+			_objectPersistenceService.DeleteObject(timeoutMetadataToRemove.Id);
 		}
 
 		#endregion Private Members
 
 		#region Private properties
 
-		private readonly IObjectPersistenceService<TimeoutMetadata> _objectPersistanceService;
+		private readonly IObjectPersistenceService<TimeoutMetadata> _objectPersistenceService;
 
 		private readonly ConcurrentDictionary<string, TimeoutMetadata> timeoutQueue;
 		private readonly System.Timers.Timer _timer;

@@ -248,7 +248,7 @@ namespace BrineLia.Workflow.WorkflowManager
             }
 
             // Check and replace run under the lock that HandleEvent takes; the wait is outside it.
-            Task<IDataResult<IDictionary<string, object>>> t2;
+            Task<IDataResult<IDictionary<string, object>>> processingTask;
             lock (_entityProcessingTask)
             {
                 // Entity processing task was created earlier -> attach next processing task to this one.
@@ -257,20 +257,20 @@ namespace BrineLia.Workflow.WorkflowManager
                     // Joins the same per-entity chain as asynchronous events, so a synchronous event
                     // waits behind events already queued for that entity and any event queued later
                     // waits for it.
-                    t2 = _entityProcessingTask[workflowEvent.Params.EntityId].ContinueWith(
+                    processingTask = _entityProcessingTask[workflowEvent.Params.EntityId].ContinueWith(
                         precedingTask => ProcessWorkflowEvent(workflowEvent));
                 }
                 else // no processing task for entity found -> create new one
                 {
-                    t2 = Task.Run(() => ProcessWorkflowEvent(workflowEvent));
+                    processingTask = Task.Run(() => ProcessWorkflowEvent(workflowEvent));
                 }
-                _entityProcessingTask[workflowEvent.Params.EntityId] = t2;
+                _entityProcessingTask[workflowEvent.Params.EntityId] = processingTask;
             }
             // Blocks the caller until the event is processed. Calling this from inside a
             // transition for the same entity would wait on a task that cannot start until the
             // current one ends.
-            t2.Wait();
-            return t2.Result;
+            processingTask.Wait();
+            return processingTask.Result;
         }
 
         /// <summary>
@@ -302,7 +302,7 @@ namespace BrineLia.Workflow.WorkflowManager
         {
             var result = new DataResult<bool> { Data = false };
             // Compares by WorkflowManagerId only, not by proxy instance. A null proxy throws here.
-            if (_workflowManagerProxies.Any(wfmp => wfmp.WorkflowManagerId == proxy.WorkflowManagerId))
+            if (_workflowManagerProxies.Any(registeredProxy => registeredProxy.WorkflowManagerId == proxy.WorkflowManagerId))
             {
                 result.Data = true;
             }
@@ -645,10 +645,10 @@ namespace BrineLia.Workflow.WorkflowManager
             // A proxy with the same WorkflowManagerId is removed here, so registering again
             // replaces the old proxy. Validation therefore changes the list before Add. The list
             // is a plain List with no locking.
-            if (_workflowManagerProxies.Any(wfmp => wfmp.WorkflowManagerId == proxy.WorkflowManagerId))
+            if (_workflowManagerProxies.Any(registeredProxy => registeredProxy.WorkflowManagerId == proxy.WorkflowManagerId))
             {
                 _workflowManagerProxies.Remove(
-                    _workflowManagerProxies.First(wfmp => wfmp.WorkflowManagerId == proxy.WorkflowManagerId)
+                    _workflowManagerProxies.First(registeredProxy => registeredProxy.WorkflowManagerId == proxy.WorkflowManagerId)
                     );
             }
 

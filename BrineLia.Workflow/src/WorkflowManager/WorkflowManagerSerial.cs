@@ -244,7 +244,7 @@ namespace BrineLia.Workflow.WorkflowManager
 		public IDataResult<bool> WorkflowManagerProxyExists(IWorkflowManagerProxy proxy)
 		{
 			var result = new DataResult<bool> { Data = false };
-			if (_workflowManagerProxies.Any(wfmp => wfmp.WorkflowManagerId == proxy.WorkflowManagerId))
+			if (_workflowManagerProxies.Any(registeredProxy => registeredProxy.WorkflowManagerId == proxy.WorkflowManagerId))
 			{
 				result.Data = true;
 			}
@@ -455,11 +455,11 @@ namespace BrineLia.Workflow.WorkflowManager
 						eventParams.Parameters.ContainsKey(FailedTransitionResult);
 					if (!String.IsNullOrEmpty(onFailureEvent) && !failedWithResult)
 					{
-						var jsonObject = result.Violations.Select(v => v.ToJsonObject()).ToList<object>();
+						var violationsToForward = result.Violations.Select(v => v.ToJsonObject()).ToList<object>();
 						var newEventParams = new WorkflowEventParams(eventParams.EntityId, onFailureEvent, parameters:
 							new Dictionary<string, object>
 							{
-								{FailedTransitionResult, jsonObject},
+								{FailedTransitionResult, violationsToForward},
 								{FailedTransitionEntityId, context.WfEntity.EntityId}
 							});
 
@@ -568,9 +568,9 @@ namespace BrineLia.Workflow.WorkflowManager
 				return result;
 			}
 			//remove existing proxy with same ID
-			if (_workflowManagerProxies.Any(wfmp => wfmp.WorkflowManagerId == proxy.WorkflowManagerId))
+			if (_workflowManagerProxies.Any(registeredProxy => registeredProxy.WorkflowManagerId == proxy.WorkflowManagerId))
 			{
-				_workflowManagerProxies.Remove(_workflowManagerProxies.First(wfmp => wfmp.WorkflowManagerId == proxy.WorkflowManagerId));
+				_workflowManagerProxies.Remove(_workflowManagerProxies.First(registeredProxy => registeredProxy.WorkflowManagerId == proxy.WorkflowManagerId));
 			}
 			return result;
 		}
