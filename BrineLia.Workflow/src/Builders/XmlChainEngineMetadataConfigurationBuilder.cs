@@ -61,8 +61,7 @@ namespace BrineLia.Workflow.Builders
 
             foreach (var item in xDocuments)
             {
-                var mc = Build(item);
-                configurations.Add(mc);
+                configurations.Add(Build(item));
             }
 
             var workflows = configurations.SelectMany(mc => mc.AllWorkflows);
@@ -87,8 +86,7 @@ namespace BrineLia.Workflow.Builders
             var configurations = new List<ChainEngineMetadataConfiguration>();
             foreach (var item in configurationFilePaths)
             {
-                var mc = Build(item);
-                configurations.Add(mc);
+                configurations.Add(Build(item));
             }
 
             var workflows = configurations.SelectMany(mc => mc.AllWorkflows);

@@ -84,8 +84,7 @@ namespace BrineLia.Workflow.Metadata
 
         private TransitionChainMetadata FindMatchingTransitChain(string workflowId, string eventId, string stateId)
         {
-            var transitionChain = TransitionChains.FirstOrDefault(ch => ch.WorkflowId == workflowId && ch.EventId == eventId && ch.StateId == stateId);
-            return transitionChain;
+            return TransitionChains.FirstOrDefault(ch => ch.WorkflowId == workflowId && ch.EventId == eventId && ch.StateId == stateId);
         }
 
         /// <summary>

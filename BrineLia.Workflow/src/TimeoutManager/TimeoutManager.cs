@@ -60,8 +60,7 @@ namespace BrineLia.Workflow.TimeoutManager
 
 		public void KillTimeout(string entityId, string timeoutId)
 		{
-			string id = TimeoutMetadata.ConstructId(entityId, timeoutId);
-			KillTimeout(id);
+			KillTimeout(TimeoutMetadata.ConstructId(entityId, timeoutId));
 		}
 
 		public void KillTimeouts(string entityId)

@@ -497,8 +497,7 @@ namespace BrineLia.Workflow.WorkflowManager
 					wfEntity.PreviousState = wfEntity.ActualState;
 					wfEntity.ActualState = context.NextStateId;
 					wfEntity.LastEvent = eventParams.EventId;
-					IResult saveWfEntityResult;
-					saveWfEntityResult = _wfEntityRepository.SaveObject(wfEntity.EntityId, wfEntity);
+					IResult saveWfEntityResult = _wfEntityRepository.SaveObject(wfEntity.EntityId, wfEntity);
 					if (saveWfEntityResult.HasViolations)
 					{
 						result.MergeViolations(saveWfEntityResult);
