@@ -9,9 +9,9 @@ namespace BrineLia.Processors.Attributes
         /// The key must always be passed explicitly, and the property counts as required unless
         /// told otherwise.
         /// </summary>
-        public EntityAttributeAttribute(string entitytAttributeKey, bool required = true)
+        public EntityAttributeAttribute(string entityAttributeKey, bool required = true)
         {
-            EntityAttributeKey = entitytAttributeKey;
+            EntityAttributeKey = entityAttributeKey;
             Required = required;
         }
 

@@ -112,13 +112,13 @@ namespace BrineLia.Processors.Pdf
             // "Png". Any other value makes the conversion throw.
             ImageFormat signatureImageFormat = (ImageFormat)converter.ConvertFromString(SignatureImageFormat);
 
-            var apdesResult = _pdfHandler.AddSignatureFieldAndSignDocument(
+            var signDocumentResult = _pdfHandler.AddSignatureFieldAndSignDocument(
                 Document, 
                 SignatureField, 
                 SignatureImage,
                 signatureImageFormat,
                 colorProfile, 
-                ((WacomResult)SignatureData).OriginalJson, 
+                SignatureData.OriginalJson, 
                 EncryptionCertificate, 
                 SignatureCertificate, 
                 PrivateKeyPassword, 
@@ -127,15 +127,15 @@ namespace BrineLia.Processors.Pdf
                 SigningHashAlgorithm,
                 PkiSignatureVersion);
 
-            if (apdesResult.HasViolations)
+            if (signDocumentResult.HasViolations)
             {
-                result.MergeViolations(apdesResult);
+                result.MergeViolations(signDocumentResult);
                 return result;
             }
 
             // These outputs are set only when signing succeeds. On failure they keep the values
             // they had before.
-            SignedDocumentData = apdesResult.Data.DocumentData;
+            SignedDocumentData = signDocumentResult.Data.DocumentData;
             PageIndex = SignatureField.Page.Order;
 
             Logger.Info("FINISHED Inserting signature to document - entityId=" + context.WfEntity.EntityId);
