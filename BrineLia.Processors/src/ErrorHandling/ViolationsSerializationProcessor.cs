@@ -33,9 +33,7 @@ namespace BrineLia.Processors.ErrorHandling
 
             // Whatever JsonConvertHelper yields for a null or empty list is stored as is; nothing
             // here checks the count.
-            var serializedViolations = JsonConvertHelper.ConvertToJson(Violations);
-
-            SerializedViolations = serializedViolations;
+            SerializedViolations = JsonConvertHelper.ConvertToJson(Violations);
 
             return result;
         }

@@ -79,7 +79,7 @@ namespace BrineLia.Processors.Workflow
                     WorkflowManagerId = WorkflowManagerId
                 }, MsgType, SignerRole, ecdsaKey);
 
-            _workflowManager.HandleEvent((WorkflowEvent)jwtWorkflowEvent);
+            _workflowManager.HandleEvent(jwtWorkflowEvent);
 
             return result;
         }

@@ -54,7 +54,7 @@ namespace BrineLia.Processors.Signing.Wacom
             // all zero.
             _penColor = Color.FromName(PenColorName);
 
-            dynamic signatureJson = JsonConvertHelper.ConvertFromJsonToExpandoObject(((WacomResult)SignatureResult).OriginalJson);
+            dynamic signatureJson = JsonConvertHelper.ConvertFromJsonToExpandoObject(SignatureResult.OriginalJson);
             var signaturePoints = SignatureResult.Signature;
 
             // An empty maxPressure string falls back to 1024; any other value must parse as an
@@ -106,10 +106,10 @@ namespace BrineLia.Processors.Signing.Wacom
             # endregion
             
             // calculate position
-            var ratioX = sigField.Width / Convert.ToDouble(tabletDPI_X);
+            var ratioX = sigField.Width / tabletDPI_X;
             // The field size in output pixels; these ratios size the rendered image and the flip
             // height.
-            var ratioY = sigField.Height / Convert.ToDouble(tabletDPI_Y);
+            var ratioY = sigField.Height / tabletDPI_Y;
 
             // Align must exactly match an AlignType member name or Enum.Parse throws. A parsed
             // value with no case below throws too.
