@@ -46,7 +46,7 @@ namespace BrineLia.Auth.Jwt
                 { "use", "sig" },
             };
 
-            var pshdr = new Dictionary<string, object>()
+            var protectedHeader = new Dictionary<string, object>()
             {
                 { "typ", msgType },
                 { "signingTime", DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:sszzz") },
@@ -56,38 +56,36 @@ namespace BrineLia.Auth.Jwt
                 { "jwk", jwk },
             };
 
-            string json = Jose.JWT.Encode(payload, key.Key, JwsAlgorithm.ES256, pshdr);
-            IDictionary<string, object> signedJson = JsonSigner.CompactToJson(json);
-
-            return signedJson;
+            string compact = Jose.JWT.Encode(payload, key.Key, JwsAlgorithm.ES256, protectedHeader);
+            return JsonSigner.CompactToJson(compact);
         }
 
         public static IDictionary<string, object> Verify(IDictionary<string, object> signed)
         {
             var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-            string protecedJson = Encoding.UTF8.GetString(Base64Url.Decode((string)signed["protected"]));
-            var protectedSection = serializer.Deserialize<Dictionary<string, object>>(protecedJson);
+            string protectedJson = Encoding.UTF8.GetString(Base64Url.Decode((string)signed["protected"]));
+            var protectedSection = serializer.Deserialize<Dictionary<string, object>>(protectedJson);
             var jwk = (Dictionary<string, object>)protectedSection["jwk"];
             if(jwk == null) throw new ArgumentException("bad jwk");
             if (!"ec".Equals(jwk["kty"].ToString().ToLower())) throw new ArgumentException("bad or missing kty"); // fixed for now
             if (!"p-256".Equals(jwk["crv"].ToString().ToLower())) throw new ArgumentException("bad or missing crv"); // fixed for now
             string kid = (string)protectedSection["kid"];
             
-            var embededCrtPublicKey = EccHelper.ImportEmpemeralPublicXy(jwk);
-            string derivedKid = EccHelper.KeyToId(embededCrtPublicKey);
+            var embeddedPublicKey = EccHelper.ImportEmpemeralPublicXy(jwk);
+            string derivedKid = EccHelper.KeyToId(embeddedPublicKey);
 
             if (!kid.Equals(derivedKid)) throw new ArgumentException("kid and jwk inconsistent");
 
             // now use key only to verify signature
-            string sigXcptJson = JsonSigner.JsonToCompact(signed);
-            string payload = (string) Jose.JWT.Decode(sigXcptJson, embededCrtPublicKey.Key);
+            string compact = JsonSigner.JsonToCompact(signed);
+            string payload = Jose.JWT.Decode(compact, embeddedPublicKey.Key);
 
 
             return new Dictionary<string, object>()
             {
                 {"verified", true},
                 {"kid", kid},
-                {"payload", serializer.Deserialize<Dictionary<string, object>>((string) payload)},
+                {"payload", serializer.Deserialize<Dictionary<string, object>>(payload)},
                 {"protected", protectedSection},
             };
             
@@ -96,28 +94,28 @@ namespace BrineLia.Auth.Jwt
         public static Dto.Jwt VerifyAndConvert(IDictionary<string, object> signed)
         {
             var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-            string protecedJson = Encoding.UTF8.GetString(Base64Url.Decode((string)signed["protected"]));
-            var protectedSection = serializer.Deserialize<Dictionary<string, object>>(protecedJson);
+            string protectedJson = Encoding.UTF8.GetString(Base64Url.Decode((string)signed["protected"]));
+            var protectedSection = serializer.Deserialize<Dictionary<string, object>>(protectedJson);
             var jwk = (Dictionary<string, object>)protectedSection["jwk"];
             if (jwk == null) throw new ArgumentException("bad jwk");
             if (!"ec".Equals(jwk["kty"].ToString().ToLower())) throw new ArgumentException("bad or missing kty"); // fixed for now
             if (!"p-256".Equals(jwk["crv"].ToString().ToLower())) throw new ArgumentException("bad or missing crv"); // fixed for now
             string kid = (string)protectedSection["kid"];
 
-            var embededCrtPublicKey = EccHelper.ImportEmpemeralPublicXy(jwk);
-            string derivedKid = EccHelper.KeyToId(embededCrtPublicKey);
+            var embeddedPublicKey = EccHelper.ImportEmpemeralPublicXy(jwk);
+            string derivedKid = EccHelper.KeyToId(embeddedPublicKey);
 
             if (!kid.Equals(derivedKid)) throw new ArgumentException("kid and jwk inconsistent");
 
             // now use key only to verify signature
-            string sigXcptJson = JsonSigner.JsonToCompact(signed);
-            string payload = (string)Jose.JWT.Decode(sigXcptJson, embededCrtPublicKey.Key);
+            string compact = JsonSigner.JsonToCompact(signed);
+            string payload = Jose.JWT.Decode(compact, embeddedPublicKey.Key);
 
 
             return new Dto.Jwt()
             {
-                Protected =  serializer.Deserialize<Header>(protecedJson),
-                Payload = serializer.Deserialize<Dictionary<string, object>>((string)payload),
+                Protected =  serializer.Deserialize<Header>(protectedJson),
+                Payload = serializer.Deserialize<Dictionary<string, object>>(payload),
             };
 
         }
