@@ -71,12 +71,12 @@ namespace BrineLia.Auth.Jwt
 
             var startNewFlow = false;
             string transientInitWorkflowId = null;
-            string init_State = null;
+            string initState = null;
             if (serializedParams.ContainsKey("StartNewFlow"))
             {
                 startNewFlow = (Boolean)serializedParams["StartNewFlow"];
                 transientInitWorkflowId = (string)serializedParams["InitWorkflowId"];
-                init_State = (string)serializedParams["InitState"];
+                initState = (string)serializedParams["InitState"];
             }
 
             string onFailureEvent = null;
@@ -111,7 +111,7 @@ namespace BrineLia.Auth.Jwt
                             , eventId
                             , startNewFlow
                             , transientInitWorkflowId
-                            , init_State
+                            , initState
                             , parameters
                             , onFailureEvent)
             };
