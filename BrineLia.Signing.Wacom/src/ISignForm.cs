@@ -16,11 +16,11 @@ namespace BrineLia.Signing.Wacom
         void StartSigning(
             Bitmap signpadImage, 
             IList<Button> signpadButtons, 
-            float maxPanThickness,
+            float maxPenThickness,
             int maxPressureLevel,
             System.Func<PressButton, IDataResult<WacomResult>> pressButtonCallback, 
             Bitmap signingFormInfo = null, 
-            string messageToDiplay = null);
+            string messageToDisplay = null);
 
         /// <summary>
         /// Points arrive in batches, and a batch may hold empty or pen-up points to skip when
