@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using BrineLia.Common.Const;
 using BrineLia.Common.ExtendedResult;
 using BrineLia.Signing.Wacom.Dto;
 using BrineLia.Signing.Wacom.Helpers;
@@ -22,10 +23,10 @@ namespace BrineLia.Signing.Wacom
 	{
 		#region Constructors
 
-		public WacomSigner(IWacomPadHandler wacomPadHandlerHandler, IWorkflowManager workflowManager, ISignForm signForm, string errorWfEventId)
+		public WacomSigner(IWacomPadHandler wacomPadHandler, IWorkflowManager workflowManager, ISignForm signForm, string errorWfEventId)
 		{
 			_workflowManager = workflowManager;
-			_wacomPadHandler = wacomPadHandlerHandler;
+			_wacomPadHandler = wacomPadHandler;
 			_signForm = signForm;
 			_signingProgressDelegate = SigningProgressHandler;
 			_errorWfEventId = errorWfEventId;
@@ -155,7 +156,7 @@ namespace BrineLia.Signing.Wacom
 
 				// Used when the pad does not report a MaxPressure; a reported value always
 				// overrides it.
-				var maxPressure = 1023;
+				var maxPressure = Drawing.PressureLevels;
 				if (signingInitData.PadInfo.MaxPressure != null)
 				{
 					maxPressure = signingInitData.PadInfo.MaxPressure.Value;
@@ -614,14 +615,14 @@ namespace BrineLia.Signing.Wacom
 		{
 			var sigResult = JsonConvert.DeserializeObject<SigningProgressCallbackResult>(progressDataJson);
 
-			Violation pd;
+			Violation violation;
 
 			// An error still falls through to the switch below, so the points of an error reply
 			// are kept; an error reply of any other Type raises only the error workflow event.
 			if (sigResult.Result == "Error")
 			{
-				pd = new Violation(sigResult.Text, sigResult.ErrCode);
-				HandleError(pd);
+				violation = new Violation(sigResult.Text, sigResult.ErrCode);
+				HandleError(violation);
 			}
 
 			switch (sigResult.Type)
@@ -630,9 +631,9 @@ namespace BrineLia.Signing.Wacom
 					// Points are appended, never replaced: the form is re-rendered from the whole
 					// accumulated list on every batch, so each callback redraws the full signature
 					// so far.
-					foreach (var _s in sigResult.Signature)
+					foreach (var point in sigResult.Signature)
 					{
-						_capturedSignaturePoints.Add(_s);
+						_capturedSignaturePoints.Add(point);
 					}
 					if (_outputRenderingRequired)
 					{
@@ -642,9 +643,9 @@ namespace BrineLia.Signing.Wacom
 					}
 					break;
 				case "outside":
-					foreach (var _s in sigResult.Signature)
+					foreach (var point in sigResult.Signature)
 					{
-						_capturedSignaturePoints.Add(_s);
+						_capturedSignaturePoints.Add(point);
 					}
 					if (_outputRenderingRequired)
 					{
