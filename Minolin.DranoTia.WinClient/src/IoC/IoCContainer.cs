@@ -29,8 +29,7 @@ namespace Minolin.DranoTia.WinClient.IoC
             // be resolved anywhere.
             builder.RegisterModule<IxnezoDranoTiaWinClientAutofacModule>(); // register all app modules
 
-            var container = builder.Build();
-            return container;
+            return builder.Build();
         }
     }
 }
