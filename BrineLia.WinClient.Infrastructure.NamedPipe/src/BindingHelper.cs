@@ -21,7 +21,7 @@ namespace BrineLia.WinClient.Infrastructure.NamedPipe
                 {
                     // Set Message size
                     MaxBufferSize = int.MaxValue,
-                    MaxReceivedMessageSize = 2147483647,
+                    MaxReceivedMessageSize = int.MaxValue,
                     ReaderQuotas = XmlDictionaryReaderQuotas.Max
                 };
             }
@@ -31,7 +31,7 @@ namespace BrineLia.WinClient.Infrastructure.NamedPipe
                 {
                     // Set Message size
                     MaxBufferSize = int.MaxValue,
-                    MaxReceivedMessageSize = 2147483647,
+                    MaxReceivedMessageSize = int.MaxValue,
                     ReaderQuotas = XmlDictionaryReaderQuotas.Max
                 };
             }
