@@ -30,8 +30,7 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors
 
             // Throws if SetImageDto is null; the attribute is marked true, so it is expected to be
             // supplied.
-            var x = SetImageDto.Picture;
-            Image = x;
+            Image = SetImageDto.Picture;
 
             return result;
         }

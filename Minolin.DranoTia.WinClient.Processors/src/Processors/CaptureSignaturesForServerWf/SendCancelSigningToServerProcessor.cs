@@ -43,9 +43,6 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors.CaptureSignaturesForS
 
         protected override IResult ProcessDown(Context context) {
 
-            string serverWorkflowManagerId = ServerWorkflowManagerId;
-            string serverWorkflowEntityId = ServerWorkflowEntityId;
-
             // An invalid Base64 key throws here, and nothing catches it in this method.
             EcdsaKey entityEccPrivateKey = EccHelper.ImportEmpemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
 
@@ -53,11 +50,11 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors.CaptureSignaturesForS
             // the event name.
             JwtAuthorizedWorkflowEvent notificationEvent = new JwtAuthorizedWorkflowEvent(
                 new WorkflowEvent {
-                    WorkflowManagerId = serverWorkflowManagerId,
+                    WorkflowManagerId = ServerWorkflowManagerId,
                     Callback = null,
                     OnFailureTransition = null,
                     Params = new WorkflowEventParams(
-                        serverWorkflowEntityId,
+                        ServerWorkflowEntityId,
                         "CancelSigningByWinClient",
                         false
                     )

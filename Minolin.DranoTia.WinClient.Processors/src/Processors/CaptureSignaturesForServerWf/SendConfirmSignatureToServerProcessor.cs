@@ -51,27 +51,22 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors.CaptureSignaturesForS
 
         protected override IResult ProcessDown(Context context) {
 
-            var confirmSignatureResult = ConfirmSignatureResult;
-
-            string serverWorkflowManagerId = ServerWorkflowManagerId;
-            string serverWorkflowEntityId = ServerWorkflowEntityId;
-
             // The key is imported before the event is built; a malformed value throws and no event
             // is sent.
             EcdsaKey entityEccPrivateKey = EccHelper.ImportEmpemeralPrivateBlob(Convert.FromBase64String(EntityEcdsaKey));
 
 
             var eccEvent = new WorkflowEvent {
-                WorkflowManagerId = serverWorkflowManagerId,
+                WorkflowManagerId = ServerWorkflowManagerId,
                 Callback = null,
                 OnFailureTransition = null,
                 Params = new WorkflowEventParams(
-                    serverWorkflowEntityId,
+                    ServerWorkflowEntityId,
                     "ConfirmSignature",
                     false
                 ) {
                     Parameters = new Dictionary<string, object> {
-                        {"SignatureResult", confirmSignatureResult},
+                        {"SignatureResult", ConfirmSignatureResult},
                         {"PadSignatureField", SigningInit.PadSignatureField}
                     }
                 }

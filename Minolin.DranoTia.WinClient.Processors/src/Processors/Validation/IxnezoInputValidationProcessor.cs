@@ -42,8 +42,7 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors.Validation {
         protected override IResult ProcessDown(Context context) {
             var result = new Result();
 
-            var pdfBase = DocumentBase;
-            var documentResult = _pdfHandler.ConstructDocument(pdfBase);
+            var documentResult = _pdfHandler.ConstructDocument(DocumentBase);
 
             // On a parse failure its violations are returned and nothing is stored under
             // "Document".
