@@ -119,14 +119,14 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors
 
                 // An unsigned field with the same name already present in the document is reused,
                 // with its own page and position.
-                var preparedTextBlock = Document.Fields.Select(f => f.Value as SignatureField).FirstOrDefault(s => s != null && s.Name == signatureInfo.SignatureFieldName && s.IsSigned == false);
+                var preparedSignatureField = Document.Fields.Select(f => f.Value as SignatureField).FirstOrDefault(s => s != null && s.Name == signatureInfo.SignatureFieldName && s.IsSigned == false);
 
                 SignatureField signatureField;
-                if (preparedTextBlock != null)
+                if (preparedSignatureField != null)
                 {
-                    signatureField = new SignatureField(name: preparedTextBlock.Name, page: preparedTextBlock.Page,
-                        position: new Box(preparedTextBlock.Position.LLX, preparedTextBlock.Position.LLY,
-                            preparedTextBlock.Position.URX, preparedTextBlock.Position.URY), isSigned: false, signer: "test");
+                    signatureField = new SignatureField(name: preparedSignatureField.Name, page: preparedSignatureField.Page,
+                        position: new Box(preparedSignatureField.Position.LLX, preparedSignatureField.Position.LLY,
+                            preparedSignatureField.Position.URX, preparedSignatureField.Position.URY), isSigned: false, signer: "test");
                 }
                 else
                 {

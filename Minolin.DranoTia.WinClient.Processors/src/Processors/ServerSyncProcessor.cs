@@ -86,11 +86,11 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors {
                 entityEccPrivateKey
             );
 
-            IResult handleEvent = _workflowManager.HandleEvent(notificationEvent);
+            IResult handleEventResult = _workflowManager.HandleEvent(notificationEvent);
             // Violations from handling the event are copied into the result so the workflow sees
             // the failure; otherwise an empty result is returned.
-            if (handleEvent.HasViolations) {
-                result.MergeViolations(handleEvent.Violations);
+            if (handleEventResult.HasViolations) {
+                result.MergeViolations(handleEventResult.Violations);
                 return result;
             }
 

@@ -74,11 +74,11 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors.CaptureSignaturesForS
                     entityEccPrivateKey
                 );
 
-                IResult handleEvent = _workflowManager.HandleEvent(notificationEvent);
+                IResult handleEventResult = _workflowManager.HandleEvent(notificationEvent);
                 // If the server notification fails, it returns early and the user sees no warning
                 // dialog.
-                if (handleEvent.HasViolations) {
-                    result.MergeViolations(handleEvent);
+                if (handleEventResult.HasViolations) {
+                    result.MergeViolations(handleEventResult);
                     return result;
                 }
 
