@@ -115,8 +115,8 @@ namespace Minolin.DranoTia.WinClient.Business.Handlers
             var privateKeyPassword = commandParams.PrivateKeyPassword;
             // Every base64 field is required. A missing or malformed value throws here, before any
             // workflow event is raised.
-            var encriptionKey = Convert.FromBase64String(commandParams.EncryptionKey);
-            var encriptionCertificate = Convert.FromBase64String(commandParams.EncryptionCertificate);
+            var encryptionKey = Convert.FromBase64String(commandParams.EncryptionKey);
+            var encryptionCertificate = Convert.FromBase64String(commandParams.EncryptionCertificate);
             var signatureCertificate = Convert.FromBase64String(commandParams.SignatureCertificate);
             var documentBase = Convert.FromBase64String(commandParams.DocumentBase);
             var entityId = commandParams.EntityId;
@@ -124,8 +124,8 @@ namespace Minolin.DranoTia.WinClient.Business.Handlers
             var commandParametersDict = new Dictionary<string, object>();
             commandParametersDict.Add("SignatureInfos", signatureInfos);
             commandParametersDict.Add("PrivateKeyPassword", privateKeyPassword);
-            commandParametersDict.Add("EncryptionKey", encriptionKey);
-            commandParametersDict.Add("EncryptionCertificate", encriptionCertificate);
+            commandParametersDict.Add("EncryptionKey", encryptionKey);
+            commandParametersDict.Add("EncryptionCertificate", encryptionCertificate);
             commandParametersDict.Add("SignatureCertificate", signatureCertificate);
             commandParametersDict.Add("DocumentBase", documentBase);
 
