@@ -360,7 +360,7 @@ namespace BrineLia.Encryption
             {
                 using (var rng = new RNGCryptoServiceProvider())
                 {
-                    var key = new byte[32];
+                    var key = new byte[KeySize];
                     // create random bytes from RNGCryptoServiceProvider
                     rng.GetBytes(key);
 
@@ -460,11 +460,9 @@ namespace BrineLia.Encryption
                             }
 
                             //prepare sizes
-                            int hmacSize = 32;
-                            int hashSize = 32;
                             // Stored big-endian; BytesToInt32Be reverses it on read.
                             var lenBytes = Int32ToBytesBe(encryptedData.Length);
-                            var allData = new byte[Magic.Length + VersionLen + lenBytes.Length + iv.Length + encryptedData.Length + hmacSize + hashSize];
+                            var allData = new byte[Magic.Length + VersionLen + lenBytes.Length + iv.Length + encryptedData.Length + HmacSize + HashSize];
 
                             //copy magic bytes
                             int finalOffset = 0;
@@ -601,9 +599,9 @@ namespace BrineLia.Encryption
         {
             // BitConverter follows machine byte order; the reverse produces big-endian only on
             // little-endian hosts.
-            byte[] fileLen = BitConverter.GetBytes(len);
-            Array.Reverse(fileLen);
-            return fileLen;
+            byte[] lenBytes = BitConverter.GetBytes(len);
+            Array.Reverse(lenBytes);
+            return lenBytes;
         }
 
         /// <summary>
@@ -622,12 +620,12 @@ namespace BrineLia.Encryption
         /// <summary>
         /// Add new recipient to this instance, use old recipient key in data to decrypt and encrypt with new recipient's key
         /// </summary>
-        /// <param name="oldRcpt">Old recipient for the decryption of current encrypted data</param>
-        /// <param name="oldRcptSecret">Old recipient secret</param>
-        /// <param name="newRcpt">New recipient</param>
-        /// <param name="newRcptSecret">New recipient secret</param>
-        public void AddRecipient(Recipient oldRcpt, RecipientSecret oldRcptSecret, Recipient newRcpt,
-            RecipientSecret newRcptSecret)
+        /// <param name="oldRecipient">Old recipient for the decryption of current encrypted data</param>
+        /// <param name="oldRecipientSecret">Old recipient secret</param>
+        /// <param name="newRecipient">New recipient</param>
+        /// <param name="newRecipientSecret">New recipient secret</param>
+        public void AddRecipient(Recipient oldRecipient, RecipientSecret oldRecipientSecret, Recipient newRecipient,
+            RecipientSecret newRecipientSecret)
         {
             try
             {
@@ -638,7 +636,7 @@ namespace BrineLia.Encryption
                     CheckDataFormat();
                 }
 
-                var key = oldRcpt.DecryptKey(oldRcptSecret);
+                var key = oldRecipient.DecryptKey(oldRecipientSecret);
                 if (EncryptedData != null)
                 {
                     // Proves that the recovered key really opens this blob, before anyone else is
@@ -648,10 +646,10 @@ namespace BrineLia.Encryption
 
                 // The new recipient is added only after a successful wrap, so a failure leaves the
                 // recipient list unchanged.
-                newRcpt.EncryptKey(newRcptSecret, key);
+                newRecipient.EncryptKey(newRecipientSecret, key);
 
-                _recipients.Add(newRcpt);
-                _recipientsMap[newRcpt.Id] = newRcpt;
+                _recipients.Add(newRecipient);
+                _recipientsMap[newRecipient.Id] = newRecipient;
             }
             catch (Exception ex)
             {

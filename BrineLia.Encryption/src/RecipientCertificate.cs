@@ -156,11 +156,11 @@ namespace BrineLia.Encryption
             var contentInfo = new ContentInfo(key);
             var aesAlg = new AlgorithmIdentifier(
               new Oid("2.16.840.1.101.3.4.1.42")); //aes-256-cbc
-            var encyptedCms = new EnvelopedCms(contentInfo, aesAlg);
+            var encryptedCms = new EnvelopedCms(contentInfo, aesAlg);
             var certificateRecipient = new CmsRecipient(_certificate);
-            encyptedCms.Encrypt(certificateRecipient);
+            encryptedCms.Encrypt(certificateRecipient);
             // DER-encoded CMS bytes; DecryptKey decodes exactly this form.
-            EncryptedKey = encyptedCms.Encode();
+            EncryptedKey = encryptedCms.Encode();
         }
 
     }

@@ -28,8 +28,8 @@ namespace BrineLia.Encryption.Services
             var result = new DataResult<byte[]>();
             // Decrypt must be given the same Recipient object, with its salt, iterations and
             // wrapped key, that Encrypt returned.
-            var encryptedData2 = new EncryptedDataBsgne(encryptedData.EncryptedData, new[] { encryptedData.Recipient });
-            result.Data =  encryptedData2.DecryptData(encryptedData.Recipient.Id, _recipientFactory.CreateRecipientSecret());
+            var encryptedDataBsgne = new EncryptedDataBsgne(encryptedData.EncryptedData, new[] { encryptedData.Recipient });
+            result.Data =  encryptedDataBsgne.DecryptData(encryptedData.Recipient.Id, _recipientFactory.CreateRecipientSecret());
             return result;
         }
     }
