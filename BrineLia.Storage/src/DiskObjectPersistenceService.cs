@@ -16,13 +16,13 @@ namespace BrineLia.Storage
     /// <typeparam name="TObject"></typeparam>
     public class DiskObjectPersistenceService<TObject> : IObjectPersistenceService<TObject>
     {
-        private readonly ISecurePersistenceService _securePersistanceService;
+        private readonly ISecurePersistenceService _securePersistenceService;
         private readonly string _objectStorePath;
         private readonly log4net.ILog _logger;
 
-        public DiskObjectPersistenceService(ISecurePersistenceService securePersistanceService, string objectStorePath)
+        public DiskObjectPersistenceService(ISecurePersistenceService securePersistenceService, string objectStorePath)
         {
-            _securePersistanceService = securePersistanceService;
+            _securePersistenceService = securePersistenceService;
             _objectStorePath = objectStorePath;
             _logger = log4net.LogManager.GetLogger(GetType());
         }
@@ -46,10 +46,10 @@ namespace BrineLia.Storage
             // name and must not end with the metadata suffix.
             var filePath = Path.Combine(_objectStorePath, objectId);
             // A failed encryption or write comes back as the violations of the secure save.
-            var persistanceResult = _securePersistanceService.Save(serializedObject, filePath);
-            if (persistanceResult.HasViolations)
+            var persistenceResult = _securePersistenceService.Save(serializedObject, filePath);
+            if (persistenceResult.HasViolations)
             {
-                result.MergeViolations(persistanceResult);
+                result.MergeViolations(persistenceResult);
                 return result;
             }
 
@@ -66,7 +66,7 @@ namespace BrineLia.Storage
 
             var filePath = Path.Combine(_objectStorePath, objectId);
             // This call blocks until both the data and metadata files have been read.
-            var loadResult = _securePersistanceService.LoadAsync(filePath);
+            var loadResult = _securePersistenceService.LoadAsync(filePath);
 
             if (loadResult.HasViolations)
             {
@@ -95,7 +95,7 @@ namespace BrineLia.Storage
 
             var filePath = Path.Combine(_objectStorePath, objectId);
             // The deletion runs to its end before this method returns, and its failure is returned.
-            var deleteResult = _securePersistanceService.Delete(filePath);
+            var deleteResult = _securePersistenceService.Delete(filePath);
             if (deleteResult.HasViolations)
             {
                 result.MergeViolations(deleteResult);
@@ -120,7 +120,7 @@ namespace BrineLia.Storage
             }
 
             // Metadata companions are skipped by the suffix their names end with.
-            var files = Directory.GetFiles(_objectStorePath).Where(f => !f.EndsWith(_securePersistanceService.CryptoMetadataFileSuffix)).ToArray();
+            var files = Directory.GetFiles(_objectStorePath).Where(f => !f.EndsWith(_securePersistenceService.CryptoMetadataFileSuffix)).ToArray();
             var arrLength = files.Length;
             var loadObjectsTaskArray = new Task[arrLength];
             var loadedObjects = new ConcurrentBag<TObject>();
@@ -133,7 +133,7 @@ namespace BrineLia.Storage
                 // threads at once.
                 var loadObjectTask = Task.Run(() =>
                 {
-                    var loadDataResult = _securePersistanceService.Load(file);
+                    var loadDataResult = _securePersistenceService.Load(file);
                     if (loadDataResult.HasViolations)
                     {
                         result.MergeViolations(loadDataResult);
