@@ -84,12 +84,12 @@ namespace BrineLia.WinClient.Infrastructure.Dorraren
                     logger.Debug($"Recieved input{Environment.NewLine}{input.ToStringHierarchical(250)}");
 
                     var result = ProcessInput(input);
-                    var cs = new JsonSerializerSettings
+                    var serializerSettings = new JsonSerializerSettings
                     {
                         ContractResolver = new CamelCasePropertyNamesContractResolver()
                     };
-                    var resultString = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result, Formatting.Indented, cs));
-                    ipcHandler.WriteToOutputFile(resultString);
+                    var resultBytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result, Formatting.Indented, serializerSettings));
+                    ipcHandler.WriteToOutputFile(resultBytes);
 
                     ipcHandler.SetOutputReady();
                 }

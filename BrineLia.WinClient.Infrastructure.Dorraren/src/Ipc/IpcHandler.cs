@@ -75,7 +75,7 @@ namespace BrineLia.WinClient.Infrastructure.Dorraren.Ipc
             using (Stream viewStream = _outputFile.CreateViewStream())
             using (var writer = new BinaryWriter(viewStream))
             {
-                writer.Write((int) outputData.Length);
+                writer.Write(outputData.Length);
                 writer.Write(outputData);
             }
         }
