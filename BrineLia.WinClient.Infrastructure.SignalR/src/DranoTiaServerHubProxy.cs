@@ -30,7 +30,7 @@ namespace BrineLia.WinClient.Infrastructure.SignalR
     private readonly ILog _logger;
     private readonly INotificationService _notificationService;
     private readonly IWorkflowManager _workflowManager;
-    private bool _connectionErrorOccured;
+    private bool _connectionErrorOccurred;
     public event EventHandler<StateChange> ConnectionStateChanged;
 
     public DranoTiaServerHubProxy(IWorkflowManager workflowManager, INotificationService notificationService, string dranoTiaServerUrl, string dranoTiaServerHubName)
@@ -72,16 +72,16 @@ namespace BrineLia.WinClient.Infrastructure.SignalR
                                                                     new LongPollingTransport(httpClient),
                                                                     new ServerSentEventsTransport(httpClient)
                                                                   })).Wait();
-        _connectionErrorOccured = false;
+        _connectionErrorOccurred = false;
       }
       catch (AggregateException ex)
       {
         // Only the first failure in a run of failed starts is reported, so the ten-second retry
         // does not raise a violation each time. A successful start resets the flag.
-        if (!_connectionErrorOccured)
+        if (!_connectionErrorOccurred)
         {
           result.AddViolation(ex, true);
-          _connectionErrorOccured = true;
+          _connectionErrorOccurred = true;
         }
 
         return result;
@@ -149,8 +149,7 @@ namespace BrineLia.WinClient.Infrastructure.SignalR
       if (workflowEvent is JwtAuthorizedWorkflowEvent)
       {
         var authEvent = workflowEvent as JwtAuthorizedWorkflowEvent;
-        var jwt = authEvent.Jwt;
-        return HubInvoke(DranoTiaServerHubActions.HandleEvent, jwt);
+        return HubInvoke(DranoTiaServerHubActions.HandleEvent, authEvent.Jwt);
       }
       else
       {
