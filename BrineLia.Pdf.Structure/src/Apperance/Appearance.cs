@@ -24,7 +24,7 @@ namespace BrineLia.Pdf.Structure.Apperance
         /// <summary>
         /// Reason, location and creator default to null when omitted.
         /// </summary>
-        public Appearance(IList<AppearanceElement> apperanceElements,
+        public Appearance(IList<AppearanceElement> appearanceElements,
             string signatureData,
             Bitmap signatureImage,
             string reason = null,
@@ -37,7 +37,7 @@ namespace BrineLia.Pdf.Structure.Apperance
             SignatureCreator = signatureCreator;
             Reason = reason;
             // The element list is kept by reference, not copied.
-            ApperanceElements = apperanceElements;
+            ApperanceElements = appearanceElements;
         }
     }
 }

@@ -71,8 +71,7 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
                 // Page orders are 1-based. Fields refer back to pages by this order.
                 for (var i = 1; i <= documentInfo.Pages.Count; i++)
                 {
-                    var pageOrder = i;
-                    var createdPage = CreateNewPage(pageOrder, documentInfo.Pages[i - 1]);
+                    var createdPage = CreateNewPage(i, documentInfo.Pages[i - 1]);
                     if (createdPage.HasViolations)
                     {
                         result.AddViolation(createdPage);
@@ -242,14 +241,14 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
 
                 // Byte range string covering the whole input PDF, e.g. a 1000-byte document gives
                 // "0-999"; it is stored in the buffer and referenced as X_HASH_RANGE.
-                var sigSignatureVersion = System.Text.Encoding.UTF8.GetBytes(string.Format("0-{0}", (document.DocumentData.Length - 1)));
+                var hashRangeBytes = System.Text.Encoding.UTF8.GetBytes(string.Format("0-{0}", (document.DocumentData.Length - 1)));
 				var sigSignatureContentVersionBytes = System.Text.Encoding.UTF8.GetBytes(pkiSignatureVersion.ToString());
 
                 // One buffer holds the original PDF followed by every payload the native side
                 // reads by offset: image, content version, hash range, biometric signature and
                 // encrypted biometric data. Its size must equal the sum of the parts that are
                 // copied in below.
-                var finalSignatureImage = new byte[documentData.Length + signatureImageBytes.Length + sigSignatureVersion.Length + cryptogram.EncryptedBioData.Length + cryptogram.BioDataSignature.Length + sigSignatureContentVersionBytes.Length];
+                var signingBuffer = new byte[documentData.Length + signatureImageBytes.Length + hashRangeBytes.Length + cryptogram.EncryptedBioData.Length + cryptogram.BioDataSignature.Length + sigSignatureContentVersionBytes.Length];
 
 				var poDoFoDateTimeResult = GetPoDoFoSignatureDateTimeFormat();
 				if (poDoFoDateTimeResult.HasViolations)
@@ -264,22 +263,21 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
                 // image, content version, hash range, bio signature, encrypted bio data. The size
                 // sum above lists the same parts in a different order, but the offsets depend only
                 // on this copy order.
-                Buffer.BlockCopy(document.DocumentData, 0, finalSignatureImage, 0, document.DocumentData.Length);
-                Buffer.BlockCopy(signatureImageBytes, 0, finalSignatureImage, document.DocumentData.Length, signatureImageBytes.Length);
+                Buffer.BlockCopy(document.DocumentData, 0, signingBuffer, 0, document.DocumentData.Length);
+                Buffer.BlockCopy(signatureImageBytes, 0, signingBuffer, document.DocumentData.Length, signatureImageBytes.Length);
                 // The image ends here, so the content version starts at this offset. For a
                 // 1000-byte PDF and a 500-byte image it is 1500.
                 var currentOffset = documentData.Length + signatureImageBytes.Length;
-                Buffer.BlockCopy(sigSignatureContentVersionBytes, 0, finalSignatureImage, currentOffset, sigSignatureContentVersionBytes.Length);
-                // Despite its name, this is the offset of the hash range string, which follows the
-                // content version bytes.
-                var sigSignatureContentVersionOffset = currentOffset + sigSignatureContentVersionBytes.Length;
-                Buffer.BlockCopy(sigSignatureVersion, 0, finalSignatureImage, sigSignatureContentVersionOffset, sigSignatureVersion.Length);
+                Buffer.BlockCopy(sigSignatureContentVersionBytes, 0, signingBuffer, currentOffset, sigSignatureContentVersionBytes.Length);
+                // The hash range string follows the content version bytes.
+                var hashRangeOffset = currentOffset + sigSignatureContentVersionBytes.Length;
+                Buffer.BlockCopy(hashRangeBytes, 0, signingBuffer, hashRangeOffset, hashRangeBytes.Length);
                 // The biometric signature starts right after the hash range string.
-                var sigSignatureContentOffset = sigSignatureContentVersionOffset + sigSignatureVersion.Length;
-                Buffer.BlockCopy(cryptogram.BioDataSignature, 0, finalSignatureImage, sigSignatureContentOffset, cryptogram.BioDataSignature.Length);
+                var sigSignatureContentOffset = hashRangeOffset + hashRangeBytes.Length;
+                Buffer.BlockCopy(cryptogram.BioDataSignature, 0, signingBuffer, sigSignatureContentOffset, cryptogram.BioDataSignature.Length);
                 // The encrypted biometric data comes last and runs to the end of the buffer.
                 var sigSignatureContentDataOffset = sigSignatureContentOffset + cryptogram.BioDataSignature.Length;
-                Buffer.BlockCopy(cryptogram.EncryptedBioData, 0, finalSignatureImage, sigSignatureContentDataOffset, cryptogram.EncryptedBioData.Length);
+                Buffer.BlockCopy(cryptogram.EncryptedBioData, 0, signingBuffer, sigSignatureContentDataOffset, cryptogram.EncryptedBioData.Length);
 
                 // These delegates are held in locals and passed to the native call. The native
                 // side must only invoke them during that call, because nothing here keeps them
@@ -292,11 +290,9 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
                 // each other's state.
                 _signingCertificateChain = cryptogram.SigningCertificate.SignChain;
                 _pkSignature = new PrivateKeySignature(cryptogram.SigningCertificate.PkParams, contentSigningHashAlgorithm);
-                // The argument order differs from the parameter names. currentOffset is passed as
-                // signatureTypeVersionOffset, the hash range offset and length go into
-                // hashRangeOffset and hashRangeLength, and the image byte count is passed as
-                // finalSignatureImageLength, which becomes ReservedSize.
-                var jsonResult = ConstructInputPoDoFoJson(document, signatureField, poDoFoDateTime, currentOffset, sigSignatureContentVersionBytes.Length, sigSignatureContentOffset, sigSignatureContentDataOffset, cryptogram, sigSignatureContentVersionOffset, sigSignatureVersion.Length, signatureImageBytes.Length);
+                // currentOffset is passed as signatureTypeVersionOffset, and the image byte count
+                // as signatureImageLength, which becomes ReservedSize.
+                var jsonResult = ConstructInputPoDoFoJson(document, signatureField, poDoFoDateTime, currentOffset, sigSignatureContentVersionBytes.Length, sigSignatureContentOffset, sigSignatureContentDataOffset, cryptogram, hashRangeOffset, hashRangeBytes.Length, signatureImageBytes.Length);
                 if (jsonResult.HasViolations)
 	            {
 					result.MergeViolations(jsonResult);
@@ -305,7 +301,7 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
 
                 // _outputPdf is filled by GetPdfDataCallback during SignPdf; it is null when the
                 // callback failed.
-                if (PoDoFoBridge.SignPdf(jsonResult.Data, finalSignatureImage, finalSignatureImage.Length, signPkcs7Data, getPdfData) && _outputPdf != null)
+                if (PoDoFoBridge.SignPdf(jsonResult.Data, signingBuffer, signingBuffer.Length, signPkcs7Data, getPdfData) && _outputPdf != null)
                 {
                     signatureField.IsSigned = true;
                     result.Data.DocumentData = _outputPdf;
@@ -327,9 +323,9 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
         /// <summary>
         /// Native callback: it signs the byte range handed over by the PDF library and writes a
         /// detached PKCS#7 blob into the caller's buffer. It returns false on any failure, and when
-        /// the signature is longer than the incoming signatureLenght, the size of the native buffer.
+        /// the signature is longer than the incoming signatureLength, the size of the native buffer.
         /// </summary>
-        private bool SignPkcs7Data(IntPtr data, int dataLength, IntPtr signature, ref int signatureLenght)
+        private bool SignPkcs7Data(IntPtr data, int dataLength, IntPtr signature, ref int signatureLength)
         {
             try
             {
@@ -337,12 +333,12 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
                 Marshal.Copy(data, dataBytes, 0, dataLength);
 
                 var result = PkiHelper.PrepareDetachedPKCS7(new MemoryStream(dataBytes), _pkSignature, _signingCertificateChain);
-                if (result.HasViolations || result.Data.Length > signatureLenght)
+                if (result.HasViolations || result.Data.Length > signatureLength)
                 {
                     return false;
                 }
                 Marshal.Copy(result.Data, 0, signature, result.Data.Length);
-                signatureLenght = result.Data.Length;
+                signatureLength = result.Data.Length;
             }
             catch
             {
@@ -418,14 +414,14 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
             DataResult<Document> result = new DataResult<Document>();
             try
             {
-                var documentWithEmptyField = AddSignatureFieldAndSignDocument(document, signatureField, signatureImage, signatureImageFormat, signatureImageColorProfile, signatureDataFromSignpad, encryptionCertificate, signCertificate, signCertificatePassword, signCertificateCaPath, signCertificateCrl, contentSigningHashAlgorithm, pkiSignatureVersion);
-                if (documentWithEmptyField.HasViolations)
+                var signedDocument = AddSignatureFieldAndSignDocument(document, signatureField, signatureImage, signatureImageFormat, signatureImageColorProfile, signatureDataFromSignpad, encryptionCertificate, signCertificate, signCertificatePassword, signCertificateCaPath, signCertificateCrl, contentSigningHashAlgorithm, pkiSignatureVersion);
+                if (signedDocument.HasViolations)
                 {
-                    result.MergeViolations(documentWithEmptyField);
+                    result.MergeViolations(signedDocument);
                     return result;
                 }
 
-                result.Data = documentWithEmptyField.Data;
+                result.Data = signedDocument.Data;
             }
             catch (Exception exception)
             {
@@ -466,7 +462,7 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
         private IDataResult<string> ConstructInputPoDoFoJson(Document document, SignatureField signatureField, string poDoFoDateTime, 
                                                             int signatureTypeVersionOffset, int signatureTypeVersionLength, 
                                                             int sigSignatureContentOffset, int sigSignatureContentDataOffset,
-                                                            BiometricCryptogram cryptogram, int hashRangeOffset, int hashRangeLength, int finalSignatureImageLength)
+                                                            BiometricCryptogram cryptogram, int hashRangeOffset, int hashRangeLength, int signatureImageLength)
         {
             DataResult<string> result = new DataResult<string>();
             try
@@ -483,14 +479,14 @@ namespace BrineLia.Pdf.PoDoFoPdfHandler
                                                   _transparentBgPodofoColorBlue},
                         AlphaThreshold = _alphaThreshold,
                         DataLength = document.DocumentData.Length,
-                        ReservedSize = finalSignatureImageLength
+                        ReservedSize = signatureImageLength
                     };
                 else
                     output = new
                     {
                         Rect = new[] { 0, 0, (int)signatureField.Width, (int)signatureField.Height },
                         DataLength = document.DocumentData.Length,
-                        ReservedSize = finalSignatureImageLength
+                        ReservedSize = signatureImageLength
                     };
 
                 dynamic parameters = new
