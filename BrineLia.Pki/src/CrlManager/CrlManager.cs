@@ -373,8 +373,7 @@ namespace BrineLia.Pki.CrlManager
 
                 if (_mapCrlUrls.ContainsKey(cdpUrl)) 
                 {
-                    byte[] crlData = File.ReadAllBytes(_mapCrlUrls[cdpUrl]);
-                    result.Data = crlData;
+                    result.Data = File.ReadAllBytes(_mapCrlUrls[cdpUrl]);
                 }
 
                 //filename from url: the last segment of the url, so "ca.crl" does not match ".../subca.crl"
@@ -385,8 +384,7 @@ namespace BrineLia.Pki.CrlManager
                 if (result.Data == null && !pair.Equals(default(KeyValuePair<string, string>))) //found something
                 {
                     Log.Debug("Crl cdpUrl=" + cdpUrl + " found by filename");
-                    var crlData = File.ReadAllBytes(_mapCrlFiles[pair.Key]);
-                    result.Data = crlData;
+                    result.Data = File.ReadAllBytes(_mapCrlFiles[pair.Key]);
                 }
             }
             catch (Exception ex)
@@ -423,8 +421,7 @@ namespace BrineLia.Pki.CrlManager
                                 path = Path.Combine(_certificateStorePath, node.Attributes["fileName"].InnerText);
                                 if (!string.IsNullOrWhiteSpace(path))
                                 {
-                                    byte[] crlData = File.ReadAllBytes(path);
-                                    result.Data = crlData;
+                                    result.Data = File.ReadAllBytes(path);
                                     return result;
                                 }
                             }
