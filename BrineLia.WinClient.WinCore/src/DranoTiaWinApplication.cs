@@ -31,7 +31,7 @@ namespace BrineLia.WinClient.WinCore
         private static IWacomUsbServiceHandler _wacomUsbServiceHandler;
         private static IDranoTiaWinForm _dranoTiaWinForm;
 
-        private static bool _workflowErrorOccured;
+        private static bool _workflowErrorOccurred;
         private static FileStream _instanceLock;
         private static Mutex _instanceMutex;
 
@@ -157,7 +157,7 @@ namespace BrineLia.WinClient.WinCore
                 _workflowFinishedEvent.WaitOne();
 
                 // Set by HandleError either from the immediate result or from the callback.
-                if (_workflowErrorOccured)
+                if (_workflowErrorOccurred)
                 {
                     // fatal error occured -> exit application
                     Environment.Exit(0);
@@ -202,17 +202,17 @@ namespace BrineLia.WinClient.WinCore
         {
             // Global prefix with domain and user name yields one mutex per user across all
             // sessions, e.g. "Global\App~DOM~bob~<guid>".
-            string mutextId = string.Format(CultureInfo.InvariantCulture, "Global\\{0}~{1}~{2}~{3}",
-                                            applicationName,
-                                            Environment.UserDomainName,
-                                            Environment.UserName,
-                                            applicationId);
+            string mutexId = string.Format(CultureInfo.InvariantCulture, "Global\\{0}~{1}~{2}~{3}",
+                                           applicationName,
+                                           Environment.UserDomainName,
+                                           Environment.UserName,
+                                           applicationId);
 
             // Under Mono a named mutex is local to its process: there a lock on a file named after
             // it stands in, held while the process runs.
             if (Type.GetType("Mono.Runtime") != null)
             {
-                _instanceLock = new FileStream(Path.Combine(Path.GetTempPath(), mutextId.Replace('\\', '_') + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                _instanceLock = new FileStream(Path.Combine(Path.GetTempPath(), mutexId.Replace('\\', '_') + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
                 try
                 {
                     _instanceLock.Lock(0, 1);
@@ -226,7 +226,7 @@ namespace BrineLia.WinClient.WinCore
 
             // The Mutex is kept for the application's life, so the garbage collector never
             // releases its ownership.
-            _instanceMutex = new Mutex(true, mutextId);
+            _instanceMutex = new Mutex(true, mutexId);
             return _instanceMutex.WaitOne(TimeSpan.Zero, true);
         }
 
@@ -260,8 +260,7 @@ namespace BrineLia.WinClient.WinCore
 
         public static void HandleError(IResult result)
         {
-            string errorMessage = result.GetViolations();
-            HandleError(errorMessage);
+            HandleError(result.GetViolations());
         }
 
         public static void HandleError(string errorMessage)
@@ -272,7 +271,7 @@ namespace BrineLia.WinClient.WinCore
                 MessageBoxIcon.Error);
 
             // Sticky: never reset, so any later error also marks the startup as failed.
-            _workflowErrorOccured = true;
+            _workflowErrorOccurred = true;
         }
     }
 }
