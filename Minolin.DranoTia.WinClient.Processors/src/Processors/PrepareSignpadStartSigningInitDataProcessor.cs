@@ -299,9 +299,9 @@ namespace Minolin.DranoTia.WinClient.Processors.Processors
                 string fileNameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(filePath);
                 string extensionFile = System.IO.Path.GetExtension(filePath);
 
-                string cs_filePath = $"{fileNameWithoutExtension}.{Culture}{extensionFile}";
+                string cultureFileName = $"{fileNameWithoutExtension}.{Culture}{extensionFile}";
 
-                return System.IO.Path.Combine(directoryPath, cs_filePath);
+                return System.IO.Path.Combine(directoryPath, cultureFileName);
             }
             else
             {
