@@ -261,11 +261,11 @@ namespace BrineLia.Common.Helper
         imageMemoryStream = new MemoryStream(image);
         var bitmapFrame = System.Windows.Media.Imaging.BitmapFrame.Create(imageMemoryStream);
 
-        System.Windows.Media.Imaging.FormatConvertedBitmap newFormatedBitmapSource = new System.Windows.Media.Imaging.FormatConvertedBitmap();
-        newFormatedBitmapSource.BeginInit();
-        newFormatedBitmapSource.Source = bitmapFrame;
-        newFormatedBitmapSource.DestinationFormat = newFormat;
-        newFormatedBitmapSource.EndInit();
+        System.Windows.Media.Imaging.FormatConvertedBitmap newFormattedBitmapSource = new System.Windows.Media.Imaging.FormatConvertedBitmap();
+        newFormattedBitmapSource.BeginInit();
+        newFormattedBitmapSource.Source = bitmapFrame;
+        newFormattedBitmapSource.DestinationFormat = newFormat;
+        newFormattedBitmapSource.EndInit();
 
         resultMemoryStream = new MemoryStream();
 
@@ -273,7 +273,7 @@ namespace BrineLia.Common.Helper
         {
           System.Windows.Media.Imaging.BitmapEncoder encoder = new System.Windows.Media.Imaging.JpegBitmapEncoder();
 
-          encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(newFormatedBitmapSource));
+          encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(newFormattedBitmapSource));
 
           encoder.Save(resultMemoryStream);
         }
@@ -281,7 +281,7 @@ namespace BrineLia.Common.Helper
         {
           System.Windows.Media.Imaging.BitmapEncoder encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
 
-          encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(newFormatedBitmapSource));
+          encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(newFormattedBitmapSource));
 
           encoder.Save(resultMemoryStream);
         }
