@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using BrineLia.Common.Drawing;
+using BrineLia.Common.Helper;
 using BrineLia.Signing.Wacom.Dto;
 
 namespace BrineLia.Signing.Wacom.Helpers
@@ -108,7 +109,7 @@ namespace BrineLia.Signing.Wacom.Helpers
                 }
 
                 var dpiX = graphics.DpiX;
-                var millimeterInPixel = 25.4f/dpiX;
+                var millimeterInPixel = (float)UnitsHelper.InchInMm/dpiX;
 
                 // The width in pixels is the maximum thickness in millimetres times dpi / 25.4,
                 // scaled by pressure over maximum pressure. At 96 dpi, 0.5 mm and half pressure
