@@ -136,13 +136,13 @@ namespace BrineLia.Common.Helper
 
         public static byte[] PublicBlob2Uncompressed(byte[] publicBlob)
         {
-            var af = new byte[] { 0x04 };   // export byte
+            var exportByte = new byte[] { 0x04 };   // export byte
             //confirm the prefix matches the expected MS_KEY_STORAGE_PROVIDER type
             if (!ArrayHelper.EqualContent(publicBlob.SubArray(0, 8), MsPrefix))
             {
                 throw new CryptographicUnexpectedOperationException("unexpected prefix in public blob");
             }
-            return ArrayHelper.ConcatArrays(af, publicBlob.SubArray(8));
+            return ArrayHelper.ConcatArrays(exportByte, publicBlob.SubArray(8));
         }
 
         public static byte[] ExportPublicStandardUncompressed(EcdsaKey key)
